@@ -2,7 +2,7 @@ using System.Net.Sockets;
 using System.Windows;
 using System.Windows.Media;
 using PxEthClientLib.DataClient;
-using PxEthClientLib.PxEthClient;
+using static PxEthClientLib.PxEthClient;
 
 namespace PxBarCodeReader
 {

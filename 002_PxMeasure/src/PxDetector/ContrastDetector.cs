@@ -146,7 +146,7 @@ namespace PxDetector
             GetClient.DataPointer = 5;
             Byte _nObj = GetClient.GetByte();
             // A count of zero returns NoObjectsConfigured and leaves _Data null.
-            if (_nObj == 0) return PxEthClient.PxEthClientResult.NoObjectsConfigured;
+            if (_nObj == 0) { if (_GetImage > 0) _ImageOut = GetClient.GetImage(); return PxEthClient.PxEthClientResult.NoObjectsConfigured; }
 
             _Data = new ContrastDetectorDataGet[_nObj];
 

@@ -223,6 +223,7 @@ namespace PxDetector
             GetClient.DataPointer = 5;
             byte Config = GetClient.GetByte();
             // Zero configured detectors leaves _Data null.
+            if (Config == 0 && _GetImage > 0) _ImageOut = GetClient.GetImage();
             if (Config == 0)
                 return PxEthClientResult.NoObjectsConfigured;
             _Data = new ObjectsColorDetectorDataGet[Config];

@@ -15,7 +15,8 @@ namespace PxDetector
     {
         /// <summary>
         /// Holds the last image fetched by _Get. It is overwritten only when an image was requested
-        /// and the reply parsed fully, so after a failed call it still holds the previous image.
+        /// and the reply parsed fully or named no detectors, so after a failed call it still holds
+        /// the previous image.
         /// </summary>
         static ImageSource _ImageOut;
 
@@ -198,6 +199,7 @@ namespace PxDetector
                 return PxEthClientResult.CommandError;
             GetClient.DataPointer = 5;
             byte Config = GetClient.GetByte();
+            if (Config == 0 && _GetImage > 0) _ImageOut = GetClient.GetImage();
             if (Config == 0)
                 return PxEthClientResult.NoObjectsConfigured;
             _Data = new ObjectsAreaDetectorDataGet[Config];

@@ -158,9 +158,9 @@ namespace PxMeasure
             if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 10) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
             PxEthClientLib.DataClient.GetClient.DataPointer = 5;
             byte l = PxEthClientLib.DataClient.GetClient.GetByte();
-            // With no objects configured, the method returns before the scale factor or any image
-            // is read.
-            if (l == 0) return PxEthClientLib.PxEthClient.PxEthClientResult.NoObjectsConfigured;
+            // With no objects configured, the method returns before the scale factor; a requested
+            // image is still read, so the next call does not take it for its reply.
+            if (l == 0) { if (_GetImage > 0) _ImageOut = PxEthClientLib.DataClient.GetClient.GetImage(); return PxEthClientLib.PxEthClient.PxEthClientResult.NoObjectsConfigured; }
             _Data = new CalliperDataGet[l];
             // The scale factor follows the count and comes before the records; GetIntD(100000000)
             // gives the int divided by 10^8, so 12345678 becomes 0.12345678.

@@ -130,7 +130,7 @@ namespace PxMeasure
             if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 7) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
             PxEthClientLib.DataClient.GetClient.DataPointer = 5;
             byte l = PxEthClientLib.DataClient.GetClient.GetByte();
-            if (l == 0) return PxEthClientLib.PxEthClient.PxEthClientResult.NoObjectsConfigured;
+            if (l == 0) { if (_GetImage > 0) _ImageOut = PxEthClientLib.DataClient.GetClient.GetImage(); return PxEthClientLib.PxEthClient.PxEthClientResult.NoObjectsConfigured; }
             _Data = new CrossSectionDataGet[l];
             // The scale factor is sent as an int scaled by 10^8 and comes ahead of the records.
             _ScaleFactor = PxEthClientLib.DataClient.GetClient.GetIntD(100000000);

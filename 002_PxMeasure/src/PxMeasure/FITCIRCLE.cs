@@ -216,6 +216,7 @@ namespace PxMeasure
             GetClient.DataPointer = 5;
 
             byte NumBoxTool = GetClient.GetByte();
+            if (NumBoxTool == 0 && _GetImage > 0) _ImageOut = GetClient.GetImage();
             if (NumBoxTool == 0)
                 return PxEthClient.PxEthClientResult.NoObjectsConfigured;
 

@@ -158,7 +158,7 @@ namespace PxProbe
 
             PxEthClientLib.DataClient.GetClient.DataPointer = 5;
             byte Count = PxEthClientLib.DataClient.GetClient.GetByte();
-            if (Count == 0) return PxEthClientLib.PxEthClient.PxEthClientResult.NoObjectsConfigured;
+            if (Count == 0) { if (_GetImage > 0) _ImageOut = PxEthClientLib.DataClient.GetClient.GetImage(); return PxEthClientLib.PxEthClient.PxEthClientResult.NoObjectsConfigured; }
 
             _Data = new ProbeSinglePointDataGet[Count];
             // The scale factor arrives as a scaled int, divided by 100000000 in GetIntD. A raw
