@@ -7,7 +7,7 @@ using Emgu.CV;
 using Emgu.CV.CvEnum;
 using Emgu.CV.Structure;
 using Emgu.CV.Util;
-using PxCore;
+using static NorreVo.PxCore;
 using PxVisionUtility;
 
 namespace NorreVo

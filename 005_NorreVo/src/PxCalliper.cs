@@ -1,6 +1,6 @@
 using Emgu.CV;
 using Emgu.CV.Structure;
-using PxCore;
+using static NorreVo.PxCore;
 using PxVisionUtility;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,5 @@
-using PxCore;
+using static NorreVo.PxCore;
+using PxVisionUtility;
 using System.Drawing;
 
 namespace NorreVo

@@ -1,4 +1,4 @@
-using PxCore;
+using static NorreVo.PxCore;
 using System.Collections.Generic;
 using System.Drawing;
 

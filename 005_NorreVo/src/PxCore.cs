@@ -348,8 +348,11 @@ namespace NorreVo
             /// <summary>
             /// The configuration requested is already in use by another task 
             /// </summary>
-            CfgAlreadyUsed = 9
-
+            CfgAlreadyUsed = 9,
+            /// <summary>
+            /// Further errors that the camera, the tools and the director report.
+            /// </summary>
+            FatalErrorOnLoadConfig, ErorIniCamera, Gap, RequestFrameToCameraWithoutReceving, NullImage, NullPointer, NotEnaghFrames, ErrorWrongImage, WrongVision, EmptyImage, SquareNotFound, ImageAcquisitionErr, MarkerCircleErr, AcquisingImageFailed, NoOneResult, ImageCapturedNull, ImageNotAvailable, AcquireImageNull, OcrResultNull, cameraFrameError, ImageWrongFilenameOrFormat, YourProductNotFound, LoadConfigurationFail, ConfigLoadError
         };
         #endregion
 

@@ -1,5 +1,5 @@
 using PxCameraManager;
-using PxCore;
+using static NorreVo.PxCore;
 using PxVisionUtility;
 using System;
 using System.Collections.Generic;
@@ -13,10 +13,10 @@ namespace NorreVo
 {
     public class PxCrossLines : CfgI
     {
-        private readonly PxCore.PxCore MyPxCore;
+        private readonly PxCore MyPxCore;
         public List<PxCrossLinesSet> CrossLinesSet;
 
-        public PxCrossLines(PxCore.PxCore _MyPxCore)
+        public PxCrossLines(PxCore _MyPxCore)
         {
             MyPxCore = _MyPxCore;
             SetDefault();

@@ -6,7 +6,7 @@ using System.Xml;
 using Emgu.CV;
 using Emgu.CV.Structure;
 
-using PxCore;
+using static NorreVo.PxCore;
 using PxVisionUtility;
 
 namespace NorreVo
@@ -35,13 +35,13 @@ namespace NorreVo
         /// </summary>
         public List<PxFitCircleSet> FitCircleSet;
 
-        private readonly PxCore.PxCore MyPxCore;
+        private readonly PxCore MyPxCore;
 
         /// <summary>
         /// Default cstr
         /// </summary>
         /// <param name="_MyPxCore">Px Core Reference</param>
-        public PxFitCircle(PxCore.PxCore _MyPxCore)
+        public PxFitCircle(PxCore _MyPxCore)
         {
             MyPxCore = _MyPxCore;
             SetDefault();                                                            // Set all to Default

@@ -33,7 +33,7 @@ namespace NorreVo
         /// </summary>
         public List<PxGapCrossSectionSet> GapCrossSectionSet;
 
-        private readonly PxCore.PxCore MyPxCore;
+        private readonly PxCore MyPxCore;
         /// <summary>
         /// These fields are shared scratch state for one section measurement at a time. _TestLen
         /// writes them and _RegData copies them out, so two measurements must not run at the same
@@ -50,7 +50,7 @@ namespace NorreVo
         /// Default constructor
         /// </summary>
         /// <param name="_MyPxCore">Px Core Reference</param>
-        public PxGapCrossSection(PxCore.PxCore _MyPxCore)
+        public PxGapCrossSection(PxCore _MyPxCore)
         {
             MyPxCore = _MyPxCore;
             SetDefault();                                                                   // Set everything to default

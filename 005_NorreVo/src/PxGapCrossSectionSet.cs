@@ -3,7 +3,7 @@ using System.Drawing;
 using Emgu.CV;
 using PxVisionUtility;
 using Emgu.CV.Util;
-using PxCore;
+using static NorreVo.PxCore;
 
 namespace NorreVo
 {

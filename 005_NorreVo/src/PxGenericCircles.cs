@@ -5,7 +5,6 @@ using System.Xml;
 using PxVisionUtility;
 using Emgu.CV;
 using Emgu.CV.CvEnum;
-using Emgu.CV.Cuda;
 using Emgu.CV.Structure;
 using Emgu.CV.Util;
 using System.Windows;

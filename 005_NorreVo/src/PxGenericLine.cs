@@ -8,7 +8,6 @@ using Emgu.CV.CvEnum;
 using Emgu.CV.Util;
 using Emgu.CV.Structure;
 using System.Xml;
-using Emgu.CV.Cuda;
 
 namespace NorreVo {
     /// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using Emgu.CV;
 using Emgu.CV.Structure;
-using PxCore;
+using static NorreVo.PxCore;
 using PxVisionUtility;
 using System.Xml;
 using Emgu.CV.Util;

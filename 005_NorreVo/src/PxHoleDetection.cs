@@ -1,5 +1,5 @@
 using System;
-using PxCore;
+using static NorreVo.PxCore;
 using System.Xml;
 using PxCameraManager;
 using System.Drawing;

@@ -1,7 +1,7 @@
 using Emgu.CV;
 using Emgu.CV.Structure;
 using Emgu.CV.Util;
-using CalneViaUtility;
+using PxVisionUtility;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -31,7 +31,7 @@ namespace NorreVo
         {
         }
 
-        public CalneViaError LoadConfig(XmlNode _All)
+        public PxVisionError LoadConfig(XmlNode _All)
         {
             // A missing ObjectsColorDetector or ObjectsColorDetectorSet node throws a null
             // reference here, outside the try block, so it is not turned into CfgLoadError.
@@ -141,7 +141,7 @@ namespace NorreVo
                     // and the list keeps only the sets read before it.
                     string[] sRegion = PxGeneral.GetElementStringset(SitNode[i], "Region").Split(',');
                     if (sRegion.Length != 4)
-                        return CalneViaError.CfgLoadError;
+                        return PxVisionError.CfgLoadError;
                     try
                     {
                         int a = Int32.Parse(sRegion[0]);
@@ -153,7 +153,7 @@ namespace NorreVo
                     }
                     catch
                     {
-                        return CalneViaError.CfgLoadError;
+                        return PxVisionError.CfgLoadError;
                     }
                     _ObjectsColorDetectorSet.Border = PxGeneral.GetObjectSetBorder(SitNode[i]);
                     ObjectsColorDetectorSet.Add(_ObjectsColorDetectorSet);
@@ -161,9 +161,9 @@ namespace NorreVo
             }
             catch
             {
-                return CalneViaError.CfgLoadError;
+                return PxVisionError.CfgLoadError;
             }
-            return CalneViaError.VisionNoError;
+            return PxVisionError.VisionNoError;
         }
 
         public XmlElement GetConfig(XmlDocument _Doc)

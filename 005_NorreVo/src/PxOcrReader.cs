@@ -1,7 +1,7 @@
 using Emgu.CV;
 using Emgu.CV.OCR;
 using Emgu.CV.Util;
-using CalneViaUtility;
+using PxVisionUtility;
 using System;
 using System.Drawing;
 using System.Xml;
@@ -83,27 +83,27 @@ namespace NorreVo
         /// <summary>
         /// Carga la configuracion tipo OcrReader desde un nodo XML
         /// </summary>
-        public CalneViaError LoadConfig(XmlNode _All)
+        public PxVisionError LoadConfig(XmlNode _All)
         {
             XmlNode OcrReader = _All.SelectSingleNode("OcrReader");
 
             if (OcrReader == null)
-                return CalneViaError.VisionNoError;
+                return PxVisionError.VisionNoError;
             // A missing OcrReader node is not an error and keeps the defaults. A node that is
             // present must hold a valid region and border, or the load fails.
             if (!PxGeneral.LoadRegion(OcrReader, out Rectangle _Region))
-                return CalneViaError.CfgLoadError;
+                return PxVisionError.CfgLoadError;
             CameraRegion = _Region;
 
             if (!MyPxCore.LoadBorder(OcrReader, out PxBorder _Border))
-                return CalneViaError.CfgLoadError;
+                return PxVisionError.CfgLoadError;
             Border = _Border;
             EngineMode = (OcrEngineMode)PxGeneral.GetElementI(OcrReader, "EngineMode");
             ScoreOk = PxGeneral.GetElementI(OcrReader, "ScoreOk");
             Language = PxGeneral.GetElementS(OcrReader, "Language");
             if (!_InitOcr())
-                return CalneViaError.CfgLoadError;
-            return CalneViaError.VisionNoError;
+                return PxVisionError.CfgLoadError;
+            return PxVisionError.VisionNoError;
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using Emgu.CV;
 using Emgu.CV.Structure;
-using PxCore;
-using PxProbeTool;
+using static NorreVo.PxCore;
 using PxVisionUtility;
 using System;
 using System.Collections.Generic;
