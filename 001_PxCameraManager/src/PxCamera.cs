@@ -1080,7 +1080,7 @@ namespace PxCameraManager
             // reads the same node.
             var _Node = _All.SelectSingleNode("CameraSetting");
             if (_Node == null)
-                return PxCore.PxVisionError.Ok;
+                return PxCore.PxVisionError.VisionNoError;
             try
             {
 
@@ -1124,7 +1124,7 @@ namespace PxCameraManager
                 StrVal = _Node.Attributes.GetNamedItem("DistCoeffP2").Value.ToString();
                 MatrixPar[8] = Double.Parse(StrVal, NewProvider);
 
-                return PxCore.PxVisionError.Ok;
+                return PxCore.PxVisionError.VisionNoError;
             }
             catch
             {
@@ -1180,7 +1180,7 @@ namespace PxCameraManager
             _LoadDefaultMinMax(_All);
 
             var _Ret = _LoadCameraCorrection(_All);
-            if (_Ret != PxCore.PxVisionError.Ok) return _Ret;
+            if (_Ret != PxCore.PxVisionError.VisionNoError) return _Ret;
             try
             {
                 var _Node = _All.SelectSingleNode("CameraSetting");
@@ -1378,7 +1378,7 @@ namespace PxCameraManager
                 {
                     PowerLineFrequency = 0; //Disabled
                 }
-                return PxCore.PxVisionError.Ok;
+                return PxCore.PxVisionError.VisionNoError;
             }
             catch
             {
@@ -1620,7 +1620,7 @@ namespace PxCameraManager
                     _PutLedOff();
                     return PxCore.PxVisionError.Gap;
                 }
-                _Ret = PxCore.PxVisionError.Ok;
+                _Ret = PxCore.PxVisionError.VisionNoError;
             }
             catch
             {

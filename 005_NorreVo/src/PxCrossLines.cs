@@ -296,7 +296,7 @@ namespace NorreVo
             }
 
             var _AfterBorder = _SourceOrg.Clone();
-            _AfterBorder = _AfterBorder.GetBorderDimension(_Border, _SourceOrg.Width, _SourceOrg.Height);
+            _AfterBorder = PxGeneral.GetBorderDimension(_AfterBorder, _Border, _SourceOrg.Width, _SourceOrg.Height, 0, 0);
             _Contours = new Emgu.CV.Util.VectorOfVectorOfPoint();
             var _Hierarchy = new Emgu.CV.Mat();
             FindContours(_AfterBorder, _Contours, _Hierarchy, RetrType.List, ChainApproxMethod.ChainApproxSimple,

@@ -124,6 +124,14 @@ namespace Emgu.CV
             return new RotatedRect(CvTypes.Pt(r.Center), new SizeF(r.Size.Width, r.Size.Height), r.Angle);
         }
         public static RotatedRect MinAreaRect(PointF[] points) { return MinAreaRect(new VectorOfPointF(points)); }
+        public static CircleF MinEnclosingCircle(IInputArray points)
+        {
+            Cv.Point2f c;
+            float r;
+            Cv.Cv2.MinEnclosingCircle(In(points), out c, out r);
+            return new CircleF(CvTypes.Pt(c), r);
+        }
+        public static bool IsContourConvex(IInputArray contour) { return Cv.Cv2.IsContourConvex(In(contour)); }
         public static Moments Moments(IInputArray arr, bool binaryImage = false)
         {
             Cv.Moments m = Cv.Cv2.Moments(In(arr), binaryImage);

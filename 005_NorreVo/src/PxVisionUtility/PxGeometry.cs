@@ -600,7 +600,7 @@ namespace PxVisionUtility
         /// Angle of the direction from (X,Y) to (X1,Y1), counter-clockwise with Y pointing down as
         /// in images, in 0..2π. E.g. a target directly above on screen gives 90 degrees.
         /// </summary>
-        public static double GetAngle0to360(double X, double Y, double X1, double Y1, bool Drg)
+        public static double GetAngle0to360(double X, double Y, double X1, double Y1, bool Drg = true)
         {
             double _Dx = X - X1;
             double _Dy = Y - Y1;
