@@ -1214,8 +1214,10 @@ namespace PxCameraManager
 
                 var AddressSplitted = CameraIpAddress.Split('.');
                 // The UDP port is 9000 plus the last octet of the address. For example, a last
-                // octet of 25 gives 9025.
-                UdpPort = START_UDP_PORT + int.Parse(AddressSplitted[3]);
+                // octet of 25 gives 9025. With no address set (":0:0", as GetCfg writes it) the
+                // port stays as it is.
+                if (AddressSplitted.Length == 4)
+                    UdpPort = START_UDP_PORT + int.Parse(AddressSplitted[3]);
 
 
 

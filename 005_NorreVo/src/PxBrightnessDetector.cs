@@ -27,7 +27,7 @@ namespace NorreVo
         #endregion
 
         #region Proprietà Pubbliche
-        public List<PxBrightnessDetectorSet> BrightnessDetectorSet;
+        public List<PxBrightnessDetectorSet> BrightnessDetectorSet = new List<PxBrightnessDetectorSet>();
 
         public int GetMaxCount => 20;
         #endregion

@@ -22,7 +22,7 @@ namespace NorreVo
         /// <summary>
         /// 卡尺集合
         /// </summary>
-        public List<PxCalliperSet> CalliperSet;
+        public List<PxCalliperSet> CalliperSet = new List<PxCalliperSet>();
 
         /// <summary>
         /// Registers this instance in MyPxCore.TypesAcq, so every construction adds another entry

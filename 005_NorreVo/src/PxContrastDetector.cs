@@ -24,7 +24,7 @@ namespace NorreVo
         /// <summary>
         /// 对比度集合
         /// </summary>
-        public List<PxContrastDetectorSet> ContrastDetectorSet;
+        public List<PxContrastDetectorSet> ContrastDetectorSet = new List<PxContrastDetectorSet>();
 
         public PxContrastDetector(PxCore _MyPxCore)
         {

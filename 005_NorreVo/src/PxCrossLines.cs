@@ -14,7 +14,7 @@ namespace NorreVo
     public class PxCrossLines : CfgI
     {
         private readonly PxCore MyPxCore;
-        public List<PxCrossLinesSet> CrossLinesSet;
+        public List<PxCrossLinesSet> CrossLinesSet = new List<PxCrossLinesSet>();
 
         public PxCrossLines(PxCore _MyPxCore)
         {

@@ -21,7 +21,7 @@ namespace NorreVo
         /// <summary>
         /// Public List of object define by <see cref="PxCrossSectionSet"/>
         /// </summary>
-        public List<PxCrossSectionSet> CrossSectionSet;
+        public List<PxCrossSectionSet> CrossSectionSet = new List<PxCrossSectionSet>();
 
 
         #endregion

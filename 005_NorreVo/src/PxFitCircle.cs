@@ -33,7 +33,7 @@ namespace NorreVo
         /// <summary>
         /// List of Circles
         /// </summary>
-        public List<PxFitCircleSet> FitCircleSet;
+        public List<PxFitCircleSet> FitCircleSet = new List<PxFitCircleSet>();
 
         private readonly PxCore MyPxCore;
 

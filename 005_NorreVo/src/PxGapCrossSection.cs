@@ -31,7 +31,7 @@ namespace NorreVo
         /// <summary>
         /// Vector of Cross sections
         /// </summary>
-        public List<PxGapCrossSectionSet> GapCrossSectionSet;
+        public List<PxGapCrossSectionSet> GapCrossSectionSet = new List<PxGapCrossSectionSet>();
 
         private readonly PxCore MyPxCore;
         /// <summary>

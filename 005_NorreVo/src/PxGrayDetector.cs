@@ -18,7 +18,7 @@ namespace NorreVo
     {
         private readonly PxCore MyPxCore;
 
-        public List<PxGrayDetectorSet> GrayDetectorSet;
+        public List<PxGrayDetectorSet> GrayDetectorSet = new List<PxGrayDetectorSet>();
 
         public PxGrayDetector(PxCore _MyPxCore)
         {

@@ -33,7 +33,7 @@ namespace NorreVo
 
         #region Proprietà Pubbliche
 
-        public List<PxObjectsAreaDetectorSet> ObjectsAreaDetectorSet;
+        public List<PxObjectsAreaDetectorSet> ObjectsAreaDetectorSet = new List<PxObjectsAreaDetectorSet>();
 
         public int GetMaxCount => 20;
 

@@ -18,7 +18,7 @@ namespace NorreVo
     public class PxObjectsColorDetector : CfgI
     {
         private readonly PxCore MyPxCore;
-        public List<PxObjectsColorDetectorSet> ObjectsColorDetectorSet;
+        public List<PxObjectsColorDetectorSet> ObjectsColorDetectorSet = new List<PxObjectsColorDetectorSet>();
         public PxObjectsColorDetector(PxCore _MyPxCore)
         {
             MyPxCore = _MyPxCore;

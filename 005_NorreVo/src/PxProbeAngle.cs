@@ -30,7 +30,7 @@ namespace NorreVo
 
 		#region Data Member
 		//Public
-		public List<PxProbeAngleSet> ProbeAngleSet;
+		public List<PxProbeAngleSet> ProbeAngleSet = new List<PxProbeAngleSet>();
 		#endregion
 
 		#region Private Data Member

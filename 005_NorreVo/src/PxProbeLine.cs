@@ -30,7 +30,7 @@ namespace NorreVo
 
 		#region Data Member
 		//Public
-		public List<PxProbeLineSet> ProbeLineSet;
+		public List<PxProbeLineSet> ProbeLineSet = new List<PxProbeLineSet>();
 		#endregion
 
 		#region Private Data Member

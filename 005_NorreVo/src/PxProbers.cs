@@ -13,7 +13,7 @@ namespace NorreVo
     public class PxFitLine : CfgI
     {
         readonly private PxCore MyPxCore;
-        public List<PxFitLineSet> FitLineSet;
+        public List<PxFitLineSet> FitLineSet = new List<PxFitLineSet>();
 
         public PxFitLine(PxCore _MyPxCore, bool _Add = true)
         {
@@ -464,7 +464,7 @@ namespace NorreVo
     public class PxProbleSinglePoint : CfgI
     {
         readonly private PxCore MyPxCore;
-        public List<PxProbeSinglePointSet> ProbeSinglePointSet;
+        public List<PxProbeSinglePointSet> ProbeSinglePointSet = new List<PxProbeSinglePointSet>();
 
         public PxProbleSinglePoint(PxCore _MyPxCore)
         {

@@ -29,6 +29,9 @@ namespace Emgu.CV.OCR
         public Tesseract(string dataPath, string language, OcrEngineMode mode, string whiteList = null, bool enforceLocale = true)
         {
             string path = CvTypes.NativePath(dataPath).TrimEnd('/', '\\');
+            // Tesseract itself aborts the process on missing data: fail as a managed exception instead.
+            if (!System.IO.File.Exists(System.IO.Path.Combine(path, language + ".traineddata")))
+                throw new ArgumentException("Unable to create ocr model using Path " + dataPath + " and language " + language);
             _Ocr = Cv.Text.OCRTesseract.Create(path, language, whiteList, (int)mode);
         }
 
