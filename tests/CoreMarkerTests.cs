@@ -70,8 +70,8 @@ namespace PxVision.Tests
             PxRect R = Sq.GetSquares(new Mat(Frame, Sq.CameraRegion));
             Assert.InRange(R.Cx, 299, 301);
             Assert.InRange(R.Cy, 219, 221);
-            Assert.InRange(R.Width, 118, 122);
-            Assert.InRange(R.Height, 118, 122);
+            Assert.InRange(R.Width, 119, 122);
+            Assert.InRange(R.Height, 119, 122);
             Assert.InRange(R.Angle, 24, 26);
             // The four sides run corner to corner, each about 120 px long.
             foreach (LineSegment2D L in R.Lines) Assert.InRange(Dist(L.P1, L.P2), 117, 123);

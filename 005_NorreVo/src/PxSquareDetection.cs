@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Xml;
 using System.Drawing;
 using PxVisionUtility;
@@ -99,14 +100,21 @@ namespace NorreVo
             PxRect ResultSquare = new PxRect();
             Mat _Gray = Source.ToImage<Gray, byte>().Mat;
             Mat _Bin = new Mat();
-            // Otsu separates the square from its background; both outlines of each region are
-            // listed, so a dark square on light ground and a light one on dark ground are found alike.
-            CvInvoke.Threshold(_Gray, _Bin, 0, 255, ThresholdType.Binary | ThresholdType.Otsu);
-            VectorOfVectorOfPoint _Vector = new VectorOfVectorOfPoint();
-            CvInvoke.FindContours(_Bin, _Vector, new Mat(), RetrType.List, ChainApproxMethod.ChainApproxSimple);
+            List<VectorOfPoint> _Vector = new List<VectorOfPoint>();
+            // Otsu separates the square from its background. Both polarities are searched, so a dark
+            // square on light ground and a light one on dark ground are found alike; only outer
+            // outlines, traced on the square's own pixels, are kept (holes run the other way round).
+            for (int _Pass = 0; _Pass < 2; _Pass++)
+            {
+                CvInvoke.Threshold(_Gray, _Bin, 0, 255, (_Pass == 0 ? ThresholdType.BinaryInv : ThresholdType.Binary) | ThresholdType.Otsu);
+                VectorOfVectorOfPoint _Found = new VectorOfVectorOfPoint();
+                CvInvoke.FindContours(_Bin, _Found, new Mat(), RetrType.List, ChainApproxMethod.ChainApproxSimple);
+                for (int i = 0; i < _Found.Size; i++)
+                    if (CvInvoke.ContourArea(_Found[i], true) < 0) _Vector.Add(_Found[i]);
+            }
             double _TolW = SquareWidth * Tolerance / 100.0;
             double _TolH = SquareHeight * Tolerance / 100.0;
-            for (int i = 0; i < _Vector.Size; i++)
+            for (int i = 0; i < _Vector.Count; i++)
             {
                 VectorOfPoint _Poly = new VectorOfPoint();
                 CvInvoke.ApproxPolyDP(_Vector[i], _Poly, CvInvoke.ArcLength(_Vector[i], true) * Accuracy, true);
