@@ -1080,7 +1080,7 @@ namespace PxCameraManager
             // reads the same node.
             var _Node = _All.SelectSingleNode("CameraSetting");
             if (_Node == null)
-                return PxCore.PxVisionError.Ok;
+                return PxCore.PxVisionError.VisionNoError;
             try
             {
 
@@ -1124,7 +1124,7 @@ namespace PxCameraManager
                 StrVal = _Node.Attributes.GetNamedItem("DistCoeffP2").Value.ToString();
                 MatrixPar[8] = Double.Parse(StrVal, NewProvider);
 
-                return PxCore.PxVisionError.Ok;
+                return PxCore.PxVisionError.VisionNoError;
             }
             catch
             {
@@ -1180,7 +1180,7 @@ namespace PxCameraManager
             _LoadDefaultMinMax(_All);
 
             var _Ret = _LoadCameraCorrection(_All);
-            if (_Ret != PxCore.PxVisionError.Ok) return _Ret;
+            if (_Ret != PxCore.PxVisionError.VisionNoError) return _Ret;
             try
             {
                 var _Node = _All.SelectSingleNode("CameraSetting");
@@ -1214,8 +1214,10 @@ namespace PxCameraManager
 
                 var AddressSplitted = CameraIpAddress.Split('.');
                 // The UDP port is 9000 plus the last octet of the address. For example, a last
-                // octet of 25 gives 9025.
-                UdpPort = START_UDP_PORT + int.Parse(AddressSplitted[3]);
+                // octet of 25 gives 9025. With no address set (":0:0", as GetCfg writes it) the
+                // port stays as it is.
+                if (AddressSplitted.Length == 4)
+                    UdpPort = START_UDP_PORT + int.Parse(AddressSplitted[3]);
 
 
 
@@ -1378,7 +1380,7 @@ namespace PxCameraManager
                 {
                     PowerLineFrequency = 0; //Disabled
                 }
-                return PxCore.PxVisionError.Ok;
+                return PxCore.PxVisionError.VisionNoError;
             }
             catch
             {
@@ -1620,7 +1622,7 @@ namespace PxCameraManager
                     _PutLedOff();
                     return PxCore.PxVisionError.Gap;
                 }
-                _Ret = PxCore.PxVisionError.Ok;
+                _Ret = PxCore.PxVisionError.VisionNoError;
             }
             catch
             {

@@ -2,7 +2,7 @@ using Emgu.CV;
 using Emgu.CV.CvEnum;
 using Emgu.CV.Structure;
 using Emgu.CV.Util;
-using PxCore;
+using static NorreVo.PxCore;
 using PxVisionUtility;
 using System;
 using System.Collections.Generic;
@@ -24,7 +24,7 @@ namespace NorreVo
         /// <summary>
         /// 对比度集合
         /// </summary>
-        public List<PxContrastDetectorSet> ContrastDetectorSet;
+        public List<PxContrastDetectorSet> ContrastDetectorSet = new List<PxContrastDetectorSet>();
 
         public PxContrastDetector(PxCore _MyPxCore)
         {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using Emgu.CV;
 using Emgu.CV.Structure;
-using PxCore;
+using static NorreVo.PxCore;
 using PxVisionUtility;
 using System.Xml;
 using Emgu.CV.Util;
@@ -18,7 +18,7 @@ namespace NorreVo
     {
         private readonly PxCore MyPxCore;
 
-        public List<PxGrayDetectorSet> GrayDetectorSet;
+        public List<PxGrayDetectorSet> GrayDetectorSet = new List<PxGrayDetectorSet>();
 
         public PxGrayDetector(PxCore _MyPxCore)
         {

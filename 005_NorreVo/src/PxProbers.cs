@@ -1,7 +1,6 @@
 using Emgu.CV;
 using Emgu.CV.Structure;
-using PxCore;
-using PxProbeTool;
+using static NorreVo.PxCore;
 using PxVisionUtility;
 using System;
 using System.Collections.Generic;
@@ -14,7 +13,7 @@ namespace NorreVo
     public class PxFitLine : CfgI
     {
         readonly private PxCore MyPxCore;
-        public List<PxFitLineSet> FitLineSet;
+        public List<PxFitLineSet> FitLineSet = new List<PxFitLineSet>();
 
         public PxFitLine(PxCore _MyPxCore, bool _Add = true)
         {
@@ -465,7 +464,7 @@ namespace NorreVo
     public class PxProbleSinglePoint : CfgI
     {
         readonly private PxCore MyPxCore;
-        public List<PxProbeSinglePointSet> ProbeSinglePointSet;
+        public List<PxProbeSinglePointSet> ProbeSinglePointSet = new List<PxProbeSinglePointSet>();
 
         public PxProbleSinglePoint(PxCore _MyPxCore)
         {
