@@ -22,7 +22,7 @@ namespace BarCode
 			if (InputImage == null)
 			{
 				PxCore.PxVisionError Error = MyVisionDirector.MyPxCamera.GetFrames(out InputImage);
-				if (Error != PxCore.PxVisionError.Ok) return Error;
+				if (Error != PxCore.PxVisionError.VisionNoError) return Error;
 			}
 			return _GetBarCode(InputImage, out Result, out Image);
 		}
@@ -36,7 +36,7 @@ namespace BarCode
 			if (InputImage == null)
 			{
 				PxCore.PxVisionError Error = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
-				if (Error != PxCore.PxVisionError.Ok) return Error;
+				if (Error != PxCore.PxVisionError.VisionNoError) return Error;
 				if (_Temp == null) return PxCore.PxVisionError.NullImage;
 			}
 			else
@@ -50,7 +50,7 @@ namespace BarCode
 			else
 			{
 				Result = _Result;
-				return PxCore.PxVisionError.Ok;
+				return PxCore.PxVisionError.VisionNoError;
 			}
 		}
 

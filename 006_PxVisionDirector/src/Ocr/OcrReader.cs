@@ -43,7 +43,7 @@ namespace Ocr
                 // A null frame returned with Ok reaches _GetOcr as null, which then makes its own
                 // second acquisition.
                 PxCore.PxVisionError Error = MyVisionDirector.MyPxCamera.GetFrames(out InputImage);
-                if (Error != PxCore.PxVisionError.Ok) return Error;
+                if (Error != PxCore.PxVisionError.VisionNoError) return Error;
             }
 
             return _GetOcr(InputImage, out Result, out Image);
@@ -63,7 +63,7 @@ namespace Ocr
             if (InputImage == null)
             {
                 PxCore.PxVisionError Error = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
-                if (Error != PxCore.PxVisionError.Ok) return Error;
+                if (Error != PxCore.PxVisionError.VisionNoError) return Error;
                 if (_Temp == null) return PxCore.PxVisionError.AcquireImageNull;
             }
             else
@@ -81,7 +81,7 @@ namespace Ocr
             if (_Result == null) return PxCore.PxVisionError.OcrResultNull;
             Result = _Result;
 
-            return PxCore.PxVisionError.Ok;
+            return PxCore.PxVisionError.VisionNoError;
         }
 
         private void _FilterFrames()

@@ -60,7 +60,7 @@ namespace PxContours
                 // A failed capture that still returns Ok with a null image gets a second capture
                 // attempt in _GetContours.
                 var Error = MyVisionDirector.MyPxCamera.GetFrames(out InputImage);
-                if (Error != PxCore.PxVisionError.Ok) return Error;
+                if (Error != PxCore.PxVisionError.VisionNoError) return Error;
             }
 
             return _GetContours(InputImage, out Contours, out Image);
@@ -74,7 +74,7 @@ namespace PxContours
             if (InputImage == null)
             {
                 var Error = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
-                if (Error != PxCore.PxVisionError.Ok) return Error;
+                if (Error != PxCore.PxVisionError.VisionNoError) return Error;
                 if (_Temp == null) return PxCore.PxVisionError.ImageCapturedNull;
             }
             else
@@ -93,7 +93,7 @@ namespace PxContours
                 Image = _SaveImage;
             }
             else Image = _Temp;
-            return PxCore.PxVisionError.Ok;
+            return PxCore.PxVisionError.VisionNoError;
         }
 
         /// <summary>

@@ -85,7 +85,7 @@ namespace PxDetector
             {
                 PxCore.PxVisionError CamerOut = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
 
-                if (CamerOut != PxCore.PxVisionError.OK)
+                if (CamerOut != PxCore.PxVisionError.VisionNoError)
                     return CamerOut;
 
 
@@ -106,7 +106,7 @@ namespace PxDetector
 
             Image = _Temp;
 
-            return PxCore.PxVisionError.OK;
+            return PxCore.PxVisionError.VisionNoError;
         }
 
 
@@ -185,6 +185,7 @@ namespace PxDetector
                 MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                 MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Brightness Detector Set Par Error");
+                return;
             }
 
             if (BrightnessDetectorNumber != MyVisionDirector.MyPxCore.MyPxBrightnessDetector.BrightnessDetectorSet.Count)

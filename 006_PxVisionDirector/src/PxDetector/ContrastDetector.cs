@@ -86,7 +86,7 @@ namespace PxDetector
             {
                 PxCore.PxVisionError CamerOut = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
 
-                if (CamerOut != PxCore.PxVisionError.OK)
+                if (CamerOut != PxCore.PxVisionError.VisionNoError)
                     return CamerOut;
 
 
@@ -107,7 +107,7 @@ namespace PxDetector
 
             Image = _Temp;
 
-            return PxCore.PxVisionError.OK;
+            return PxCore.PxVisionError.VisionNoError;
         }
 
 
@@ -186,6 +186,7 @@ namespace PxDetector
                 MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                 MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Contrast Detector Set Par Error");
+                return;
             }
 
             if (ContrastDetectorNumber != MyVisionDirector.MyPxCore.MyPxContrastDetector.ContrastDetectorSet.Count)

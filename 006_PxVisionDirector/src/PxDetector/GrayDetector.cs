@@ -30,7 +30,7 @@ namespace PxDetector
 			if (InputImage == null)
 			{
 				PxCore.PxVisionError Error = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
-				if (Error != PxCore.PxVisionError.Ok) return Error;
+				if (Error != PxCore.PxVisionError.VisionNoError) return Error;
 				if (_Temp == null) return PxCore.PxVisionError.NullImage;
 			}
 			else
@@ -40,7 +40,7 @@ namespace PxDetector
 			}
 			GrayDetectorData = _FilterFrames();
 			Image = _Temp;
-			return PxCore.PxVisionError.Ok;
+			return PxCore.PxVisionError.VisionNoError;
 		}
 
 		private PxGrayDetectorSet[] _FilterFrames()
@@ -94,9 +94,10 @@ namespace PxDetector
 			byte Lenght = MyVisionDirector.MyPxEthServer.MyCommandManager.GetByte();
 			if (Lenght == 0)
 			{
-				MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCore.PxVisionError.Ok;
+				MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCore.PxVisionError.VisionNoError;
 				MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
 				MyVisionDirector.MyPxEthServer.CommandReceived ?.Invoke("Gray Detector Set Par Error");
+				return;
 			}
 			if (Lenght != MyVisionDirector.MyPxCore.MyPxGrayDetector.GrayDetectorSet.Count)
 			{

@@ -42,13 +42,13 @@ namespace PxFileExport
         internal static PxCore.PxVisionError LoadConfig(XmlNode _All)
         {
             var Node = _All.SelectSingleNode("DxfConfig");
-            if (Node == null) return PxCore.PxVisionError.Ok;
+            if (Node == null) return PxCore.PxVisionError.VisionNoError;
             try
             {
                 var PxPar = Node.SelectSingleNode("DxfPar");
                 InvertAxisX = PxGeneral.GetElementBoolset(PxPar, "InvertAxisX");
                 InvertAxisY = PxGeneral.GetElementBoolset(PxPar, "InvertAxisY");
-                return PxCore.PxVisionError.Ok;
+                return PxCore.PxVisionError.VisionNoError;
             }
             catch
             {

@@ -90,7 +90,7 @@ namespace PxFileExport
         internal static PxVisionError LoadConfig(XmlNode _All)
         {
             XmlNode _Config = _All.SelectSingleNode("GcodeConfig");
-            if (_Config == null) return PxVisionError.NoError;
+            if (_Config == null) return PxVisionError.VisionNoError;
             try
             {
                 XmlNode _Set= _Config.SelectSingleNode("GcodePar");
@@ -113,7 +113,7 @@ namespace PxFileExport
                 _XmlList = _Xml.SelectNodes("Set");
                 GcodeToolDown = _GetInnerText(_XmlList);
 
-                return PxVisionError.NoError;
+                return PxVisionError.VisionNoError;
             }
             catch
             {

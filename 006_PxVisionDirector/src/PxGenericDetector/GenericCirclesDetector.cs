@@ -44,7 +44,7 @@ namespace PxGenericDetector
                 // The captured frame is kept in a field, so one instance must not serve two
                 // detections at once; a second call overwrites the frame of the first.
                 var Error = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
-                if (Error != PxCore.PxVisionError.Ok) return Error;
+                if (Error != PxCore.PxVisionError.VisionNoError) return Error;
                 if (_Temp == null) return PxCore.PxVisionError.ImageCapturedNull;
             }
             else
@@ -57,7 +57,7 @@ namespace PxGenericDetector
 
             CirclesFound = _FilterFrames();
             Image = _Temp;
-            return PxCore.PxVisionError.Ok;
+            return PxCore.PxVisionError.VisionNoError;
 
         }
         /// <summary>

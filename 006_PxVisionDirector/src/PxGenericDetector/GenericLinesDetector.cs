@@ -41,7 +41,7 @@ namespace PxGenericDetector
             if (InputImage == null)
             {
                 var Error = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
-                if (Error != PxCore.PxVisionError.Ok) return Error;
+                if (Error != PxCore.PxVisionError.VisionNoError) return Error;
                 if (_Temp == null) return PxCore.PxVisionError.ImageCapturedNull;
             }
             else
@@ -54,7 +54,7 @@ namespace PxGenericDetector
 
             LinesFound = _FilterFrames();
             Image = _Temp;
-            return PxCore.PxVisionError.Ok;
+            return PxCore.PxVisionError.VisionNoError;
 
         }
         /// <summary>

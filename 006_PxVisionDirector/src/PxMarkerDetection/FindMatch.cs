@@ -5,7 +5,7 @@ using ImageDraw;
 using NorreVo;
 using PxVisionDirector;
 using PxVisionUtility;
-using static NorreVo.PxCore.PxVisionError;
+using static NorreVo.PxCore;
 
 namespace PxMarkerDetection
 {
@@ -55,7 +55,7 @@ namespace PxMarkerDetection
             if (InputImage == null)
             {
                 PxVisionError Ret = MyVisionDirector.MyPxCamera.GetFrames(out InputImage);
-                if (Ret != Ok) return Ret;
+                if (Ret != PxVisionError.VisionNoError) return Ret;
             }
 
             return _GetFindMatchArray(InputImage, out Frames, out Image);
@@ -89,7 +89,7 @@ namespace PxMarkerDetection
             {
                 PxVisionError Ret = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
 
-                if (Ret != Ok) return Ret;
+                if (Ret != PxVisionError.VisionNoError) return Ret;
 
                 if (_Temp == null) return AcquisingImageFailed;
             }
@@ -124,7 +124,7 @@ namespace PxMarkerDetection
                 DataFrames[i].AcqOk = true;
             }
 
-            return Ok;
+            return PxVisionError.VisionNoError;
         }
 
         private void _FilterFramesArray()
@@ -151,7 +151,7 @@ namespace PxMarkerDetection
             if (InputImage == null)
             {
                 PxVisionError Ret = MyVisionDirector.MyPxCamera.GetFrames(out InputImage);
-                if (Ret != Ok) return Ret;
+                if (Ret != PxVisionError.VisionNoError) return Ret;
             }
 
             return _GetFindMatch(InputImage, out Frame, out Image);
@@ -174,7 +174,7 @@ namespace PxMarkerDetection
 
             PxVisionError Ret = _GetFindMatch(InputImage, out Image);
 
-            if (Ret != Ok)
+            if (Ret != PxVisionError.VisionNoError)
                 DataFrame.TotalAcqErr++;
             else
             {
@@ -194,7 +194,7 @@ namespace PxMarkerDetection
             {
                 PxVisionError Ret = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
 
-                if (Ret != Ok) return Ret;
+                if (Ret != PxVisionError.VisionNoError) return Ret;
 
                 if (_Temp == null) return AcquisingImageFailed;
             }
@@ -223,7 +223,7 @@ namespace PxMarkerDetection
             DataFrame.YpixelCenterCameraDistance = YpixelCenterCameraDistance;
             DataFrame.Angle = MyFindMatchStru.Angle;
 
-            return Ok;
+            return PxVisionError.VisionNoError;
         }
 
         private void _FilterFrames()
@@ -261,7 +261,7 @@ namespace PxMarkerDetection
             MyVisionDirector.MyPxEthServer.SendMessage[4] = 4;
             MyVisionDirector.MyPxEthServer.BufferPointer = 5;
 
-            if (Ret == Ok)
+            if (Ret == PxVisionError.VisionNoError)
             {
                 MyVisionDirector.MyPxEthServer.MyCommandManager.SetInt(Frames.Length);
                 if (Frames.Length > 0)
@@ -303,7 +303,7 @@ namespace PxMarkerDetection
 
                 GenericDraw.DrawCameraRegion(ref Source, MyVisionDirector.MyPxCore.MyPxFindMatchDetection.CameraRegion, new Bgr(Color.Yellow), 2);
 
-                for (int i = 0; Ret == Ok && i < Frames.Length; i++)
+                for (int i = 0; Ret == PxVisionError.VisionNoError && i < Frames.Length; i++)
                     MarkerDraw.DrawFindMatch(ref Source, MyVisionDirector.MyFindMatch.MyFindMatchStruArray[i].Cx, MyVisionDirector.MyFindMatch.MyFindMatchStruArray[i].Cy, MyVisionDirector.MyFindMatch.MyFindMatchStruArray[i].Angle, MyVisionDirector.MyFindMatch.MyFindMatchStruArray[i].RegionOk);
 
                 Image = Source.Mat;

@@ -7,7 +7,7 @@ using PxVisionUtility;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using static NorreVo.PxCore.PxVisionError;
+using static NorreVo.PxCore;
 
 namespace PxMarkerDetection
 {
@@ -66,7 +66,7 @@ namespace PxMarkerDetection
             if (InputImage == null)
             {
                 PxVisionError Ret = MyVisionDirector.MyPxCamera.GetFrames(out InputImage);
-                if (Ret != Ok) return Ret;
+                if (Ret != PxVisionError.VisionNoError) return Ret;
             }
 
             return _GetHole(InputImage, out Frame, out Image);
@@ -78,7 +78,7 @@ namespace PxMarkerDetection
 
             PxVisionError Ret = _GetHole(InputImage, out Image);
 
-            if (Ret != Ok)
+            if (Ret != PxVisionError.VisionNoError)
                 DataFrame.TotalAcqErr++;
             else
             {
@@ -98,7 +98,7 @@ namespace PxMarkerDetection
             {
                 PxVisionError Ret = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
 
-                if (Ret != Ok) return Ret;
+                if (Ret != PxVisionError.VisionNoError) return Ret;
 
                 if (_Temp == null) return AcquisingImageFailed;
             }
@@ -140,7 +140,7 @@ namespace PxMarkerDetection
             DataFrame.XpixelCenterCameraDistance = XpixelCenterCameraDistance;
             DataFrame.YpixelCenterCameraDistance = YpixelCenterCameraDistance;
 
-            return Ok;
+            return PxVisionError.VisionNoError;
         }
 
         private void _FilterFrames()

@@ -109,7 +109,7 @@ namespace PxMarkerDetection
             // The counters below grow for the life of the object; AcqOk describes only this call.
             PxVisionError exitCondition = _GetMarkerCircle(InputImage, out Image);
 
-            if (exitCondition != PxVisionError.NoError)
+            if (exitCondition != PxVisionError.VisionNoError)
                 DataFrame.TotalAcqErr++;
             else
             {
@@ -183,7 +183,7 @@ namespace PxMarkerDetection
             PxVisionUtility.PxGeneral.NormalizeToCameraCenter(DataFrame.XpixelDistance, DataFrame.YpixelDistance, out xNorm, out yNorm);
             DataFrame.XpixelCenterCameraDistance = xNorm;
             DataFrame.YpixelCenterCameraDistance = yNorm;
-            return PxVisionError.NoError;
+            return PxVisionError.VisionNoError;
         }
 
         /// <summary>

@@ -92,7 +92,7 @@ namespace PxMarkerDetection
             // valid.
             DataFrame.AcqOk = false;
             PxVisionError exitCondition = _GetMarker(InputImage, out Image);
-            if (exitCondition != PxVisionError.NoError)
+            if (exitCondition != PxVisionError.VisionNoError)
                 DataFrame.TotalAcqErr++;
             else
             {
@@ -138,7 +138,7 @@ namespace PxMarkerDetection
             PxVisionUtility.PxGeneral.NormalizeToCameraCenter(DataFrame.XpixelDistance, DataFrame.YpixelDistance, out xNorm, out yNorm);
             DataFrame.XpixelCenterCameraDistance = xNorm;
             DataFrame.YpixelCenterCameraDistance = yNorm;
-            return PxVisionError.NoError;
+            return PxVisionError.VisionNoError;
         }
 
         /// <summary>

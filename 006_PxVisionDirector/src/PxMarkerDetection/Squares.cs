@@ -4,9 +4,6 @@ using System.Linq;
 using Emgu.CV;
 using Emgu.CV.Structure;
 using NorreVo;
-using NorreVo.Ethernet;
-using NorreVo.Instruments.IPLImage;
-using NorreVo.VisionCore;
 
 namespace PxMarkerDetection
 {
@@ -53,7 +50,7 @@ namespace PxMarkerDetection
             if (InputImage == null)
             {
                 PxCore.PxVisionError err = MyVisionDirector.MyPxCamera.GetFrames(out InputImage);
-                if (err != PxCore.PxVisionError.NoError) return err;
+                if (err != PxCore.PxVisionError.VisionNoError) return err;
             }
             return _GetSquare(InputImage, out Frame, out Image);
         }
@@ -71,7 +68,7 @@ namespace PxMarkerDetection
         {
             DataFrame.AcqOk = false;
             PxCore.PxVisionError retError = _GetSquare(InputImage, out Image);
-            if (retError != PxCore.PxVisionError.NoError)
+            if (retError != PxCore.PxVisionError.VisionNoError)
                 DataFrame.TotalAcqErr++;
             else
             {
@@ -93,7 +90,7 @@ namespace PxMarkerDetection
             if (InputImage == null)
             {
                 PxCore.PxVisionError err = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
-                if (err != PxCore.PxVisionError.NoError) return err;
+                if (err != PxCore.PxVisionError.VisionNoError) return err;
                 if (_Temp == null) return PxCore.PxVisionError.EmptyImage;
             }
             else
@@ -141,7 +138,7 @@ namespace PxMarkerDetection
             // centre, after averaging.
             PxVisionUtility.PxGeneral.NormalizeToCameraCenter(DataFrame.XpixelDistance, DataFrame.YpixelDistance, out Xpos, out Ypos);
             DataFrame.XpixelCenterCameraDistance = Xpos;DataFrame.YpixelCenterCameraDistance = Ypos;
-            return PxCore.PxVisionError.NoError;
+            return PxCore.PxVisionError.VisionNoError;
         }
 
         /// <summary>

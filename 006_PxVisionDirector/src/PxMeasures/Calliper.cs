@@ -82,7 +82,7 @@ namespace PxMeasures
             if (InputImage == null)
             {
                 PxCore.PxVisionError Err = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
-                if (Err != PxCore.PxVisionError.NoError) return Err;
+                if (Err != PxCore.PxVisionError.VisionNoError) return Err;
                 if (_Temp == null) return PxCore.PxVisionError.NotEnaghFrames;
             }
             else
@@ -93,7 +93,7 @@ namespace PxMeasures
 
             CalliperMeasures = _FilterFrames();
             Image = _Temp;
-            return PxCore.PxVisionError.NoError;
+            return PxCore.PxVisionError.VisionNoError;
         }
         #endregion Calliper
         #region Private
@@ -176,6 +176,7 @@ namespace PxMeasures
                 MyVisionDirector.MyPxEthServer.SendMessage[4] = 10;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                 if (MyVisionDirector.MyPxEthServer.CommandReceived != null) MyVisionDirector.MyPxEthServer.CommandReceived("Calliper Set Par Error");
+                return;
             }
             if (_Num != MyVisionDirector.MyPxCore.MyCalliper.CalliperSet.Count)
             {

@@ -82,7 +82,7 @@ namespace PxMeasures
             if (InputImage == null)
             {
                 Error = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
-                if (Error != PxVisionError.ErrorNoError)
+                if (Error != PxVisionError.VisionNoError)
                     return Error;
                 if (_Temp == null)
                     return PxVisionError.ErrorWrongImage;
@@ -95,7 +95,7 @@ namespace PxMeasures
 
             CrossSectionMeasures = _FilterFrames();
             Image = _Temp;
-            return PxVisionError.ErrorNoError;
+            return PxVisionError.VisionNoError;
         }
 
 

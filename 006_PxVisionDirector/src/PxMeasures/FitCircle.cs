@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Emgu.CV;
 using NorreVo;
-using NorreVo.PxCore;
+using static NorreVo.PxCore;
 
 namespace PxMeasures
 {
@@ -41,7 +41,7 @@ namespace PxMeasures
             {
                 PxVisionError err = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
 
-                if (err != PxVisionError.NoError)
+                if (err != PxVisionError.VisionNoError)
                 {
                     return err;
                 }
@@ -58,7 +58,7 @@ namespace PxMeasures
 
             Image = _Temp;
 
-            return PxVisionError.NoError;
+            return PxVisionError.VisionNoError;
         }
 
 

@@ -80,7 +80,7 @@ namespace PxMeasures
             {
                 PxCore.PxVisionError CamerOut = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
 
-                if (CamerOut != PxCore.PxVisionError.OK)
+                if (CamerOut != PxCore.PxVisionError.VisionNoError)
                     return CamerOut;
 
 
@@ -100,7 +100,7 @@ namespace PxMeasures
 
             Image = _Temp;
 
-            return PxCore.PxVisionError.OK;
+            return PxCore.PxVisionError.VisionNoError;
         }
 
 
@@ -189,6 +189,7 @@ namespace PxMeasures
                 MyVisionDirector.MyPxEthServer.SendMessage[4] = 12;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                 MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Fit Line Set Par Error");
+                return;
             }
 
             if (FitLineNumber != MyVisionDirector.MyPxCore.MyFitLine.FitLineSet.Count)

@@ -1,6 +1,6 @@
 using Emgu.CV;
 using NorreVo;
-using NorreVo.PxCore;
+using static NorreVo.PxCore;
 using System.Collections.Generic;
 
 namespace PxMeasures
@@ -40,7 +40,7 @@ namespace PxMeasures
             {
                 PxVisionError err = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
 
-                if (err != PxVisionError.NoError)
+                if (err != PxVisionError.VisionNoError)
                 {
                     return err;
                 }
@@ -57,7 +57,7 @@ namespace PxMeasures
 
             Image = _Temp;
 
-            return PxVisionError.NoError;
+            return PxVisionError.VisionNoError;
         }
 
         private PxGapCrossSectionSet[] _FilterFrames()

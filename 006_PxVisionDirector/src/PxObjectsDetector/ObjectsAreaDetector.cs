@@ -2,9 +2,6 @@ using Emgu.CV;
 using Emgu.CV.Structure;
 using PxVisionDirector;
 using NorreVo;
-using NorreVo.Instruments.IPLImage;
-using NorreVo.VisionCore;
-using NorreVo.Ethernet;
 using System.Collections.Generic;
 
 namespace PxObjectsDetector
@@ -67,7 +64,7 @@ namespace PxObjectsDetector
             if (InputImage == null)
             {
                 PxCore.PxVisionError err = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
-                if (err != PxCore.PxVisionError.NoError) return err;
+                if (err != PxCore.PxVisionError.VisionNoError) return err;
                 if (_Temp == null) return PxCore.PxVisionError.EmptyImage;
             }
             else
@@ -83,7 +80,7 @@ namespace PxObjectsDetector
             Image = _Temp;
             // This path always returns NoError, even when no objects are found. Emptiness shows up
             // only in the returned data.
-            return PxCore.PxVisionError.NoError;
+            return PxCore.PxVisionError.VisionNoError;
         }
 
         PxObjectsAreaDetectorSet[] _FilterFrames()
@@ -110,10 +107,7 @@ namespace PxObjectsDetector
             byte ShowResult = MyVisionDirector.MyPxEthServer.ReceiveMessage[6];
             PxObjectsAreaDetectorSet[] Frame;
             Mat Image,Original;
-            // The out arguments are passed as (Original, Image), while the callee declares (Image,
-            // Original). So Image here receives the unfiltered original, and Original receives the
-            // processed frame.
-            PxCore.PxVisionError error = MyVisionDirector.MyObjectsAreaDetector.GetObjectAreaDetector(out Frame, out Original, out Image);
+            PxCore.PxVisionError error = MyVisionDirector.MyObjectsAreaDetector.GetObjectAreaDetector(out Frame, out Image, out Original);
             MyVisionDirector.MyPxEthServer.SendMessage[(int)PxCommand.Command.ETHCOMMAND] = (byte)PxCommand.MainCommand.RetObjArDet;
             MyVisionDirector.MyPxEthServer.BufferPointer = 5;
             // The number of detector sets is sent as one byte, so more than 255 sets wrap around.

@@ -109,7 +109,7 @@ namespace PxObjectsDetector
             {
                 //Read source from frame
                 var er = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
-                if (er != PxCore.PxVisionError.Ok)
+                if (er != PxCore.PxVisionError.VisionNoError)
                     return (er);
                 // GetFrames can return Ok without a frame; that case is reported as
                 // ImageNotAvailable.
@@ -129,7 +129,7 @@ namespace PxObjectsDetector
             // _Temp must be assigned before this call because _FilterFrames reads the field, not a
             // parameter.
             ObjectColorDetectorData = _FilterFrames(out FrameDetection);
-            return PxCore.PxVisionError.Ok;
+            return PxCore.PxVisionError.VisionNoError;
         }
 
         /// <summary>

@@ -68,7 +68,7 @@ namespace PxProbe
             if (InputImage == null)
             {
                 NorreVo.PxCore.PxVisionError err = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
-                if (err != NorreVo.PxCore.PxVisionError.ok) return err;
+                if (err != NorreVo.PxCore.PxVisionError.VisionNoError) return err;
                 // GetFrames can report ok and still give no frame, so that case gets its own
                 // error.
                 if (_Temp == null) return NorreVo.PxCore.PxVisionError.cameraFrameError;
@@ -87,7 +87,7 @@ namespace PxProbe
             // reassigns _Temp.
             Image = _Temp;
 
-            return NorreVo.PxCore.PxVisionError.ok;
+            return NorreVo.PxCore.PxVisionError.VisionNoError;
         }
 
         NorreVo.PxProbeAngleSet[] _FilterFrames()
@@ -127,7 +127,7 @@ namespace PxProbe
             Mat Image;
             NorreVo.PxCore.PxVisionError PxError = MyVisionDirector.MyProbeAngle.GetProbeAngle(out ProbeAngleMeasures, out Image);
 
-            if (PxError != NorreVo.PxCore.PxVisionError.ok || ProbeAngleMeasures == null || Image == null)
+            if (PxError != NorreVo.PxCore.PxVisionError.VisionNoError || ProbeAngleMeasures == null || Image == null)
             {
                 // 25 identifies a probe-angle reply; on error a bare 5-byte header is sent, with
                 // no count.

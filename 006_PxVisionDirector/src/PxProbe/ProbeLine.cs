@@ -66,7 +66,7 @@ namespace PxProbe
             if (InputImage == null)
             {
                 NorreVo.PxCore.PxVisionError err = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
-                if (err != NorreVo.PxCore.PxVisionError.ok) return err;
+                if (err != NorreVo.PxCore.PxVisionError.VisionNoError) return err;
                 // GetFrames can report ok and still give no frame, so that case gets its own
                 // error.
                 if (_Temp == null) return NorreVo.PxCore.PxVisionError.cameraFrameError;
@@ -83,7 +83,7 @@ namespace PxProbe
             // Returned image is the filtered frame, since _FilterFrames reassigns _Temp.
             Image = _Temp;
 
-            return NorreVo.PxCore.PxVisionError.ok;
+            return NorreVo.PxCore.PxVisionError.VisionNoError;
         }
 
 
@@ -122,7 +122,7 @@ namespace PxProbe
             Mat Image;
             NorreVo.PxCore.PxVisionError PxError = MyVisionDirector.MyProbeLine.GetProbeLine(out ProbeLineMeasures, out Image);
 
-            if (PxError != NorreVo.PxCore.PxVisionError.ok || ProbeLineMeasures == null || Image == null)
+            if (PxError != NorreVo.PxCore.PxVisionError.VisionNoError || ProbeLineMeasures == null || Image == null)
             {
                 // 11 identifies a probe-line reply; on error only the 5-byte header is sent.
                 MyVisionDirector.MyPxEthServer.SendMessage[4] = 11;

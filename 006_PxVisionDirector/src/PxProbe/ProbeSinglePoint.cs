@@ -75,7 +75,7 @@ namespace PxProbe
             if (InputImage == null)
             {
                 PxCore.PxVisionError Error = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
-                if (Error != PxCore.PxVisionError.Ok) return Error;
+                if (Error != PxCore.PxVisionError.VisionNoError) return Error;
                 if (_Temp == null) return PxCore.PxVisionError.AcquireImageNull;
             }
             else
@@ -89,7 +89,7 @@ namespace PxProbe
             ProbeData = _FilterFrames();
             Image = _Temp;
 
-            return PxCore.PxVisionError.Ok;
+            return PxCore.PxVisionError.VisionNoError;
         }
 
         private PxProbeSinglePointSet[] _FilterFrames()

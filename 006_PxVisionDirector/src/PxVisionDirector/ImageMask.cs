@@ -157,7 +157,7 @@ namespace PxVisionDirector
                 // as it was.
                 ImageMaskCs.UseImageMaskLastFrame = 2;
                 var er = MyVisionDirector.MyPxCamera.GetFrames(out MaskImageAcq);
-                if (er != PxCore.PxVisionError.Ok)
+                if (er != PxCore.PxVisionError.VisionNoError)
                     return (er);
             }
             else
@@ -193,7 +193,7 @@ namespace PxVisionDirector
                 }
             }
 
-            return PxCore.PxVisionError.Ok;
+            return PxCore.PxVisionError.VisionNoError;
         }
 
         /// <summary>

@@ -154,12 +154,12 @@ namespace PxVisionDirector
             MyDocument.Load(PathCfg);
             XmlNode MyNodePxDirector = MyDocument.SelectSingleNode("PxVisionConfig");
             e = MyPxCore.LoadConfig(MyNodePxDirector);
-            if (e != PxCore.PxVisionError.OK) return e;
+            if (e != PxCore.PxVisionError.VisionNoError) return e;
 
             if (InitCamera && UseCamera)
             {
                 e = MyPxCamera.LoadConfig(MyNodePxDirector, true);
-                if (e != PxCore.PxVisionError.OK) return e;
+                if (e != PxCore.PxVisionError.VisionNoError) return e;
             }
 
             // Without a camera a VirtualCapture stands in for capture; its LoadConfig result is
@@ -171,20 +171,20 @@ namespace PxVisionDirector
             }
 
             e = GcodeExport.LoadConfig(MyNodePxDirector);
-            if (e != PxCore.PxVisionError.OK) return e;
+            if (e != PxCore.PxVisionError.VisionNoError) return e;
 
             e = DxfExport.LoadConfig(MyNodePxDirector);
-            if (e != PxCore.PxVisionError.OK) return e;
+            if (e != PxCore.PxVisionError.VisionNoError) return e;
 
             if (InitCamera)
             {
                 e = MyPxEthServer.LoadConfig(MyNodePxDirector);
-                if (e != PxCore.PxVisionError.OK) return e;
+                if (e != PxCore.PxVisionError.VisionNoError) return e;
             }
 
             PxVisionInit = true;
 
-            return PxCore.PxVisionError.OK;
+            return PxCore.PxVisionError.VisionNoError;
         }
 
         //-----------------------------------------

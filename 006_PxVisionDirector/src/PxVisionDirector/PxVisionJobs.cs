@@ -31,12 +31,8 @@ namespace PxVisionDirector
         public NorreVo.PxCore.PxVisionError OpenJob(string JobName)
         {
             string PathCfg = MyVisionDirector.JobsFolderPath + "\\" + JobName + ".cfg";
-            // Checks the absolute path, then loads through a relative path that InitPxVision
-            // resolves against the current directory; the two agree only when the current
-            // directory is the executable's folder.
             if (File.Exists(PathCfg) == false) return (NorreVo.PxCore.PxVisionError.YourProductNotFound);
 
-            PathCfg = "PxVisionJobs" + "\\" + JobName + ".cfg";
             NorreVo.PxCore.PxVisionError e = MyVisionDirector.InitPxVision(PathCfg, false, true);
             return (e);
         }
@@ -99,7 +95,7 @@ namespace PxVisionDirector
                 else
                 {
                     NorreVo.PxCore.PxVisionError e = MyVisionDirector.MyPxVisionJobs.OpenJob(JobName);
-                    if (e != NorreVo.PxCore.PxVisionError.OK) Err = 0;
+                    if (e != NorreVo.PxCore.PxVisionError.VisionNoError) Err = 0;
                 }
             }
 

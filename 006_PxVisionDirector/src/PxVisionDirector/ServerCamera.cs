@@ -32,7 +32,7 @@ namespace PxVisionDirector
             // Status 22 is sent whatever GetFrames returned, so a failed grab is not reported to
             // the client.
             MyVisionDirector.MyPxEthServer.SendMessage[4] = 22;
-            MyVisionDirector.MyPxEthServer.MyCommandManager.Send(MyVisionDirector.MyPxEthServer.BufferPointer);
+            MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke($"Test Camera");
             if (WithImage > 0) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(m);
         }
