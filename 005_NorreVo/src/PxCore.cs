@@ -305,6 +305,11 @@ namespace NorreVo
         }
         #region public enums
         /// <summary>
+        /// Image flag of a network get-results request: 2 asks for the frame with the results drawn.
+        /// </summary>
+        public enum TypeShowImage { ShowModified = 2 }
+
+        /// <summary>
         /// Represents all the error types which may be returned by the library functions.
         /// </summary>
         public enum PxVisionError

@@ -14,6 +14,10 @@ namespace NorreVo
     /// </summary>
     public class PxDetectorSet
     {
+        /// <summary>
+        /// Values of TypeRegion: 0 rectangle, otherwise circle.
+        /// </summary>
+        public static class PxTypeRoiRegion { public const int Rect = 0; }
         private int _ThMin;
         private int _ThMax;
         private int _TypeRegion;

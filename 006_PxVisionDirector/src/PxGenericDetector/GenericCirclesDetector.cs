@@ -3,7 +3,6 @@ using NorreVo;
 using Emgu.CV.Structure;
 using Emgu.CV.CvEnum;
 using PxVisionUtility;
-using Emgu.CV.XFeatures2D;
 
 namespace PxGenericDetector
 {

@@ -1,6 +1,5 @@
 using Emgu.CV.CvEnum;
 using Emgu.CV.Structure;
-using Emgu.CV.XFeatures2D;
 using NorreVo;
 using PxVisionUtility;
 

@@ -6,6 +6,7 @@ using NorreVo;
 using PxVisionDirector;
 using PxVisionUtility;
 using static NorreVo.PxCore;
+using static NorreVo.PxCore.PxVisionError;
 
 namespace PxMarkerDetection
 {

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using static NorreVo.PxCore;
+using static NorreVo.PxCore.PxVisionError;
 
 namespace PxMarkerDetection
 {
