@@ -91,5 +91,145 @@ namespace PxVision.Tests
             Assert.NotEqual(E.VisionNoError, d.InitPxVision("Broken.cfg", false));
             Assert.False(d.PxVisionInit);
         }
+            // ---------------------------------------------------------------- server
+        /// <summary>Payload fields: int = 4 bytes little-endian, byte = 1, string = UTF-8 + 0.</summary>
+        static void Send(NetworkStream S, params object[] Fields)
+        {
+            var b = new List<byte>();
+            foreach (var f in Fields)
+            {
+                if (f is int i) b.AddRange(BitConverter.GetBytes(i));
+                else if (f is byte y) b.Add(y);
+                else { b.AddRange(Encoding.UTF8.GetBytes((string)f)); b.Add(0); }
+            }
+            S.Write(BitConverter.GetBytes(b.Count), 0, 4);
+            S.Write(b.ToArray(), 0, b.Count);
+        }
+
+        /// <summary>One whole message, header included (reply code at [4]).</summary>
+        static byte[] Receive(NetworkStream S)
+        {
+            var h = ReadN(S, new byte[4], 0, 4);
+            int n = BitConverter.ToInt32(h, 0);
+            var m = new byte[n + 4];
+            Array.Copy(h, m, 4);
+            return ReadN(S, m, 4, n);
+        }
+
+        static byte[] ReadN(NetworkStream S, byte[] B, int Off, int N)
+        {
+            while (N > 0)
+            {
+                int r = S.Read(B, Off, N);
+                Assert.True(r > 0);
+                Off += r; N -= r;
+            }
+            return B;
+        }
+
+        static int I(byte[] M, ref int P) { P += 4; return BitConverter.ToInt32(M, P - 4); }
+
+        [Fact]
+        public void ServerSetsReadsAndAnswersOverLoopback()
+        {
+            var free = new TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var d = NewDirector();
+            d.MyPxEthServer.Enable = 1;
+            d.MyPxEthServer.IpAddress = "127.0.0.1";
+            d.MyPxEthServer.Port = port;
+            d.SavePxVisionCfg();
+
+            var d2 = new PxDirector();
+            var cmds = new List<string>();
+            string from = null, gone = null;
+            d2.MyPxEthServer.ConnectionTo += (o, e) => from = e;
+            d2.MyPxEthServer.DisconnectTo += (o, e) => gone = e;
+            d2.MyPxEthServer.CommandReceived = c => { lock (cmds) cmds.Add(c); };
+            Assert.Equal(E.VisionNoError, d2.InitPxVision("PxVision.cfg", false));
+            try
+            {
+                using (var c = new TcpClient())
+                {
+                    c.Connect("127.0.0.1", port);
+                    c.ReceiveTimeout = 10000;
+                    var s = c.GetStream();
+
+                    // Squares (2): set, then read back in the same field order.
+                    Send(s, (byte)2, (byte)1, 10, 20, 300, 200, 1, 2, 3, 4, 40, 30, 1500, (byte)5, (byte)6, (byte)7, (byte)9, (byte)11);
+                    var r = Receive(s);
+                    Assert.Equal(5, r.Length);
+                    Assert.Equal(2, r[4]);
+                    Send(s, (byte)2, (byte)0);
+                    r = Receive(s);
+                    Assert.Equal(2, r[4]);
+                    int p = 5;
+                    var ints = Enumerable.Range(0, 11).Select(k => I(r, ref p)).ToArray();
+                    Assert.Equal(new[] { 10, 20, 300, 200, 1, 2, 3, 4, 40, 30, 1500 }, ints);
+                    Assert.Equal(new byte[] { 5, 6, 7, 9, 11 }, r.Skip(p).Take(5).ToArray());
+                    Assert.Equal(40, d2.MyPxCore.MyPxSquareDetection.SquareWidth);
+
+                    // Squares get-results: no camera, so an empty frame the tool cannot filter: error reply 0.
+                    Send(s, (byte)2, (byte)2, (byte)1);
+                    Assert.Equal(new byte[] { 1, 0, 0, 0, 0 }, Receive(s));
+
+                    // ServerCamera (22): read, change, set, read back.
+                    Send(s, (byte)22, (byte)0);
+                    r = Receive(s);
+                    Assert.Equal(22, r[4]);
+                    var cam = new List<object>();
+                    for (p = 5; p < r.Length;) cam.Add(I(r, ref p));
+                    Assert.Equal(23, cam.Count);
+                    cam[0] = 5000000; cam[1] = 125; cam[22] = 2;
+                    Send(s, new object[] { (byte)22, (byte)1 }.Concat(cam).ToArray());
+                    Assert.Equal(22, Receive(s)[4]);
+                    Assert.Equal(0.05, d2.MyPxCamera.ConversionFactorMM, 8);
+                    Assert.Equal(1.25, d2.MyPxCamera.CameraRotationAngle, 8);
+                    Send(s, (byte)22, (byte)0);
+                    r = Receive(s);
+                    p = 5;
+                    Assert.Equal(5000000, I(r, ref p));
+                    Assert.Equal(125, I(r, ref p));
+                    Assert.Equal(2, BitConverter.ToInt32(r, r.Length - 4));
+
+                    // ServerCamera get with image: the reply, then the image message (empty frame).
+                    Send(s, (byte)22, (byte)2, (byte)1);
+                    Assert.Equal(5, Receive(s).Length);
+                    Assert.Equal(0, BitConverter.ToInt32(Receive(s), 0));
+
+                    // Filter chain (1): set in the client's field order, read back.
+                    var f = new List<object> { (byte)1, (byte)1, 3, 2, 0, 0, 1, 1, 12, 1, 0, 128, 255, 0, 100, 200, 15, 5, -1, 2, 5, 1 };
+                    for (int k = 0; k < 12; k++) f.Add((byte)(10 + k));
+                    f.AddRange(new byte[] { 1, 0, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11 }.Cast<object>());
+                    f.AddRange(new object[] { (byte)2, (byte)1, (byte)3, (byte)0 });
+                    Send(s, f.ToArray());
+                    Assert.Equal(1, Receive(s)[4]);
+                    Assert.Equal(1.2, d2.MyPxCore.MyPxFiltering.Gamma, 6);
+                    Send(s, (byte)1, (byte)0);
+                    r = Receive(s);
+                    Assert.Equal(1, r[4]);
+                    p = 5;
+                    Assert.Equal(3, I(r, ref p));
+                    Assert.Equal(2, I(r, ref p));
+                    Assert.Equal(new byte[] { 1, 0, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 2, 1, 3, 0 }, r.Skip(r.Length - 16).ToArray());
+
+                    // A command nobody answers gets reply code 0.
+                    Send(s, (byte)99, (byte)0);
+                    Assert.Equal(0, Receive(s)[4]);
+                }
+                for (int k = 0; k < 100 && gone == null; k++) System.Threading.Thread.Sleep(20);
+                Assert.StartsWith("127.0.0.1:", from);
+                Assert.Equal(from, gone);
+                lock (cmds) Assert.StartsWith("Command 2 Error", cmds[2]);
+                lock (cmds) Assert.Equal(new[] { "Square Set Par", "Square Read Par", cmds[2], "Camera Read Par", "Camera Set Par", "Camera Read Par", "Test Camera", "Filtering Set Par", "Filtering Read Par" }, cmds);
+            }
+            catch (Exception ex) { throw new Exception(string.Join("|", cmds), ex); }
+            finally
+            {
+                d2.MyPxEthServer.Disconnect();
+            }
+        }
     }
 }
