@@ -91,7 +91,125 @@ namespace PxVision.Tests
             Assert.NotEqual(E.VisionNoError, d.InitPxVision("Broken.cfg", false));
             Assert.False(d.PxVisionInit);
         }
-            // ---------------------------------------------------------------- server
+            /// <summary>Filters that leave the image as it is (gray conversion, threshold, Canny, morphology off).</summary>
+        static void PlainFilter(PxDirector d)
+        {
+            var f = d.MyPxCore.MyPxFiltering;
+            f.GrayImage = 2;
+            f.ThresholdPtr = -1;
+            f.CannyThreShold1 = f.CannyThreShold2 = 0;
+            f.Morphology = -1;
+        }
+
+        // ---------------------------------------------------------------- jobs
+        [Fact]
+        public void JobsRoundTripTheSettings()
+        {
+            var d = NewDirector();
+            var jobs = d.MyPxVisionJobs;
+            string name = "job" + Guid.NewGuid().ToString("N");
+            // The jobs folder is beside the executable (here the test host), not in the working directory.
+            string file = Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName) + "\\PxVisionJobs\\" + name + ".cfg";
+            try
+            {
+                d.MyPxCore.MyPxFiltering.GaussianBlur = 5;
+                jobs.SaveJob(name);
+                Assert.True(jobs.Exists(name));
+                Assert.Contains(name, jobs.GetJobs());
+                d.MyPxCore.MyPxFiltering.GaussianBlur = 1;
+                jobs.SaveDefaultJob();
+
+                Assert.Equal(E.VisionNoError, jobs.OpenJob(name));
+                Assert.Equal(5, d.MyPxCore.MyPxFiltering.GaussianBlur);
+                Assert.Equal(E.VisionNoError, jobs.OpenDefaultJob());
+                Assert.Equal(1, d.MyPxCore.MyPxFiltering.GaussianBlur);
+                Assert.Equal(E.YourProductNotFound, jobs.OpenJob(name + "x"));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        // ---------------------------------------------------------------- exports
+        [Fact]
+        public void ContoursOfADrawnImageExportToDxfAndGcode()
+        {
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DxfHeader.cfg"), Environment.CurrentDirectory + "\\DxfHeader.cfg");
+            var d = NewDirector();
+            var f = d.MyPxCore.MyPxFiltering;
+            PlainFilter(d);
+            f.GrayImage = 1;
+            f.ThresholdPtr = 1;
+            f.ThreSholdValue = 128;
+            f.ThreSholdMaxValue = 255;
+            d.MyFindContours.AcqImage = true;
+            Assert.Equal(E.VisionNoError, d.MyFindContours.GetContours(Drawn(200, 150, new Rectangle(40, 30, 100, 60)), out var cs, out var img));
+            var c = Assert.Single(cs);
+            Assert.Equal("40,30;40,89;139,89;139,30;40,30", string.Join(";", c.Points.Select(q => q.X + "," + q.Y)));
+
+            // Coordinates in mm: pixels times ConversionFactorMM; the header file opens the section.
+            d.MyPxCamera.ConversionFactorMM = 0.5;
+            Assert.True(DxfExport.DxfFileExport(_Dir + "/a.dxf", cs));
+            Assert.Equal("0\nSECTION\n2\nENTITIES\n0\nLWPOLYLINE\n100\nAcDbPolyline\n90\n5\n10\n20\n20\n15\n10\n20\n20\n44.5\n" +
+                "10\n69.5\n20\n44.5\n10\n69.5\n20\n15\n10\n20\n20\n15\n0\nENDSEC\n0\nEOF\n", File.ReadAllText(_Dir + "/a.dxf").Replace("\r", ""));
+
+            // G-code: tool up, rapid move to the first point, tool down, then feed moves; Y mirrored on the frame height.
+            GcodeExport.GcodeToolUp = new[] { "M5" };
+            GcodeExport.GcodeToolDown = new[] { "M3" };
+            GcodeExport.InvertAxisY = true;
+            try
+            {
+                Assert.True(GcodeExport.GcodeFileExport(_Dir + "/a.nc", cs));
+                double h = d.MyPxCamera.CurrentFrameHeight;
+                Assert.Equal(new[] { "M5", "G0 X20 Y" + (h - 30) / 2, "M3", "G1 X20 Y" + (h - 89) / 2, "G1 X69.5 Y" + (h - 89) / 2, "G1 X69.5 Y" + (h - 30) / 2, "G1 X20 Y" + (h - 30) / 2 },
+                    File.ReadAllLines(_Dir + "/a.nc"));
+            }
+            finally
+            {
+                GcodeExport.GcodeToolUp = GcodeExport.GcodeToolDown = null;
+                GcodeExport.InvertAxisY = false;
+            }
+            Assert.False(DxfExport.DxfFileExport(_Dir + "/missing/a.dxf", cs));
+        }
+
+        // ---------------------------------------------------------------- image mask
+        [Fact]
+        public void MaskFromAFrameIsAppliedToLaterFrames()
+        {
+            var d = NewDirector();
+            var mask = d.MyImageMask;
+            var reference = Drawn(120, 80, new Rectangle(10, 10, 20, 20));
+            Assert.Equal(E.VisionNoError, mask.AcqMaskImageFromFrame(reference, "", out var acq));
+            Assert.NotSame(reference, acq);
+            Assert.Equal(reference.ToImage<Bgr, byte>().Data, acq.ToImage<Bgr, byte>().Data);
+            mask.EnableImageMask = true;
+            mask.SetImageMaskMode = ImageMask.ImageMaskMode.AbsDiff;
+
+            // A later frame with one more square: only what differs from the reference stays.
+            var frame = Drawn(120, 80, new Rectangle(10, 10, 20, 20), new Rectangle(70, 40, 20, 20));
+            d.MyPxCore.MyPxImageMask.ImageMask(frame);
+            Assert.Equal(255, Pixel(frame, 80, 50).Blue);
+            Assert.Equal(0, Pixel(frame, 20, 20).Blue);
+            Assert.Equal(0, Pixel(frame, 5, 5).Red);
+            Assert.Equal(400, CvInvoke.CountNonZero(frame.ToImage<Gray, byte>()));
+
+            mask.SetImageMaskMode = ImageMask.ImageMaskMode.BitwiseNot;
+            frame = Drawn(120, 80, new Rectangle(70, 40, 20, 20));
+            d.MyPxCore.MyPxImageMask.ImageMask(frame);
+            Assert.Equal(400, CvInvoke.CountNonZero(frame.ToImage<Gray, byte>()));
+            Assert.Equal(255, Pixel(frame, 80, 50).Green);
+
+            // Disabled: frames pass unchanged. A file name outside the model images folder is refused.
+            mask.EnableImageMask = false;
+            frame = Drawn(120, 80);
+            d.MyPxCore.MyPxImageMask.ImageMask(frame);
+            Assert.Equal(255, Pixel(frame, 80, 50).Green);
+            PxVisionUtility.PxGeneral.ModelImagesPath = Environment.CurrentDirectory + "\\ModelImages";
+            Assert.Equal(E.ImageWrongFilenameOrFormat, mask.AcqMaskImageFromFrame(reference, "..\\out", out acq));
+        }
+
+        // ---------------------------------------------------------------- server
         /// <summary>Payload fields: int = 4 bytes little-endian, byte = 1, string = UTF-8 + 0.</summary>
         static void Send(NetworkStream S, params object[] Fields)
         {
