@@ -209,6 +209,178 @@ namespace PxVision.Tests
             Assert.Equal(E.ImageWrongFilenameOrFormat, mask.AcqMaskImageFromFrame(reference, "..\\out", out acq));
         }
 
+        // ---------------------------------------------------------------- tools on a given image
+        [Fact]
+        public void BrightnessDetectorMeasuresTheRegion()
+        {
+            var d = NewDirector();
+            PlainFilter(d);
+            var sets = d.MyPxCore.MyPxBrightnessDetector.BrightnessDetectorSet;
+            sets.Clear();
+            sets.Add(new PxBrightnessDetectorSet { ThMin = 40, ThMax = 60 });
+            sets.Add(new PxBrightnessDetectorSet());
+            sets[0].SetNewRegion(0, new double[] { 50, 20, 100, 40 });
+            sets[1].SetNewRegion(0, new double[] { 10, 100, 30, 30 });
+            var img = Drawn(200, 150, new Rectangle(0, 0, 100, 150));
+            Assert.Equal(E.VisionNoError, d.MyBrightnessDetector.GetBrightnessDetector(img, out var res, out var outImg));
+            Assert.Equal(50, res[0].GetBrightness);
+            Assert.True(res[0].GetOk);
+            Assert.Equal(0, res[1].GetBrightness);
+            Assert.False(res[1].GetOk);
+            Assert.Equal(new[] { 1, 1 }, new[] { res[0].TotalAcqOk, res[1].TotalAcqErr });
+
+            var draw = outImg.ToImage<Bgr, byte>();
+            ImageDraw.DetectorDraw.DrawBrightnessDetector(draw, res[0], 0, true, false);
+            Assert.Equal(255, draw.Data[40, 120, 1]);
+            Assert.Equal(0, draw.Data[40, 120, 2]);
+        }
+
+        [Fact]
+        public void CalliperMeasuresTheBarAndIsDrawn()
+        {
+            var d = NewDirector();
+            PlainFilter(d);
+            var cal = new PxCalliperSet { StartX = 20, StartY = 75, EndX = 180, EndY = 75, Width = 20 };
+            d.MyPxCore.MyCalliper.CalliperSet = new List<PxCalliperSet> { cal };
+            var img = Drawn(200, 150, new Rectangle(60, 0, 80, 150));
+            Assert.Equal(E.VisionNoError, d.MyCalliper.GetCalliper(img, out var res, out var outImg));
+            Assert.True(res[0].GetOk);
+            Assert.Equal(79, res[0].Measure, 0);
+            Assert.Equal(60, res[0].BaseAcqPoint.X);
+            Assert.Equal(139, res[0].OpeningAcqPoint.X);
+
+            var draw = outImg.ToImage<Bgr, byte>();
+            ImageDraw.MeasureDraw.DrawCalliper(draw, res[0], 0, true, false);
+            Assert.Equal(255, draw.Data[(int)res[0].BaseAcqPoint.Y, 100, 1]);
+            Assert.Equal(0, draw.Data[(int)res[0].BaseAcqPoint.Y, 100, 2]);
+
+            img = Drawn(200, 150);
+            Assert.Equal(E.VisionNoError, d.MyCalliper.GetCalliper(img, out res, out outImg));
+            Assert.False(res[0].GetOk);
+            Assert.Equal(1, res[0].TotalAcqErr);
+        }
+
+        [Fact]
+        public void ProbeSinglePointFindsTheFirstDarkPixel()
+        {
+            var d = NewDirector();
+            PlainFilter(d);
+            var set = new PxProbeSinglePointSet { StartX = 20, StartY = 75, EndX = 180, EndY = 75 };
+            d.MyPxCore.MyProbeSinglePoint.ProbeSinglePointSet = new List<PxProbeSinglePointSet> { set };
+            var img = Drawn(200, 150, new Rectangle(60, 0, 80, 150));
+            Assert.Equal(E.VisionNoError, d.MyProbeSinglePoint.GetProbeSinglePoint(img, out var res, out var outImg));
+            Assert.True(res[0].GetOk);
+            Assert.Equal(new[] { 60.0, 75.0 }, new[] { res[0].ProbeAcqPointX, res[0].ProbeAcqPointY });
+
+            var draw = outImg.ToImage<Bgr, byte>();
+            ImageDraw.MeasureDraw.DrawProbeSinglePoint(draw, res[0], 0, true, false);
+            Assert.Equal(new byte[] { 0, 255, 0 }, new[] { draw.Data[75, 25, 0], draw.Data[75, 25, 1], draw.Data[75, 25, 2] });
+        }
+
+        [Fact]
+        public void SquareMarkerIsFoundAndMissed()
+        {
+            var d = NewDirector();
+            PlainFilter(d);
+            var sq = d.MyPxCore.MyPxSquareDetection;
+            sq.SquareWidth = 80;
+            sq.SquareHeight = 60;
+            var img = Drawn(240, 180, new Rectangle(60, 40, 80, 60));
+            Assert.Equal(E.VisionNoError, d.MySquares.GetSquare(img, out var frame, out var outImg));
+            Assert.True(frame.AcqOk);
+            Assert.Equal(99.5, frame.XpixelDistance, 0);
+            Assert.Equal(69.5, frame.YpixelDistance, 0);
+            Assert.InRange(frame.Width, 79, 80);
+            Assert.InRange(frame.Height, 59, 60);
+            Assert.Equal(0, frame.Angle, 1);
+            Assert.Equal(4, frame.BoundingLines.Length);
+
+            sq.SquareWidth = 150;
+            Assert.Equal(E.SquareNotFound, d.MySquares.GetSquare(Drawn(240, 180, new Rectangle(60, 40, 80, 60)), out frame, out outImg));
+            Assert.False(frame.AcqOk);
+            Assert.Equal(new[] { 1, 1 }, new[] { frame.TotalAcqOk, frame.TotalAcqErr });
+        }
+
+        [Fact]
+        public void FindMatchLocatesTheModel()
+        {
+            var d = NewDirector();
+            PlainFilter(d);
+            var img = Drawn(240, 180, new Rectangle(150, 100, 30, 10), new Rectangle(150, 100, 10, 40));
+            CvInvoke.Imwrite(PxVisionUtility.PxGeneral.ModelImagesPath + "\\model.png", new Mat(img, new Rectangle(140, 90, 50, 60)));
+            var fm = d.MyPxCore.MyPxFindMatchDetection;
+            fm.ModelImage = "model.png";
+            fm.ScoreOk = 900;
+            Assert.Equal(E.VisionNoError, d.MyFindMatch.GetFindMatch(img, out var frame, out var outImg));
+            Assert.True(frame.AcqOk);
+            Assert.Equal(165, frame.XpixelDistance);
+            Assert.Equal(120, frame.YpixelDistance);
+            Assert.True(d.MyFindMatch.Score >= 900);
+
+            Assert.Equal(E.NoOneResult, d.MyFindMatch.GetFindMatch(Drawn(240, 180), out frame, out outImg));
+        }
+
+        [Fact]
+        public void ObjectsAreaDetectorKeepsObjectsInTheAreaRange()
+        {
+            var d = NewDirector();
+            var f = d.MyPxCore.MyPxFiltering;
+            PlainFilter(d);
+            f.GrayImage = 1;
+            f.ThresholdPtr = 1;
+            f.ThreSholdValue = 128;
+            f.ThreSholdMaxValue = 255;
+            var set = new PxObjectsAreaDetectorSet { MinAreaDetected = 1000, MaxAreaDetected = 5000 };
+            d.MyPxCore.MyPxObjectsAreaDetector.ObjectsAreaDetectorSet = new List<PxObjectsAreaDetectorSet> { set };
+            var img = Drawn(240, 180, new Rectangle(30, 30, 40, 40), new Rectangle(150, 100, 20, 20));
+            Assert.Equal(E.VisionNoError, d.MyObjectsAreaDetector.GetObjectAreaDetector(img, out var res, out var outImg, out var original));
+            var o = Assert.Single(res[0].AreaObjectsDetected);
+            Assert.Equal(new Rectangle(30, 30, 40, 40), o.BoundingRectangle);
+            Assert.Equal(1521, o.Area, 0);
+            Assert.True(res[0].GetOk);
+            Assert.Equal(3, original.NumberOfChannels);
+        }
+
+        [Fact]
+        public void GenericLinesDetectorFindsTheDrawnLine()
+        {
+            var d = NewDirector();
+            PlainFilter(d);
+            d.MyPxCore.MyPxFiltering.GrayImage = 1;
+            d.MyPxCore.MyPxGenericLinesDetection.MaxNumbersOfLines = 10;
+            var img = Drawn(240, 180, new Rectangle(20, 88, 200, 4));
+            Assert.Equal(E.VisionNoError, d.MyGenericLinesDetector.GetGenericLinesDetector(img, out var lines, out var outImg));
+            Assert.NotEmpty(lines);
+            Assert.All(lines, l => Assert.True(l.Length > 150 && (l.Angle < 2 || l.Angle > 178)));
+        }
+
+        [Fact]
+        public void BarCodeReaderDecodesADrawnCode()
+        {
+            var d = NewDirector();
+            PlainFilter(d);
+            var px = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.CODE_128, Options = new ZXing.Common.EncodingOptions { Width = 300, Height = 100, Margin = 20 } }.Write("PX-4217");
+            var img = new Image<Bgr, byte>(px.Width, px.Height);
+            for (int y = 0; y < px.Height; y++)
+                for (int x = 0; x < px.Width; x++)
+                    for (int c = 0; c < 3; c++) img.Data[y, x, c] = px.Pixels[(y * px.Width + x) * 4 + c];
+            Assert.Equal(E.VisionNoError, d.MyBarCodeReader.GetBarCode(img.Mat, out var res, out var outImg));
+            Assert.Equal("PX-4217", res.ResultCode);
+            Assert.Equal("CODE_128", res.BarCodeFormat);
+            Assert.Equal(E.NullPointer, d.MyBarCodeReader.GetBarCode(Drawn(300, 100), out res, out outImg));
+        }
+
+        [Fact]
+        public void OcrReaderReadsDrawnText()
+        {
+            var d = NewDirector();
+            PlainFilter(d);
+            var img = new Image<Bgr, byte>(420, 120, new Bgr(255, 255, 255));
+            img.Draw("PX 42", new Point(30, 90), FontFace.HersheySimplex, 2.5, new Bgr(0, 0, 0), 5);
+            Assert.Equal(E.VisionNoError, d.MyOcrReader.GetOcr(img.Mat, out var res, out var outImg));
+            Assert.Equal("PX 42", res.ResultOcr.Trim());
+        }
+
         // ---------------------------------------------------------------- server
         /// <summary>Payload fields: int = 4 bytes little-endian, byte = 1, string = UTF-8 + 0.</summary>
         static void Send(NetworkStream S, params object[] Fields)

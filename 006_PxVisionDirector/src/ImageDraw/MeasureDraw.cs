@@ -39,23 +39,30 @@ namespace ImageDraw
         }
 
         /// <summary>
-        /// Region outline, handles and index, shared by the tools that are a PxSet rectangle.
+        /// Outline of the tools that are a PxSet rectangle, drawn before their result; _DrawSet
+        /// adds the handles and the index over everything.
         /// </summary>
-        private static void _DrawSet(Image<Bgr, Byte> SaveImage, PxSet Val, int Index, bool HandlesDraw)
+        private static void _DrawRegion(Image<Bgr, Byte> SaveImage, PxSet Val)
         {
             _DrawPoly(SaveImage, Val.GetRectangleCoordinates(), _Region, 2);
+        }
+
+        private static void _DrawSet(Image<Bgr, Byte> SaveImage, PxSet Val, int Index, bool HandlesDraw)
+        {
             if (HandlesDraw) GenericDraw.DrawHandles(SaveImage, (PxCore.PxSetI)Val);
             _DrawIndex(SaveImage, Index, Val.StartX, Val.StartY);
         }
 
         public static void DrawCalliper(Image<Bgr, Byte> SaveImage, PxCalliperSet Val, int Index, bool Open, bool HandlesDraw)
         {
+            _DrawRegion(SaveImage, Val);
             if (Open && Val.GetOk) _DrawLine(SaveImage, Val.BaseAcqPoint, Val.OpeningAcqPoint);
             _DrawSet(SaveImage, Val, Index, HandlesDraw);
         }
 
         public static void DrawCrossSection(Image<Bgr, Byte> SaveImage, PxCrossSectionSet Val, int Index, bool Open, bool HandlesDraw)
         {
+            _DrawRegion(SaveImage, Val);
             if (Open && Val.GetOk) _DrawLine(SaveImage, Val.BaseIntersectionPoint, Val.OpeningIntersectionPoint);
             _DrawSet(SaveImage, Val, Index, HandlesDraw);
         }
@@ -65,6 +72,7 @@ namespace ImageDraw
         /// </summary>
         public static void DrawGapCrossSection(Image<Bgr, Byte> SaveImage, PxGapCrossSectionSet Val, int Index, bool Open, bool HandlesDraw)
         {
+            _DrawRegion(SaveImage, Val);
             if (Open && Val.GetOk)
             {
                 _DrawLine(SaveImage, Val.MinBaseIntersectionPoint, Val.MinOpeningIntersectionPoint);
@@ -75,6 +83,7 @@ namespace ImageDraw
 
         public static void DrawFitLine(Image<Bgr, Byte> SaveImage, PxFitLineSet Val, int Index, bool Open, bool HandlesDraw)
         {
+            _DrawRegion(SaveImage, Val);
             if (Open && Val.GetOk)
                 _DrawLine(SaveImage, new PointF((float)Val.FitLineStartX, (float)Val.FitLineStartY), new PointF((float)Val.FitLineEndX, (float)Val.FitLineEndY));
             _DrawSet(SaveImage, Val, Index, HandlesDraw);
@@ -121,6 +130,7 @@ namespace ImageDraw
 
         public static void DrawProbeLine(Image<Bgr, Byte> SaveImage, PxProbeLineSet Val, int Index, bool Open, bool HandlesDraw)
         {
+            _DrawRegion(SaveImage, Val);
             if (Open && Val.GetOk) GenericDraw.DrawCross(ref SaveImage, (float)Val.ProbeAcqPointX, (float)Val.ProbeAcqPointY, 30, 30, _Result, 2);
             _DrawSet(SaveImage, Val, Index, HandlesDraw);
         }
@@ -130,6 +140,7 @@ namespace ImageDraw
         /// </summary>
         public static void DrawProbeAngle(Image<Bgr, Byte> SaveImage, PxProbeAngleSet Val, int Index, bool Open, bool HandlesDraw)
         {
+            _DrawRegion(SaveImage, Val);
             if (Open && Val.GetOk)
                 _DrawLine(SaveImage, new PointF((float)Val.ProbeAcqPointX1, (float)Val.ProbeAcqPointY1), new PointF((float)Val.ProbeAcqPointX2, (float)Val.ProbeAcqPointY2));
             _DrawSet(SaveImage, Val, Index, HandlesDraw);
