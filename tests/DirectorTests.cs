@@ -505,6 +505,14 @@ namespace PxVision.Tests
                     Assert.Equal(2, I(r, ref p));
                     Assert.Equal(new byte[] { 1, 0, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 2, 1, 3, 0 }, r.Skip(r.Length - 16).ToArray());
 
+                    // Brightness (16) set with no detectors: one error reply, then the next request is answered.
+                    Send(s, (byte)16, (byte)1, (byte)0);
+                    Assert.Equal(new byte[] { 1, 0, 0, 0, 0 }, Receive(s));
+                    Send(s, (byte)16, (byte)0);
+                    r = Receive(s);
+                    Assert.Equal(16, r[4]);
+                    Assert.Equal(d2.MyPxCore.MyPxBrightnessDetector.BrightnessDetectorSet.Count, r[5]);
+
                     // A command nobody answers gets reply code 0.
                     Send(s, (byte)99, (byte)0);
                     Assert.Equal(0, Receive(s)[4]);
@@ -513,7 +521,7 @@ namespace PxVision.Tests
                 Assert.StartsWith("127.0.0.1:", from);
                 Assert.Equal(from, gone);
                 lock (cmds) Assert.StartsWith("Command 2 Error", cmds[2]);
-                lock (cmds) Assert.Equal(new[] { "Square Set Par", "Square Read Par", cmds[2], "Camera Read Par", "Camera Set Par", "Camera Read Par", "Test Camera", "Filtering Set Par", "Filtering Read Par" }, cmds);
+                lock (cmds) Assert.Equal(new[] { "Square Set Par", "Square Read Par", cmds[2], "Camera Read Par", "Camera Set Par", "Camera Read Par", "Test Camera", "Filtering Set Par", "Filtering Read Par", "Brightness Detector Set Par Error" }, cmds);
             }
             catch (Exception ex) { throw new Exception(string.Join("|", cmds), ex); }
             finally
