@@ -86,8 +86,8 @@ namespace NorreVo
             MyPxCore.TypesAcq.Add(this);
         }
 
-        public int ThreSholdHmin { get => _ThreSholdHmax; set => _ThreSholdHmax = PxVisionUtility.PxGeneral.LimitValue(value, 0, 360); }
-        public int ThreSholdHmax { get => _ThreSholdHmin; set => _ThreSholdHmin = PxVisionUtility.PxGeneral.LimitValue(value, 0, 360); }
+        public int ThreSholdHmin { get => _ThreSholdHmin; set => _ThreSholdHmin = PxVisionUtility.PxGeneral.LimitValue(value, 0, 360); }
+        public int ThreSholdHmax { get => _ThreSholdHmax; set => _ThreSholdHmax = PxVisionUtility.PxGeneral.LimitValue(value, 0, 360); }
         public byte ThreSholdVmax { get; set; }
         public byte ThreSholdVmin { get; set; }
         public byte ThreSholdSmax { get; set; }
@@ -344,7 +344,7 @@ namespace NorreVo
             Mat MorphMat = new Mat();
             Mat element = CvInvoke.GetStructuringElement(ElementShape.Rectangle
                  , new Size(MorphologySize, MorphologySize), new Point(-1, -1));
-            CvInvoke.MorphologyEx(Original, MorphMat, (MorphOp)Morphology, element, new Point(-1, 1), MorphologyIterations, BorderType.Default, new MCvScalar(1));
+            CvInvoke.MorphologyEx(Original, MorphMat, (MorphOp)Morphology, element, new Point(-1, -1), MorphologyIterations, BorderType.Default, new MCvScalar(1));
             return MorphMat;
         }
 

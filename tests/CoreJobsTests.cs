@@ -1,0 +1,219 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using Emgu.CV;
+using Emgu.CV.CvEnum;
+using Emgu.CV.Structure;
+using NorreVo;
+using PxVisionUtility;
+using Xunit;
+
+namespace PxVision.Tests
+{
+    /// <summary>
+    /// The remaining jobs of the vision core (filters, mask, match, measures, probes, detectors,
+    /// readers) on images drawn here, set as 004/006 set them.
+    /// </summary>
+    public class CoreJobsTests
+    {
+        static Mat Gray(int W, int H, int V)
+        {
+            Mat M = new Mat(H, W, DepthType.Cv8U, 1);
+            M.SetTo(new MCvScalar(V));
+            return M;
+        }
+
+        static Mat Bgr(int W, int H, int B, int G, int R)
+        {
+            Mat M = new Mat(H, W, DepthType.Cv8U, 3);
+            M.SetTo(new MCvScalar(B, G, R));
+            return M;
+        }
+
+        static void Box(Mat M, Rectangle R, MCvScalar C) { new Mat(M, R).SetTo(C); }
+
+        static byte At(Mat M, int X, int Y, int Ch = 0) { return M.ToImage<Bgr, byte>().Data[Y, X, Ch]; }
+
+        static Mat Chain(PxCore Core, Mat Frame)
+        {
+            // As PxDirector.StandardFilter: MoveFilter, then every delegate in array order.
+            Core.MyPxFiltering.MoveFilter();
+            foreach (PxFiltering.DPxFilter F in Core.MyPxFiltering.PxFilterDelegate) Frame = F(Frame);
+            return Frame;
+        }
+
+        [Fact]
+        public void FilterChainRunsInOrderAndMoveFilterSwaps()
+        {
+            PxCore Core = CoreTests.NewCore();
+            PxFiltering F = Core.MyPxFiltering;
+            Mat Frame = Bgr(100, 50, 50, 50, 50);
+            Box(Frame, new Rectangle(50, 0, 50, 50), new MCvScalar(200, 200, 200));
+            F.GrayImage = 1;
+            F.Alpha = 1;
+            F.Beta = 60;
+            F.ThresholdPtr = 0;
+            F.ThreSholdValue = 100;
+            F.ThreSholdMaxValue = 255;
+            F.CannyThreShold1 = F.CannyThreShold2 = 0;
+            F.Morphology = -1;
+            // Gray, contrast (+60), then threshold at 100: both halves pass.
+            Mat Out = Chain(Core, Frame);
+            Assert.Equal(1, Out.NumberOfChannels);
+            Assert.Equal(255, At(Out, 10, 10));
+            Assert.Equal(255, At(Out, 90, 10));
+            // Contrast and threshold swapped: the dark half is cut first, then lifted to 60.
+            F.FilterSourceIndex = 1;
+            F.FilterDestIndex = 8;
+            F.SetNewFilterPosition = true;
+            Out = Chain(Core, Frame);
+            Assert.False(F.SetNewFilterPosition);
+            Assert.Equal(1, Array.IndexOf(F.PxFilterDelegate, (PxFiltering.DPxFilter)F.GetThresholdImage));
+            Assert.Equal(60, At(Out, 10, 10));
+            Assert.Equal(255, At(Out, 90, 10));
+            // Canny on the thresholded step leaves only the edge column.
+            F.Beta = 0;
+            F.CannyThreShold1 = 50;
+            F.CannyThreShold2 = 150;
+            Out = Chain(Core, Frame);
+            Assert.Equal(0, At(Out, 10, 25));
+            Assert.True(At(Out, 49, 25) == 255 || At(Out, 50, 25) == 255);
+            // Erode (3x3 rectangle) and dilate, blur, median: a white 1 px speck disappears in an opening.
+            F.CannyThreShold1 = F.CannyThreShold2 = 0;
+            F.ThresholdPtr = -1;
+            F.Erode = 1; F.ErodeType = 5; F.ErodeAnchor = 1;
+            Mat Speck = Bgr(40, 40, 0, 0, 0);
+            Box(Speck, new Rectangle(20, 20, 1, 1), new MCvScalar(255, 255, 255));
+            Box(Speck, new Rectangle(5, 5, 10, 10), new MCvScalar(255, 255, 255));
+            Out = Chain(Core, Speck);
+            Assert.Equal(0, At(Out, 20, 20));
+            Assert.Equal(255, At(Out, 5, 5));
+            // Morphological gradient (5x5): a 2 px band on each side of the box, centred on its edges.
+            F.Erode = 0;
+            F.Morphology = (int)MorphOp.Gradient;
+            F.MorphologySize = 5;
+            F.MorphologyIterations = 1;
+            Out = Chain(Core, Speck);
+            Assert.Equal(new byte[] { 0, 255, 255, 0 }, new[] { 2, 3, 16, 17 }.Select(Y => At(Out, 10, Y)).ToArray());
+        }
+
+        [Fact]
+        public void HueRangeKeepsItsOwnLimits()
+        {
+            PxFiltering F = CoreTests.NewCore().MyPxFiltering;
+            F.ThreSholdHmin = 10;
+            F.ThreSholdHmax = 50;
+            F.GrayImage = 3;
+            F.ThresholdPtr = -1;
+            F.ThreSholdSmax = F.ThreSholdVmax = 255;
+            Mat Frame = Bgr(40, 20, 255, 0, 0);
+            Box(Frame, new Rectangle(20, 0, 20, 20), new MCvScalar(0, 255, 255));
+            Mat Out = F.GetThresholdImage(Frame);
+            Assert.Equal(10, F.ThreSholdHmin);
+            // Yellow (hue 30) is in 10..50, blue (hue 120) is not.
+            Assert.Equal(255, At(Out, 30, 10));
+            Assert.Equal(0, At(Out, 5, 10));
+        }
+
+        [Fact]
+        public void ImageMaskCombinesFrameWithReferenceInEachMode()
+        {
+            PxImageMask Mk = CoreTests.NewCore().MyPxImageMask;
+            Mat Reference = Bgr(60, 40, 100, 100, 100);
+            Mat Frame = Bgr(60, 40, 100, 100, 100);
+            Box(Frame, new Rectangle(30, 0, 30, 40), new MCvScalar(160, 160, 160));
+            // The reference is taken from the next frame once (UseImageMaskLastFrame 2).
+            Mk.ImageMaskEnable = 1;
+            Mk.UseImageMaskLastFrame = 2;
+            Mk.ImageMask(Reference.Clone());
+            Assert.Equal(0, Mk.UseImageMaskLastFrame);
+            int[][] Expected = { new[] { 0, 60 }, new[] { 200, 255 }, new[] { 100, 100 & 160 }, null, null, new[] { 155, 95 },
+                new[] { 100, 160 }, new[] { 100, 100 }, new[] { 0, 0 }, new[] { 255, 0 } };
+            for (int Mode = 0; Mode < Expected.Length; Mode++)
+            {
+                if (Expected[Mode] == null) continue;
+                Mk.ImageMaskMode = Mode;
+                Mat Out = Frame.Clone();
+                Mk.ImageMask(Out);
+                Assert.Equal(Expected[Mode][0], At(Out, 10, 20));
+                Assert.Equal(Expected[Mode][1], At(Out, 50, 20));
+            }
+            // With a region only that part is combined (mode 0 = absolute difference).
+            Mk.ImageMaskMode = 0;
+            Mk.CameraRegion = new Rectangle(40, 0, 20, 40);
+            Mat Part = Frame.Clone();
+            Mk.ImageMask(Part);
+            Assert.Equal(160, At(Part, 35, 20));
+            Assert.Equal(60, At(Part, 50, 20));
+            // A reference of another size is not applied.
+            Mat Small = Bgr(30, 30, 7, 7, 7);
+            Mk.ImageMask(Small);
+            Assert.Equal(7, At(Small, 5, 5));
+        }
+
+        static Mat Pattern()
+        {
+            // A centred bar with a dot at each end: turned about its centre it still matches best there.
+            Mat M = Bgr(60, 40, 0, 0, 0);
+            Box(M, new Rectangle(10, 17, 40, 7), new MCvScalar(255, 255, 255));
+            CvInvoke.Circle(M, new Point(8, 20), 3, new MCvScalar(0, 0, 200), -1);
+            CvInvoke.Circle(M, new Point(52, 20), 3, new MCvScalar(0, 0, 200), -1);
+            return M;
+        }
+
+        static string SaveModel(string Name, Mat Model)
+        {
+            OpenCvSharp.Cv2.ImWrite((PxGeneral.ModelImagesPath + "/" + Name).Replace('\\', '/'), Model.GetInputMat());
+            return Name;
+        }
+
+        [Fact]
+        public void FindMatchLocatesModelAndItsAngle()
+        {
+            PxCore Core = CoreTests.NewCore();
+            PxFindMatchDetection Fm = Core.MyPxFindMatchDetection;
+            Assert.Equal(0, Fm.GetMatch(Bgr(10, 10, 0, 0, 0)).Score);
+            Assert.Null(Fm.GetMatchArray(Bgr(10, 10, 0, 0, 0)));
+            Fm.ModelImage = SaveModel("CoreJobsModel.png", Pattern());
+            Mat Frame = Bgr(320, 240, 0, 0, 0);
+            Pattern().CopyTo(new Mat(Frame, new Rectangle(200, 150, 60, 40)));
+            Mat Turned = Frame.Clone();
+            PxFindMatch M = Fm.GetMatch(Frame);
+            Assert.Equal(230, M.Cx);
+            Assert.Equal(170, M.Cy);
+            Assert.InRange(M.Score, 990, 1000);
+            Assert.Equal(double.MinValue, M.Angle);
+
+            // Turned by 6 degrees about its centre: the sweep of +-10 degrees finds it.
+            Mat Rot = new Mat(), Model = new Mat();
+            CvInvoke.GetRotationMatrix2D(new PointF(30, 20), 6, 1, Rot);
+            CvInvoke.WarpAffine(Pattern(), Model, Rot, new Size(60, 40));
+            Model.CopyTo(new Mat(Turned, new Rectangle(200, 150, 60, 40)));
+            Fm.DetectAngleValue = 10;
+            Fm.ValLaplacianFilter = 0;
+            Assert.InRange(Fm.GetMatch(Turned).Angle, 5, 7);
+        }
+
+        [Fact]
+        public void FindMatchArrayGivesEveryCopyOnce()
+        {
+            PxCore Core = CoreTests.NewCore();
+            PxFindMatchDetection Fm = Core.MyPxFindMatchDetection;
+            Fm.ModelImage = SaveModel("CoreJobsModelArray.png", Pattern());
+            Fm.TypeSearch = 1;
+            Fm.ScoreOk = 900;
+            Mat Frame = Bgr(320, 240, 0, 0, 0);
+            Point[] At = { new Point(10, 10), new Point(150, 60), new Point(40, 180) };
+            foreach (Point P in At) Pattern().CopyTo(new Mat(Frame, new Rectangle(P, new Size(60, 40))));
+            PxFindMatch[] Found = Fm.GetMatchArray(Frame);
+            Assert.Equal(3, Found.Length);
+            foreach (Point P in At) Assert.Contains(Found, F => F.Cx == P.X + 30 && F.Cy == P.Y + 20);
+            // Inside a region, centres stay in frame coordinates.
+            Fm.CameraRegion = new Rectangle(100, 40, 200, 100);
+            Found = Fm.GetMatchArray(Frame);
+            Assert.Single(Found);
+            Assert.Equal(180, Found[0].Cx);
+            Assert.Equal(80, Found[0].Cy);
+        }
+    }
+}
