@@ -215,5 +215,146 @@ namespace PxVision.Tests
             Assert.Equal(180, Found[0].Cx);
             Assert.Equal(80, Found[0].Cy);
         }
+        /// <summary>White 400x300 with a black vertical band over x 150..249.</summary>
+        static Mat Band()
+        {
+            Mat M = Gray(400, 300, 255);
+            Box(M, new Rectangle(150, 0, 100, 300), new MCvScalar(0));
+            return M;
+        }
+
+        static T Line<T>(T S, double Sx, double Sy, double Ex, double Ey, double Width = -1, bool Dark = true) where T : PxSet
+        {
+            S.StartX = Sx; S.StartY = Sy; S.EndX = Ex; S.EndY = Ey; S.Width = Width;
+            S.ProbePar.GrayValue = 100;
+            S.ProbePar.Dark = Dark;
+            return S;
+        }
+
+        [Fact]
+        public void ProbeFindsEdgeAfterPressureAndFailsOffImageOrOnBlank()
+        {
+            PxCore Core = CoreTests.NewCore();
+            PxProbePar Par = new PxProbePar { StartPoint = new Point(50, 150), EndPoint = new Point(350, 150), GrayValue = 100 };
+            Assert.True(Core.MyPxProbe.ProbeAcq(Band(), Par, out Point P));
+            Assert.Equal(new Point(150, 150), P);
+            Par.PixelPressure = 3;
+            Assert.True(Core.MyPxProbe.ProbeAcq(Band(), Par, out P));
+            Assert.Equal(new Point(152, 150), P);
+            // Looking for white from inside the band, towards the right.
+            Par.StartPoint = new Point(200, 10); Par.EndPoint = new Point(390, 10); Par.Dark = false; Par.PixelPressure = 1;
+            Assert.True(Core.MyPxProbe.ProbeAcq(Band(), Par, out P));
+            Assert.Equal(new Point(250, 10), P);
+            Par.StartPoint = new Point(10, 10); Par.EndPoint = new Point(120, 10); Par.Dark = true;
+            Assert.False(Core.MyPxProbe.ProbeAcq(Band(), Par, out P));
+            Par.EndPoint = new Point(450, 10); Par.StartPoint = new Point(260, 10);
+            Assert.False(Core.MyPxProbe.ProbeAcq(Band(), Par, out P));
+
+            PxProbleSinglePoint Sp = Core.MyProbeSinglePoint;
+            Sp.ProbeSinglePointSet.Add(Line(new PxProbeSinglePointSet(), 350, 100, 50, 100));
+            Sp.ProbeSinglePointSet.Add(Line(new PxProbeSinglePointSet(), 20, 100, 120, 100));
+            PxProbeSinglePointSet[] R = Sp.GetProbeSinglePoint(Band());
+            Assert.True(R[0].GetOk);
+            Assert.Equal(249, R[0].ProbeAcqPointX);
+            Assert.Equal(100, R[0].ProbeAcqPointY);
+            Assert.False(R[1].GetOk);
+            Assert.Equal(double.MinValue, R[1].ProbeAcqPointX);
+            Assert.Equal(1, R[1].TotalAcqErr);
+        }
+
+        [Fact]
+        public void ProbeLineAndProbeAngleFollowTheEdge()
+        {
+            PxCore Core = CoreTests.NewCore();
+            Core.MyProbeLine.ProbeLineSet.Add(Line(new PxProbeLineSet(), 50, 150, 350, 150, 100));
+            PxProbeLineSet L = Core.MyProbeLine.GetProbeLine(Band())[0];
+            Assert.True(L.GetOk);
+            Assert.Equal(150, L.ProbeAcqPointX);
+            Core.MyProbeAngle.ProbeAngleSet.Add(Line(new PxProbeAngleSet(), 50, 150, 350, 150, 100));
+            PxProbeAngleSet A = Core.MyProbeAngle.GetProbeAngle(Band())[0];
+            Assert.True(A.GetOk);
+            Assert.Equal(new double[] { 150, 150, 150, 249 }, new[] { A.ProbeAcqPointX1, A.ProbeAcqPointY1, A.ProbeAcqPointX2, A.ProbeAcqPointY2 });
+            Assert.Equal(270, A.LineAngle, 1);
+        }
+
+        [Fact]
+        public void CrossSectionAndCalliperMeasureTheBand()
+        {
+            PxCore Core = CoreTests.NewCore();
+            PxCrossSectionSet Inside = Line(new PxCrossSectionSet(), 50, 150, 350, 150);
+            PxCrossSectionSet Outside = Line(new PxCrossSectionSet(), 180, 150, 220, 150, -1, false);
+            Outside.Inside = false;
+            Core.MyCrossSection.CrossSectionSet.Add(Inside);
+            Core.MyCrossSection.CrossSectionSet.Add(Outside);
+            PxCrossSectionSet[] R = Core.MyCrossSection.GetCrossSection(Band());
+            Assert.Equal(99, R[0].Measure);
+            Assert.Equal(new PointF(249, 150), R[0].OpeningIntersectionPoint);
+            // From inside the band outwards to the white on both sides.
+            Assert.Equal(101, R[1].Measure);
+            Assert.Equal(new PointF(149, 150), R[1].BaseIntersectionPoint);
+            Assert.Null(CoreTests.NewCore().MyCrossSection.GetCrossSection(Band()));
+
+            PxCalliperSet C = Line(new PxCalliperSet(), 50, 150, 350, 150, 40);
+            C.Inside = true;
+            Core.MyCalliper.CalliperSet.Add(C);
+            PxCalliperSet Rc = Core.MyCalliper.GetCalliper(Band())[0];
+            Assert.True(Rc.GetOk);
+            Assert.Equal(99, Rc.Measure);
+            Assert.Equal(new PointF(150, 150), Rc.BaseAcqPoint);
+        }
+
+        [Fact]
+        public void GapCrossSectionGivesNarrowestAndWidestGap()
+        {
+            PxCore Core = CoreTests.NewCore();
+            // A black strip 20 px thick left of x 200 and 30 px thick from there on.
+            Mat M = Gray(400, 300, 255);
+            Box(M, new Rectangle(0, 160, 200, 20), new MCvScalar(0));
+            Box(M, new Rectangle(200, 160, 200, 30), new MCvScalar(0));
+            PxGapCrossSectionSet G = Line(new PxGapCrossSectionSet(), 50, 150, 350, 150, 60);
+            G.Inside = true;
+            Core.MyGapCrossSection.GapCrossSectionSet.Add(G);
+            PxGapCrossSectionSet R = Core.MyGapCrossSection.GetGapCrossSection(M)[0];
+            Assert.True(R.GetOk);
+            Assert.Equal(19, R.MeasureMin);
+            Assert.Equal(29, R.MeasureMax);
+            Assert.True(R.MinBaseIntersectionPoint.X < 200 && R.MaxBaseIntersectionPoint.X >= 200);
+        }
+
+        [Fact]
+        public void FitLineFitCircleAndCrossLinesFitDrawnEdges()
+        {
+            PxCore Core = CoreTests.NewCore();
+            Core.MyFitLine.FitLineSet.Add(Line(new PxFitLineSet(), 50, 150, 350, 150, 100));
+            PxFitLineSet L = Core.MyFitLine.GetFitLine(Band())[0];
+            Assert.True(L.GetOk);
+            Assert.Equal(new[] { 150.0, 150, 150, 249 }, new[] { L.FitLineStartX, L.FitLineStartY, L.FitLineEndX, L.FitLineEndY });
+            Assert.Equal(90, L.FitLineAngleDrg, 3);
+            Assert.Equal(99, L.FitLineLength, 3);
+
+            Mat Disc = Gray(400, 300, 255);
+            CvInvoke.Circle(Disc, new Point(200, 150), 60, new MCvScalar(0), -1);
+            PxFitCircleSet Fc = new PxFitCircleSet { CenterX = 190, CenterY = 160, ExternalRadius = 100, InternalRadius = 20, StartAngle = 0, EndAngle = 360, StepAngle = 10 };
+            Fc.ProbePar.GrayValue = 100;
+            Core.MyFitCircle.FitCircleSet.Add(Fc);
+            PxFitCircleSet C = Core.MyFitCircle.GetFitCircle(Disc)[0];
+            Assert.True(C.GetOk);
+            Assert.InRange(C.FitCenterX, 199, 201);
+            Assert.InRange(C.FitCenterY, 149, 151);
+            Assert.InRange(C.FitRadius, 58.5, 61);
+
+            // A dark corner whose top edge falls 4 px over 200 and whose right edge leans 5 px over 149.
+            Mat Corner = Gray(400, 300, 255);
+            Emgu.CV.Util.VectorOfPoint V = new Emgu.CV.Util.VectorOfPoint();
+            V.Push(new[] { new Point(0, 154), new Point(200, 150), new Point(205, 299), new Point(0, 299) });
+            CvInvoke.FillConvexPoly(Corner, V, new MCvScalar(0));
+            Core.MyPxCrossLines.CrossLinesSet.Add(new PxCrossLinesSet { CenterX = 200, CenterY = 150, Width = 200, Height = 200, GrayValue = 100, Dark = true });
+            PxCrossLinesSet X = Core.MyPxCrossLines.GetCrossLines(ref Corner)[0];
+            Assert.True(X.GetOk);
+            Assert.InRange(X.CrossPointX, 198.5, 201);
+            Assert.InRange(X.CrossPointY, 148.5, 151);
+            Assert.InRange(X.AngleDrgLine1, 271, 273);
+            Assert.InRange(X.AngleDrgLine2, 180.5, 182);
+        }
     }
 }

@@ -168,7 +168,8 @@ namespace NorreVo
                     if (LinePoints.Count < 2) return;
                     double PointAngle;
                     bool Vertical;
-                    PointAngle = FitLineSet[_ProbeIndex].GetAngleStartToEnd(true);
+                    // The edge runs across the probes, 90 degrees from the Start-End direction.
+                    PointAngle = FitLineSet[_ProbeIndex].GetAngleStartToEnd(true) + 90;
                     Vertical = false;
                     // Wraps an angle above 360 back into range before the vertical test below.
                     if (PointAngle > 360) PointAngle -= 360;
