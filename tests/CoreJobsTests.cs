@@ -356,5 +356,105 @@ namespace PxVision.Tests
             Assert.InRange(X.AngleDrgLine1, 271, 273);
             Assert.InRange(X.AngleDrgLine2, 180.5, 182);
         }
+        /// <summary>Gray 50 with a 150 right half in the region x 100..199, y 100..149.</summary>
+        static Mat HalfLit()
+        {
+            Mat M = Gray(300, 250, 50);
+            Box(M, new Rectangle(150, 100, 50, 50), new MCvScalar(200));
+            return M;
+        }
+
+        static T Region<T>(T S, int Min, int Max) where T : PxDetectorSet
+        {
+            S.SetNewRegion(0, new double[] { 100, 100, 100, 50 });
+            S.ThMin = Min;
+            S.ThMax = Max;
+            return S;
+        }
+
+        [Fact]
+        public void GrayContrastAndBrightnessDetectorsPassOrFailOnTheirThresholds()
+        {
+            PxCore Core = CoreTests.NewCore();
+            Assert.Null(Core.MyPxGrayDetector.GetGrayDetection(HalfLit()));
+            // Half the region lies in the gray band 100..250.
+            PxGrayDetectorSet G = Region(new PxGrayDetectorSet { GrayMinLevel = 100, GrayMaxLevel = 250 }, 45, 55);
+            Core.MyPxGrayDetector.GrayDetectorSet.Add(G);
+            Core.MyPxGrayDetector.GrayDetectorSet.Add(Region(new PxGrayDetectorSet { GrayMinLevel = 100, GrayMaxLevel = 250 }, 60, 100));
+            PxGrayDetectorSet[] Rg = Core.MyPxGrayDetector.GetGrayDetection(HalfLit());
+            Assert.Equal(2500, Rg[0].PixelsDetected.Count);
+            Assert.Equal(50, Rg[0].GetPixelDetectedPercentage());
+            Assert.True(Rg[0].GetOk);
+            Assert.False(Rg[1].GetOk);
+
+            // Dark weight 127-50 = 77 and bright weight 200-129 = 71 per pixel: contrast 71/77 = 92 %.
+            Core.MyPxContrastDetector.ContrastDetectorSet.Add(Region(new PxContrastDetectorSet(), 90, 100));
+            PxContrastDetectorSet C = Core.MyPxContrastDetector.GetContrastDetection(HalfLit())[0];
+            Assert.Equal(77 * 2500, C.Dark);
+            Assert.Equal(92, C.GetContrast);
+            Assert.True(C.GetOk);
+            Assert.False(Core.MyPxContrastDetector.GetContrastDetection(Gray(300, 250, 50))[0].GetOk);
+
+            // Mean gray 125 of 255: 49 %.
+            Core.MyPxBrightnessDetector.BrightnessDetectorSet.Add(Region(new PxBrightnessDetectorSet(), 40, 60));
+            PxBrightnessDetectorSet B = Core.MyPxBrightnessDetector.GetBrightnessDetection(HalfLit())[0];
+            Assert.Equal(49, B.GetBrightness);
+            Assert.True(B.GetOk);
+            Assert.False(Core.MyPxBrightnessDetector.GetBrightnessDetection(Gray(300, 250, 200))[0].GetOk);
+        }
+
+        [Fact]
+        public void ObjectsAreaDetectorCountsBlobsInAreaRange()
+        {
+            PxCore Core = CoreTests.NewCore();
+            Mat M = Gray(400, 300, 0);
+            Box(M, new Rectangle(20, 20, 41, 41), new MCvScalar(255));
+            Box(M, new Rectangle(200, 100, 61, 31), new MCvScalar(255));
+            Box(M, new Rectangle(300, 250, 5, 5), new MCvScalar(255));
+            PxObjectsAreaDetectorSet S = new PxObjectsAreaDetectorSet { MinAreaDetected = 500, MaxAreaDetected = 5000 };
+            Core.MyPxObjectsAreaDetector.ObjectsAreaDetectorSet.Add(S);
+            PxObjectsAreaDetectorSet R = Core.MyPxObjectsAreaDetector.GetObjectsAreaDetection(M)[0];
+            Assert.True(R.GetOk);
+            Assert.Equal(2, R.AreaObjectsDetected.Count);
+            PxObjectsDetectedCs Sq = R.AreaObjectsDetected.Single(O => O.Area == 1600);
+            Assert.Equal(40, Sq.XpixelDistance);
+            Assert.Equal(40, Sq.YpixelDistance);
+            PxObjectsDetectedCs Bar = R.AreaObjectsDetected.Single(O => O.Area == 1800);
+            Assert.Equal(new Rectangle(200, 100, 61, 31), Bar.BoundingRectangle);
+            // Inside a region the centres stay in frame coordinates.
+            S.Region = new Rectangle(150, 50, 200, 150);
+            R = Core.MyPxObjectsAreaDetector.GetObjectsAreaDetection(M)[0];
+            Assert.Equal(230, R.AreaObjectsDetected.Single().XpixelDistance);
+            Assert.Equal(115, R.AreaObjectsDetected.Single().YpixelDistance);
+            // Nothing of that size: no object, GetOk false.
+            S.MinAreaDetected = 6000; S.MaxAreaDetected = 9000;
+            Assert.False(Core.MyPxObjectsAreaDetector.GetObjectsAreaDetection(M)[0].GetOk);
+        }
+
+        [Fact]
+        public void ObjectsColorDetectorFindsBlobsOfItsColourRange()
+        {
+            PxCore Core = CoreTests.NewCore();
+            Mat M = Bgr(400, 300, 255, 255, 255);
+            CvInvoke.Circle(M, new Point(100, 100), 30, new MCvScalar(0, 0, 255), -1);
+            CvInvoke.Circle(M, new Point(300, 200), 30, new MCvScalar(255, 0, 0), -1);
+            Box(M, new Rectangle(250, 30, 40, 40), new MCvScalar(0, 0, 220));
+            // Red by RGB range: the disc and the square, not the blue disc.
+            PxObjectsColorDetectorSet S = new PxObjectsColorDetectorSet { DetectionMode = 1, RminValue = 200, RmaxValue = 255, GminValue = 0, GmaxValue = 50, BminValue = 0, BmaxValue = 50, MinAreaDetected = 500, MaxAreaDetected = 10000 };
+            Core.MyPxObjectsColorDetector.ObjectsColorDetectorSet.Add(S);
+            PxObjectsColorDetectorSet R = Core.MyPxObjectsColorDetector.GetObjectsColorDetection(M, out Image<Gray, byte>[] Frames)[0];
+            Assert.True(R.GetOk);
+            Assert.Equal(2, R.ColorObjectsDetected.Count);
+            Assert.Contains(R.ColorObjectsDetected, O => Math.Abs(O.XpixelDistance - 100) < 1 && Math.Abs(O.YpixelDistance - 100) < 1);
+            Assert.Contains(R.ColorObjectsDetected, O => O.Area == 1521);
+            Assert.Equal(255, Frames[0].Data[100, 100, 0]);
+            // Blue by HSV (hue 120 of 180).
+            S.DetectionMode = 0;
+            S.HminValue = 100; S.HmaxValue = 140; S.SminValue = 100; S.SmaxValue = 255; S.VminValue = 100; S.VmaxValue = 255;
+            R = Core.MyPxObjectsColorDetector.GetObjectsColorDetection(M, out Frames)[0];
+            Assert.Single(R.ColorObjectsDetected);
+            Assert.InRange(R.ColorObjectsDetected[0].XpixelDistance, 299, 301);
+            Assert.InRange(R.ColorObjectsDetected[0].Area, 2700, 2900);
+        }
     }
 }
