@@ -456,5 +456,43 @@ namespace PxVision.Tests
             Assert.InRange(R.ColorObjectsDetected[0].XpixelDistance, 299, 301);
             Assert.InRange(R.ColorObjectsDetected[0].Area, 2700, 2900);
         }
+        [Fact]
+        public void GenericDetectorsFindDrawnLinesAndCircles()
+        {
+            PxCore Core = CoreTests.NewCore();
+            Mat M = Gray(400, 300, 0);
+            CvInvoke.Circle(M, new Point(100, 100), 40, new MCvScalar(255), 2);
+            CvInvoke.Circle(M, new Point(280, 170), 60, new MCvScalar(255), 2);
+            PxGenericCirclesDetection Gc = Core.MyPxGenericCirclesDetection;
+            Gc.CirclesMinDistance = 50;
+            Gc.CirclesParam2 = 30;
+            PxGenericCircles[] C = Gc.GetGenericCircles(M).OrderBy(X => X.CenterX).ToArray();
+            Assert.Equal(2, C.Length);
+            Assert.InRange(C[0].CenterX, 98, 102);
+            Assert.InRange(C[0].CenterY, 98, 102);
+            Assert.InRange(C[0].Diameter, 76, 84);
+            Assert.InRange(C[1].Diameter, 116, 124);
+            // With a region the crop is handed in and the centres come back in frame coordinates.
+            Gc.CameraRegion = new Rectangle(200, 90, 180, 170);
+            C = Gc.GetGenericCircles(new Mat(M, Gc.CameraRegion));
+            Assert.Single(C);
+            Assert.InRange(C[0].CenterX, 278, 282);
+            Assert.InRange(C[0].CenterY, 168, 172);
+            Assert.Empty(Gc.GetGenericCircles(Gray(400, 300, 0)));
+
+            Image<Gray, byte> Li = new Image<Gray, byte>(400, 300);
+            Li.Draw(new LineSegment2D(new Point(50, 40), new Point(350, 40)), new Gray(255), 1);
+            Li.Draw(new LineSegment2D(new Point(100, 80), new Point(160, 260)), new Gray(255), 1);
+            Mat L = Li.Mat;
+            PxGenericLinesDetection Gl = Core.MyPxGenericLinesDetection;
+            Gl.MaxNumbersOfLines = 100;
+            PxGenericLines[] Ls = Gl.GetGenericLines(L).OrderBy(X => X.Angle).ToArray();
+            Assert.Equal(2, Ls.Length);
+            Assert.InRange(Ls[0].Angle, 0, 1);
+            Assert.InRange(Ls[0].Length, 290, 301);
+            Assert.InRange(Ls[1].Angle, 107, 110);  // y grows upwards: 180 - atan(180/60)
+            Gl.LinesMinAngle = 45;
+            Assert.Single(Gl.GetGenericLines(L));
+        }
     }
 }
