@@ -494,5 +494,41 @@ namespace PxVision.Tests
             Gl.LinesMinAngle = 45;
             Assert.Single(Gl.GetGenericLines(L));
         }
+        [Fact]
+        public void BarCodeReaderDecodesCodesZXingWrote()
+        {
+            PxCore Core = CoreTests.NewCore();
+            Assert.Null(Core.MyPxBarCodeReader.GetBarCode(Gray(300, 200, 255)));
+            foreach (ZXing.BarcodeFormat Format in new[] { ZXing.BarcodeFormat.QR_CODE, ZXing.BarcodeFormat.CODE_128 })
+            {
+                ZXing.BarcodeWriter Writer = new ZXing.BarcodeWriter { Format = Format, Options = new ZXing.Common.EncodingOptions { Width = 300, Height = 200, Margin = 10 } };
+                string File = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "CoreJobs" + Format + ".png");
+                using (Bitmap B = Writer.Write("PX-4711")) B.Save(File, System.Drawing.Imaging.ImageFormat.Png);
+                PxBarCodeResult R = Core.MyPxBarCodeReader.GetBarCode(new Mat(File));
+                Assert.Equal("PX-4711", R.ResultCode);
+                Assert.Equal(Format.ToString(), R.BarCodeFormat);
+            }
+        }
+
+        [Fact]
+        public void OcrReaderReadsDrawnText()
+        {
+            PxOcrReader Ocr = CoreTests.NewCore().MyPxOcrReader;
+            Image<Bgr, byte> Text = new Image<Bgr, byte>(520, 120, new Bgr(255, 255, 255));
+            Text.Draw("PXVISION 2026", new Point(20, 80), FontFace.HersheySimplex, 1.8, new Bgr(0, 0, 0), 4);
+            Ocr.ScoreOk = 50;
+            Ocr.InitOcr = true;
+            PxOcrResult R = Ocr.GetOcr(Text.Mat);
+            Assert.Equal("PXVISION 2026", R.ResultOcr.Trim());
+            Assert.InRange(R.ScorePercentageResult, 50, 100);
+            Assert.InRange(R.BoundingBox.X, 10, 30);
+            // Below the score asked for, the text is withheld.
+            Ocr.ScoreOk = 100;
+            Assert.Null(Ocr.GetOcr(Text.Mat).ResultOcr);
+            // Without its language data the reader cannot start: no result.
+            Ocr.Language = "xxx";
+            Ocr.InitOcr = true;
+            Assert.Null(Ocr.GetOcr(Text.Mat));
+        }
     }
 }
