@@ -87,7 +87,7 @@ namespace PxCameraManager
         /// Here are saved the parameters to apply the camera correction
         /// </summary>
         public double[] MatrixPar = new double[10];
-        private bool StopThread = true;
+        private bool StopThread = false;
         private NumberFormatInfo NewProvider = new NumberFormatInfo();
         private Mat _AddImages = new Mat();
 
@@ -924,13 +924,13 @@ namespace PxCameraManager
                 if (!Ret) return false;
                 float PointX, PointY;
                 if (CameraRotationXcenter == -1)
-                    PointY = NotRotatedFrame.Rows / 2;
-                else
-                    PointY = (float)CameraRotationXcenter;
-                if (CameraRotationYcenter == -1)
                     PointX = NotRotatedFrame.Cols / 2;
                 else
-                    PointX = (float)CameraRotationYcenter;
+                    PointX = (float)CameraRotationXcenter;
+                if (CameraRotationYcenter == -1)
+                    PointY = NotRotatedFrame.Rows / 2;
+                else
+                    PointY = (float)CameraRotationYcenter;
                 var center = new PointF(PointX, PointY);
                 CvInvoke.GetRotationMatrix2D(center, CameraRotationAngle, 1.0,rot);
                 // The output keeps the input size, so corners rotated outside the frame are cut

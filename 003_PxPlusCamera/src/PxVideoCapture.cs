@@ -215,12 +215,12 @@ namespace PxPlusCamera
             byte[] sendByteData = new byte[1];
             sendByteData[0] = GRAB;
             //
-            _Send(sendByteData, 1);
-            byte[] _Response = _Read(OK);
-            if (_Response[0] != OK) return -1;
             _RealLen = 0;                                                     //32-Hz
             _CountFrame = 0;                                                  //32-Hz
             _PuntRxData = 0;                                                  //32-Hz
+            _Send(sendByteData, 1);
+            byte[] _Response = _Read(OK);
+            if (_Response[0] != OK) return -1;
             while (_Grabbed == GRAB_START)       //24/02/22
             {
                 Thread.Sleep(1);
@@ -279,15 +279,15 @@ namespace PxPlusCamera
         {
             return new string[]
                 {
-                "12,0,100",
-                "10,0,255",
-                "11,0,100",
-                "20,0,100",
-                "22,0,10",
-                "32,0,200",
-                 "15,-11,0",
-                 "21,-10,10",
-                 "13,-10,10"
+                "31,0,100,50",
+                "26,0,255,128",
+                "27,0,100,50",
+                "32,0,100,50",
+                "33,0,10,5",
+                "25,0,200,0",
+                 "4,-11,0,-5",
+                 "2,-10,10,3",
+                 "30,-10,10,0"
                 };
         }
         public string[] GetResolutions()
@@ -443,6 +443,7 @@ namespace PxPlusCamera
         public bool Dispose()
         {
             _IsDispose = true;  //24/08/0
+            _ServerUdp?.Close();
             byte[] sendByteData = new byte[1];
             sendByteData[0] = DISCONNECT;
             if (!_Send(sendByteData, 1))
@@ -461,7 +462,10 @@ namespace PxPlusCamera
                 return false;
             ris = _TcpIpConnect();
             if(!ris)
+            {
+                Dispose();  // frees the UDP port for the next attempt
                 return false;
+            }
             _GetMaxResolution();
             ris = _SetResolution();
             if(!ris)
@@ -498,7 +502,7 @@ namespace PxPlusCamera
                 //
                 EndPoint epSender = new IPEndPoint(IPAddress.Any, 0);
                 //
-                _ServerUdp.BeginReceiveFrom(_ReceiveByteData, 0, _ReceiveByteData.Length, SocketFlags.None, ref epSender, DoReceiveFromModel0, _ServerUdp);
+                _ServerUdp.BeginReceiveFrom(_ReceiveByteData, 0, _ReceiveByteData.Length, SocketFlags.Peek, ref epSender, DoReceiveFromModel0, _ServerUdp);
 
                 return true;
 
@@ -569,7 +573,14 @@ namespace PxPlusCamera
         {
             Socket recvSock = (Socket)ar.AsyncState;                                                      //32-Hz
             EndPoint epSender = new IPEndPoint(IPAddress.Any, 0);                                           //32-Hz
-            while (true)                                                                                    //32-Hz
+            try
+            {
+                recvSock.EndReceiveFrom(ar, ref epSender);  // ends the Peek begun in _UdpConnect: the datagram stays queued
+            }
+            catch
+            {
+            }
+            while (!_IsDispose)                                                                             //32-Hz
             {
                 int _Received;
                 try
@@ -579,6 +590,10 @@ namespace PxPlusCamera
                 catch (SocketException ex) when (ex.SocketErrorCode == SocketError.MessageSize)
                 {
                     continue;
+                }
+                catch when (_IsDispose)
+                {
+                    return;
                 }
                 if (_Received < 4)
                     continue;
