@@ -275,7 +275,7 @@ namespace PxCameraDevice
                     Array.Copy(_Jpeg, _Off, _Data, HEADER, _N);
                     _Udp.SendTo(_Data, _To);
                     _Sent += _Data.Length;
-                    if (_Index % 32 == 31)
+                    if (_Index % 8 == 7)
                         Thread.Sleep(1);
                 }
                 _Udp.SendTo(_Header(HEADER, END_OF_FRAME, _Index, _Sent + HEADER - 4), _To);
