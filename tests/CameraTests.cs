@@ -1,7 +1,9 @@
-// The camera job: PxCamera (001) loads the PxPlusCamera driver (003), which drives the network
-// camera stand-in (stubs/PxCameraDevice) on loopback: TCP commands, JPEG frames over UDP.
+// The camera job: PxDirector's PxCamera (001) loads the PxPlusCamera driver (003), which drives the
+// network camera stand-in (stubs/PxCameraDevice) on loopback: TCP commands, JPEG frames over UDP.
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Xml;
 using Emgu.CV;
@@ -9,6 +11,7 @@ using Emgu.CV.Structure;
 using NorreVo;
 using PxCameraDevice;
 using PxCameraManager;
+using PxVisionDirector;
 using Xunit;
 using Cv = OpenCvSharp;
 
@@ -20,8 +23,11 @@ namespace PxVision.Tests
         private const int W = 320, H = 240, Tol = 10;
         private readonly string _ImagePath = Path.Combine(Path.GetTempPath(), "pxcam_" + Guid.NewGuid().ToString("N") + ".png");
         private readonly CameraDevice _Device;
-        private readonly PxCore _Core = new PxCore();
-        private readonly PxCamera _Camera = new PxCamera();
+        private readonly string _OldDir = Environment.CurrentDirectory;
+        private readonly string _CfgName = "camera_" + Guid.NewGuid().ToString("N") + ".cfg";
+        private readonly int _ServerPort = _FreePort();
+        private readonly PxDirector _Director = new PxDirector();
+        private readonly PxCamera _Camera;
 
         /// <summary>
         /// The scene: grey 60 background, a BGR (40,80,200) block at x 20..59, y 10..49 and a
@@ -29,6 +35,8 @@ namespace PxVision.Tests
         /// </summary>
         public CameraTests()
         {
+            // The cfg and the driver DllPath "PxPlusCamera.dll" are found beside the tests.
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             using (var _Img = new Cv.Mat(H, W, Cv.MatType.CV_8UC3, new Cv.Scalar(60, 60, 60)))
             {
                 Cv.Cv2.Rectangle(_Img, new Cv.Rect(20, 10, 40, 40), new Cv.Scalar(40, 80, 200), -1);
@@ -37,16 +45,18 @@ namespace PxVision.Tests
             }
             _Device = new CameraDevice("127.0.0.1", 0, _ImagePath);
             _Device.Start();
-            _Core.MyPxCamera = _Camera;
-            _Camera.MyPxCore = _Core;
+            _Camera = _Director.MyPxCamera;
         }
 
         public void Dispose()
         {
             if (_Camera.CaptureVideo != null)
-                _Camera.Disconnect();
+                _Director.DisconnectAll();
+            _Director.MyPxEthServer.Disconnect();
             _Device.Stop();
             File.Delete(_ImagePath);
+            File.Delete(Path.Combine(Environment.CurrentDirectory, _CfgName));
+            Environment.CurrentDirectory = _OldDir;
         }
 
         /// <summary>
@@ -74,13 +84,35 @@ namespace PxVision.Tests
             return _Node;
         }
 
+        /// <summary>
+        /// The director's own cfg with this camera, its server on loopback and one brightness
+        /// detector over the grey square; then InitPxVision.
+        /// </summary>
         private PxCore.PxVisionError _Init(int _TcpPort = -1, string _DllPath = "PxPlusCamera.dll")
         {
+            string _Path = Path.Combine(Environment.CurrentDirectory, _CfgName);
+            _Director.SavePxVisionCfg(_Path);
             var _Doc = new XmlDocument();
-            var _Root = _Doc.CreateElement("PxVisionConfig");
-            _Doc.AppendChild(_Root);
-            _Root.AppendChild(CameraSetting(_Doc, _TcpPort < 0 ? _Device.MyTcpPort : _TcpPort, _DllPath));
-            return _Camera.LoadConfig(_Root, true);
+            _Doc.Load(_Path);
+            var _Root = _Doc.SelectSingleNode("PxVisionConfig");
+            _Root.ReplaceChild(CameraSetting(_Doc, _TcpPort < 0 ? _Device.MyTcpPort : _TcpPort, _DllPath), _Root.SelectSingleNode("CameraSetting"));
+            var _Server = (XmlElement)_Root.SelectSingleNode("PxEthServer");
+            _Server.SetAttribute("Enable", "1");
+            _Server.SetAttribute("IpAddress", "127.0.0.1");
+            _Server.SetAttribute("Port", _ServerPort.ToString());
+            // The filter chain passes the colour frame through: no range mask, threshold or Canny.
+            ((XmlElement)_Root.SelectSingleNode("Filtering/GrayImage")).SetAttribute("Value", "2");
+            ((XmlElement)_Root.SelectSingleNode("Filtering/ThresHold")).SetAttribute("Type", "-1");
+            ((XmlElement)_Root.SelectSingleNode("Filtering/Canny")).SetAttribute("CannyThreShold1", "0");
+            ((XmlElement)_Root.SelectSingleNode("Filtering/Canny")).SetAttribute("CannyThreShold2", "0");
+            var _Set = _Doc.CreateElement("Set");
+            _Set.SetAttribute("ThMin", "0");
+            _Set.SetAttribute("ThMax", "100");
+            _Set.SetAttribute("RgbChannel", "0");
+            _Set.SetAttribute("TypeRegion", "0,210,130,80,80");
+            _Root.SelectSingleNode("BrightnessDetector/BrightnessDetectorSet").AppendChild(_Set);
+            _Doc.Save(_Path);
+            return _Director.InitPxVision(_CfgName, true);
         }
 
         private Image<Bgr, byte> _Grab()
@@ -254,11 +286,77 @@ namespace PxVision.Tests
             AssertPixel(_Grab(), 250, 170, 200, 200, 200);
         }
 
+        [Fact]
+        public void ServerCamera_ReadsAndSetsParametersAndSendsTheFrame()
+        {
+            Assert.Equal(PxCore.PxVisionError.VisionNoError, _Init());
+            using (var _Client = new TcpClient("127.0.0.1", _ServerPort))
+            {
+                var _Stream = _Client.GetStream();
+                _Stream.ReadTimeout = 10000;
+                byte[] _Reply = _Ask(_Stream, 22, 0);
+                Assert.Equal(22, _Reply[0]);
+                Assert.Equal(1 + 23 * 4, _Reply.Length);
+                Assert.Equal(5000000, BitConverter.ToInt32(_Reply, 1));
+                Assert.Equal(100, BitConverter.ToInt32(_Reply, 1 + 4 * 4));
+                Assert.Equal(80, BitConverter.ToInt32(_Reply, 1 + 20 * 4));
+
+                var _Set = new byte[2 + 23 * 4];
+                _Set[0] = 22;
+                _Set[1] = 1;
+                int[] _Values = { 5000000, 0, -1, -1, 150, 50, 50, 50, 5, 0, -5, 3, 0, 0, 0, 0, 0, 4600, 1, 1, 60, 0, 1 };
+                for (int i = 0; i < _Values.Length; i++)
+                    BitConverter.GetBytes(_Values[i]).CopyTo(_Set, 2 + i * 4);
+                Assert.Equal(new byte[] { 22 }, _Ask(_Stream, _Set));
+                Assert.Equal(150, _Device.MyProperties[PxCamera.BRIGHTNESS][3]);
+                Assert.Equal(60, _Camera.PowerLed);
+
+                Assert.Equal(new byte[] { 22 }, _Ask(_Stream, 22, 2, 1));
+                var _Frame = new Mat();
+                CvInvoke.Imdecode(_Read(_Stream), Emgu.CV.CvEnum.ImreadModes.Color, _Frame);
+                Assert.Equal(W, _Frame.Width);
+                AssertPixel(_Frame.ToImage<Bgr, byte>(), 40, 30, 40, 80, 200);
+            }
+        }
+
+        [Fact]
+        public void BrightnessDetector_MeasuresTheCameraFrame()
+        {
+            Assert.Equal(PxCore.PxVisionError.VisionNoError, _Init());
+            Assert.Equal(PxCore.PxVisionError.VisionNoError, _Director.MyBrightnessDetector.GetBrightnessDetector(out var _Sets, out Mat _Image));
+            // The region is the grey 200 square: 200 * 100 / 255 gives 78 percent.
+            Assert.InRange(_Sets[0].GetBrightness, 77, 79);
+            Assert.True(_Sets[0].GetOk);
+            Assert.Equal(W, _Image.Width);
+        }
+
+        private static byte[] _Ask(NetworkStream _Stream, params byte[] _Payload)
+        {
+            _Stream.Write(BitConverter.GetBytes(_Payload.Length), 0, 4);
+            _Stream.Write(_Payload, 0, _Payload.Length);
+            return _Read(_Stream);
+        }
+
+        private static byte[] _Read(NetworkStream _Stream)
+        {
+            byte[] _Head = _ReadExactly(_Stream, 4);
+            return _ReadExactly(_Stream, BitConverter.ToInt32(_Head, 0));
+        }
+
+        private static byte[] _ReadExactly(NetworkStream _Stream, int _Count)
+        {
+            byte[] _Buf = new byte[_Count];
+            for (int _Got = 0, _N; _Got < _Count; _Got += _N)
+                if ((_N = _Stream.Read(_Buf, _Got, _Count - _Got)) == 0)
+                    throw new IOException("closed");
+            return _Buf;
+        }
+
         private static int _FreePort()
         {
-            var _L = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            var _L = new TcpListener(IPAddress.Loopback, 0);
             _L.Start();
-            int _Port = ((System.Net.IPEndPoint)_L.LocalEndpoint).Port;
+            int _Port = ((IPEndPoint)_L.LocalEndpoint).Port;
             _L.Stop();
             return _Port;
         }
