@@ -530,5 +530,31 @@ namespace PxVision.Tests
             Ocr.InitOcr = true;
             Assert.Null(Ocr.GetOcr(Text.Mat));
         }
+        [Fact]
+        public void JobsReportNothingOnBlankOrMissingImage()
+        {
+            PxCore Core = CoreTests.NewCore();
+            Mat Blank = Gray(400, 300, 255);
+            // Readers catch a missing image and give no result.
+            Assert.Null(Core.MyPxBarCodeReader.GetBarCode(null));
+            Core.MyPxOcrReader.InitOcr = true;
+            Assert.Null(Core.MyPxOcrReader.GetOcr(null));
+            // Measures whose probes find no edge are marked failed, their values reset and counted.
+            Core.MyCrossSection.CrossSectionSet.Add(Line(new PxCrossSectionSet(), 50, 150, 350, 150));
+            Core.MyFitLine.FitLineSet.Add(Line(new PxFitLineSet(), 50, 150, 350, 150, 100));
+            PxFitCircleSet Fc = new PxFitCircleSet { CenterX = 200, CenterY = 150, ExternalRadius = 100, InternalRadius = 20, StartAngle = 0, EndAngle = 360, StepAngle = 10 };
+            Core.MyFitCircle.FitCircleSet.Add(Fc);
+            Core.MyPxCrossLines.CrossLinesSet.Add(new PxCrossLinesSet { CenterX = 200, CenterY = 150, Width = 200, Height = 200, GrayValue = 100, Dark = true });
+            PxCrossSectionSet Cs = Core.MyCrossSection.GetCrossSection(Blank)[0];
+            Assert.False(Cs.GetOk);
+            Assert.Equal(1, Cs.TotalAcqErr);
+            PxFitLineSet Fl = Core.MyFitLine.GetFitLine(Blank)[0];
+            Assert.False(Fl.GetOk);
+            Assert.Equal(double.MinValue, Fl.FitLineStartX);
+            Assert.False(Core.MyFitCircle.GetFitCircle(Blank)[0].GetOk);
+            PxCrossLinesSet X = Core.MyPxCrossLines.GetCrossLines(ref Blank)[0];
+            Assert.False(X.GetOk);
+            Assert.Equal(double.MinValue, X.CrossPointX);
+        }
     }
 }
