@@ -88,6 +88,28 @@ namespace PxVision.Tests
             Out = Chain(Core, Speck);
             Assert.Equal(0, At(Out, 20, 20));
             Assert.Equal(255, At(Out, 5, 5));
+            // Each remaining filter alone, on a dark/bright step at x 10 (and gray 128 for gamma).
+            F.Erode = 0;
+            Mat Step = Bgr(20, 10, 0, 0, 0);
+            Box(Step, new Rectangle(10, 0, 10, 10), new MCvScalar(255, 255, 255));
+            Box(Step, new Rectangle(3, 5, 1, 1), new MCvScalar(255, 255, 255));
+            Box(Step, new Rectangle(0, 0, 3, 3), new MCvScalar(128, 128, 128));
+            var Alone = new (Action On, Action Off, int X, int Y, int Lo, int Hi)[]
+            {
+                (() => F.Gamma = 2, () => F.Gamma = 0, 1, 1, 63, 65),
+                (() => F.GaussianBlur = 2, () => F.GaussianBlur = 0, 9, 7, 20, 100),
+                (() => F.MedianBlur = 2, () => F.MedianBlur = 0, 3, 5, 0, 0),
+                (() => F.Blur = 2, () => F.Blur = 0, 9, 7, 127, 128),
+                (() => F.Laplacian = 1, () => F.Laplacian = 0, 9, 7, 255, 255),
+                (() => { F.Dilate = 1; F.DilateType = 5; }, () => F.Dilate = 0, 9, 7, 255, 255),
+            };
+            foreach (var A in Alone)
+            {
+                A.On();
+                Assert.InRange(At(Chain(Core, Step), A.X, A.Y), A.Lo, A.Hi);
+                A.Off();
+            }
+            Assert.Equal(0, At(Chain(Core, Step), 9, 7));
             // Morphological gradient (5x5): a 2 px band on each side of the box, centred on its edges.
             F.Erode = 0;
             F.Morphology = (int)MorphOp.Gradient;
@@ -145,6 +167,12 @@ namespace PxVision.Tests
             Mk.ImageMask(Part);
             Assert.Equal(160, At(Part, 35, 20));
             Assert.Equal(60, At(Part, 50, 20));
+            // A reference saved where the program keeps model images, set by file name as 006 does.
+            Mk.CameraRegion = new Rectangle(0, 0, -1, 0);
+            Mk.MaskImage = SaveModel("CoreJobsMask.png", Bgr(60, 40, 150, 150, 150));
+            Part = Frame.Clone();
+            Mk.ImageMask(Part);
+            Assert.Equal(new byte[] { 50, 10 }, new[] { At(Part, 10, 20), At(Part, 50, 20) });
             // A reference of another size is not applied.
             Mat Small = Bgr(30, 30, 7, 7, 7);
             Mk.ImageMask(Small);
