@@ -56,7 +56,6 @@ namespace PxVision.Tests
             F.ThreSholdValue = 100;
             F.ThreSholdMaxValue = 255;
             F.CannyThreShold1 = F.CannyThreShold2 = 0;
-            F.Morphology = -1;
             // Gray, contrast (+60), then threshold at 100: both halves pass.
             Mat Out = Chain(Core, Frame);
             Assert.Equal(1, Out.NumberOfChannels);

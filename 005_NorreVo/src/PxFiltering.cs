@@ -501,6 +501,7 @@ namespace NorreVo
             Beta = 0;
             AdaptiveParam1 = 0;
             EqualizeHist = -1;
+            Morphology = -1;
         }
         public void SetCannyDefault()
         {
