@@ -19,6 +19,7 @@ using PxMeasure::PxMeasure;
 using PxMeasure::PxOcrReader;
 using PxMeasure::PxProbe;
 using Xunit;
+using Cv = OpenCvSharp;
 using static PxMeasure::PxEthClientLib.PxEthClient;
 
 namespace PxVision.Tests
@@ -36,13 +37,16 @@ namespace PxVision.Tests
         readonly string _OldDir = Environment.CurrentDirectory;
         readonly string _Dir = Path.Combine(Path.GetTempPath(), "pxclient_" + Guid.NewGuid().ToString("N"));
         PxVisionDirector.PxDirector _Director;
+        PxCameraDevice.CameraDevice _Device;
         readonly System.Collections.Generic.List<string> _Differ = new System.Collections.Generic.List<string>();
 
         public void Dispose()
         {
             Assert.True(_Differ.Count == 0, string.Join("\n", _Differ));
             GetClient.Disconnect();
+            if (_Director?.MyPxCamera.CaptureVideo != null) _Director.DisconnectAll();
             _Director?.MyPxEthServer.Disconnect();
+            _Device?.Stop();
             Environment.CurrentDirectory = _OldDir;
             try { Directory.Delete(_Dir, true); } catch { }
         }
@@ -58,9 +62,11 @@ namespace PxVision.Tests
 
         /// <summary>
         /// Writes the director's default cfg with the server enabled on a free loopback port,
-        /// starts the director from it and connects the client.
+        /// starts the director from it and connects the client. With a Scene (320 x 240) the
+        /// camera is the PxPlusCamera driver on the camera stand-in serving it, and the filter
+        /// chain passes the frame through.
         /// </summary>
-        void _Start()
+        void _Start(Cv.Mat Scene = null)
         {
             // The OCR reader wants its data in CurrentDirectory\OcrTessData.
             Directory.CreateDirectory(_Dir + "/OcrTessData");
@@ -73,13 +79,42 @@ namespace PxVision.Tests
             _Director.SavePxVisionCfg(Cfg);
             var Doc = new XmlDocument();
             Doc.Load(Cfg);
-            var Server = (XmlElement)Doc.SelectSingleNode("PxVisionConfig/PxEthServer");
+            var Root = Doc.SelectSingleNode("PxVisionConfig");
+            var Server = (XmlElement)Root.SelectSingleNode("PxEthServer");
             Server.SetAttribute("Enable", "1");
             Server.SetAttribute("IpAddress", "127.0.0.1");
             Server.SetAttribute("Port", Port.ToString());
+            if (Scene != null)
+            {
+                Scene.SaveImage(Path.Combine(_Dir, "scene.png"));
+                _Device = new PxCameraDevice.CameraDevice("127.0.0.1", 0, Path.Combine(_Dir, "scene.png"));
+                _Device.Start();
+                Root.ReplaceChild(CameraTests.CameraSetting(Doc, _Device.MyTcpPort, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PxPlusCamera.dll")), Root.SelectSingleNode("CameraSetting"));
+                ((XmlElement)Root.SelectSingleNode("Filtering/GrayImage")).SetAttribute("Value", "2");
+                ((XmlElement)Root.SelectSingleNode("Filtering/ThresHold")).SetAttribute("Type", "-1");
+                ((XmlElement)Root.SelectSingleNode("Filtering/Canny")).SetAttribute("CannyThreShold1", "0");
+                ((XmlElement)Root.SelectSingleNode("Filtering/Canny")).SetAttribute("CannyThreShold2", "0");
+            }
             Doc.Save(Cfg);
-            Assert.Equal(NorreVo.PxCore.PxVisionError.VisionNoError, _Director.InitPxVision("PxVision.cfg", false));
+            Assert.Equal(NorreVo.PxCore.PxVisionError.VisionNoError, _Director.InitPxVision("PxVision.cfg", Scene != null));
             Assert.True(GetClient.Connect("127.0.0.1", Port));
+        }
+
+        /// <summary>
+        /// White 320 x 240 with a black band at x 100..199, all rows.
+        /// </summary>
+        static Cv.Mat _Band()
+        {
+            var M = new Cv.Mat(240, 320, Cv.MatType.CV_8UC3, new Cv.Scalar(255, 255, 255));
+            Cv.Cv2.Rectangle(M, new Cv.Rect(100, 0, 100, 240), new Cv.Scalar(0, 0, 0), -1);
+            return M;
+        }
+
+        static string _Dump(object O)
+        {
+            if (O == null) return "null";
+            if (O is Array A) return "[" + string.Join("; ", A.Cast<object>().Select(_Dump)) + "]";
+            return "{" + string.Join(",", O.GetType().GetFields().Select(F => F.Name + "=" + (F.GetValue(O) is Array B ? _Dump(B) : F.GetValue(O)))) + "}";
         }
 
         /// <summary>
@@ -198,6 +233,41 @@ namespace PxVision.Tests
             _RoundTrip(CrossLines.SetPar, CrossLines.ReadPar,
                 _Filled<CrossLinesPar>(100, P => { P.CrossLinesAngle = 90; P.EnableLine1 = 1; P.EnableLine2 = 0; P.ModeSearch = 1; P.ProbeStep = 7; P.Dark = 1; }));
             _RoundTrip(ProbeSinglePoint.SetPar, ProbeSinglePoint.ReadPar, _Filled<ProbeSinglePointPar>(100, P => P.Dark = 0));
+        }
+
+        [Fact]
+        public void ProbeMeasuresAndDetectorsGetTheirResultsFromTheCameraFrame()
+        {
+            // Every line crosses the black band (x 100..199) at y 120; the scale is the camera's 0.05.
+            _Start(_Band());
+            Assert.Equal(PxEthClientResult.CommandOk, ProbeSinglePoint.SetPar(new[] { new ProbeSinglePointPar { StartX = 20, StartY = 120, EndX = 300, EndY = 120, GrayValue = 100 } }));
+            Assert.Equal(PxEthClientResult.CommandOk, ProbeSinglePoint.Get(out ProbeSinglePointDataGet[] Probe, out double Scale));
+            Assert.Equal(0.05, Scale);
+            Assert.Equal("True 100 120 -60 0", string.Join(" ", Probe[0].AcqOk, Probe[0].CenterXrefCameraOrigin, Probe[0].CenterYrefCameraOrigin, Probe[0].CenterXrefCameraCenter, Probe[0].CenterYrefCameraCenter));
+
+            Assert.Equal(PxEthClientResult.CommandOk, Calliper.SetPar(new[] { new CalliperPar { StartX = 20, StartY = 120, EndX = 300, EndY = 120, Width = 40, Inside = 1, GrayValue = 100 } }));
+            Assert.Equal(PxEthClientResult.CommandOk, Calliper.Get(out CalliperDataGet[] Cal, out Scale));
+            Assert.Equal("True 99 100 199", string.Join(" ", Cal[0].AcqOk, Cal[0].Measure, Cal[0].BaseXintersectionPoint, Cal[0].OpeningXintersectionPoint));
+            Assert.Equal(PxEthClientResult.CommandOk, CrossSection.SetPar(new[] { new CrossSectionPar { StartX = 20, StartY = 120, EndX = 300, EndY = 120, Inside = 1, GrayValue = 100 } }));
+            Assert.Equal(PxEthClientResult.CommandOk, CrossSection.Get(out CrossSectionDataGet[] Cross, out Scale));
+            Assert.Equal("True 99 100 199", string.Join(" ", Cross[0].AcqOk, Cross[0].Measure, Cross[0].BaseXintersectionPoint, Cross[0].OpeningXintersectionPoint));
+            Assert.Equal(PxEthClientResult.CommandOk, GapCrossSection.SetPar(new[] { new GapCrossSectionPar { StartX = 20, StartY = 120, EndX = 300, EndY = 120, Width = 60, Inside = 1, GrayValue = 100 } }));
+            Assert.Equal(PxEthClientResult.CommandOk, GapCrossSection.Get(out GapCrossSectionDataGet[] Gap, out Scale));
+            Assert.Equal("True 99 99", string.Join(" ", Gap[0].AcqOk, Gap[0].MeasureMin, Gap[0].MeasureMax));
+            Assert.Equal(PxEthClientResult.CommandOk, FitLine.SetPar(new[] { new FitLinePar { StartX = 20, StartY = 120, EndX = 300, EndY = 120, Width = 100, GrayValue = 100 } }));
+            Assert.Equal(PxEthClientResult.CommandOk, FitLine.Get(out FitLineDataGet[] Line, out Scale));
+            Assert.Equal("True 100 120 100 219 90 99", string.Join(" ", Line[0].AcqOk, Line[0].FitLineStartX, Line[0].FitLineStartY, Line[0].FitLineEndX, Line[0].FitLineEndY, Line[0].FitLineAngle, Line[0].FitLineLenght));
+
+            // A region on the band is dark (brightness 0 %), one on the white is not; half dark, half white has full contrast and 50 % gray 0..50.
+            Assert.Equal(PxEthClientResult.CommandOk, BrightnessDetector.SetPar(new[] { new BrightnessDetectorPar { ParRegion = new[] { 110, 20, 80, 200 }, ThMin = 0, ThMax = 10 }, new BrightnessDetectorPar { ParRegion = new[] { 10, 20, 80, 200 }, ThMin = 0, ThMax = 10 } }));
+            Assert.Equal(PxEthClientResult.CommandOk, BrightnessDetector.Get(out BrightnessDetectorDataGet[] Bright));
+            Assert.Equal(new[] { true, false }, Bright.Select(D => D.AcqOk));
+            Assert.Equal(PxEthClientResult.CommandOk, ContrastDetector.SetPar(new[] { new ContrastDetectorPar { ParRegion = new[] { 50, 20, 100, 200 }, ThMin = 90, ThMax = 100 }, new ContrastDetectorPar { ParRegion = new[] { 110, 20, 80, 200 }, ThMin = 90, ThMax = 100 } }));
+            Assert.Equal(PxEthClientResult.CommandOk, ContrastDetector.Get(out ContrastDetectorDataGet[] Contrast));
+            Assert.Equal(new[] { true, false }, Contrast.Select(D => D.AcqOk));
+            Assert.Equal(PxEthClientResult.CommandOk, GrayDetector.SetPar(new[] { new GrayDetectorPar { ParRegion = new[] { 50, 20, 100, 200 }, GrayMinValue = 0, GrayMaxValue = 50, ThMin = 45, ThMax = 55 } }));
+            Assert.Equal(PxEthClientResult.CommandOk, GrayDetector.Get(out GrayDetectorDataGet[] Gray));
+            Assert.True(Gray.Single().AcqOk);
         }
 
         [Fact]
