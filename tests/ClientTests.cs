@@ -238,7 +238,8 @@ namespace PxVision.Tests
         [Fact]
         public void ProbeMeasuresAndDetectorsGetTheirResultsFromTheCameraFrame()
         {
-            // Every line crosses the black band (x 100..199) at y 120; the scale is the camera's 0.05.
+            // Every line crosses the black band (x 100..199) at y 120 (the gap tool probes across its
+            // line, leftwards from x 240); the scale is the camera's 0.05.
             _Start(_Band());
             Assert.Equal(PxEthClientResult.CommandOk, ProbeSinglePoint.SetPar(new[] { new ProbeSinglePointPar { StartX = 20, StartY = 120, EndX = 300, EndY = 120, GrayValue = 100 } }));
             Assert.Equal(PxEthClientResult.CommandOk, ProbeSinglePoint.Get(out ProbeSinglePointDataGet[] Probe, out double Scale));
@@ -251,7 +252,7 @@ namespace PxVision.Tests
             Assert.Equal(PxEthClientResult.CommandOk, CrossSection.SetPar(new[] { new CrossSectionPar { StartX = 20, StartY = 120, EndX = 300, EndY = 120, Inside = 1, GrayValue = 100 } }));
             Assert.Equal(PxEthClientResult.CommandOk, CrossSection.Get(out CrossSectionDataGet[] Cross, out Scale));
             Assert.Equal("True 99 100 199", string.Join(" ", Cross[0].AcqOk, Cross[0].Measure, Cross[0].BaseXintersectionPoint, Cross[0].OpeningXintersectionPoint));
-            Assert.Equal(PxEthClientResult.CommandOk, GapCrossSection.SetPar(new[] { new GapCrossSectionPar { StartX = 20, StartY = 120, EndX = 300, EndY = 120, Width = 60, Inside = 1, GrayValue = 100 } }));
+            Assert.Equal(PxEthClientResult.CommandOk, GapCrossSection.SetPar(new[] { new GapCrossSectionPar { StartX = 240, StartY = 20, EndX = 240, EndY = 220, Width = 200, Inside = 1, GrayValue = 100 } }));
             Assert.Equal(PxEthClientResult.CommandOk, GapCrossSection.Get(out GapCrossSectionDataGet[] Gap, out Scale));
             Assert.Equal("True 99 99", string.Join(" ", Gap[0].AcqOk, Gap[0].MeasureMin, Gap[0].MeasureMax));
             Assert.Equal(PxEthClientResult.CommandOk, FitLine.SetPar(new[] { new FitLinePar { StartX = 20, StartY = 120, EndX = 300, EndY = 120, Width = 100, GrayValue = 100 } }));
