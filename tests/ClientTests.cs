@@ -271,6 +271,135 @@ namespace PxVision.Tests
             Assert.True(Gray.Single().AcqOk);
         }
 
+        /// <summary>
+        /// Black 320 x 240 with a white 60 x 60 square at x 40..99, y 40..99 and a white disc of
+        /// radius 30 at (220, 70).
+        /// </summary>
+        static Cv.Mat _Shapes()
+        {
+            var M = new Cv.Mat(240, 320, Cv.MatType.CV_8UC3, new Cv.Scalar(0, 0, 0));
+            Cv.Cv2.Rectangle(M, new Cv.Rect(40, 40, 60, 60), new Cv.Scalar(255, 255, 255), -1);
+            Cv.Cv2.Circle(M, new Cv.Point(220, 70), 30, new Cv.Scalar(255, 255, 255), -1);
+            return M;
+        }
+
+        static string _Object(ObjectsDetected O)
+        {
+            return string.Join(" ", O.BoundingX, O.BoundingY, O.BoundingWidth, O.BoundingHeight, O.CenterXrefCameraOrigin, O.CenterYrefCameraOrigin,
+                O.CenterXrefCameraCenter, O.CenterYrefCameraCenter, O.CenterXGravityrefCameraOrigin, O.CenterYGravityrefCameraOrigin,
+                O.CenterXGravityrefCameraCenter, O.CenterYGravityrefCameraCenter, O.AreaDetected);
+        }
+
+        [Fact]
+        public void ObjectsHoleMatchCircleAndGenericDetectorsGetTheirResultsFromTheCameraFrame()
+        {
+            // The model for the match: the square with a 10 px black margin, in the ModelImages folder.
+            var Scene = _Shapes();
+            Directory.CreateDirectory(Path.Combine(_Dir, "ModelImages"));
+            new Cv.Mat(Scene, new Cv.Rect(30, 30, 80, 80)).SaveImage(Path.Combine(_Dir, "ModelImages", "model.png"));
+            _Start(Scene);
+            // The camera centre is (160, 120); the disc comes first in both detectors' lists.
+            string[] Expected = { "190 40 61 61 220 69 60 -50 220 70 60 -50 2736", "40 40 60 60 69 69 -90 -50 69 69 -90 -50 3481" };
+            Assert.Equal(PxEthClientResult.CommandOk, ObjectsColorDetector.SetPar(new[] { new ObjectsColorDetectorPar { RegionWidth = 320, RegionHeight = 240, MinAreaDetected = 500, MaxAreaDetected = 5000,
+                DetectionMode = 1, RminValue = 200, RmaxValue = 255, GminValue = 200, GmaxValue = 255, BminValue = 200, BmaxValue = 255 } }));
+            Assert.Equal(PxEthClientResult.CommandOk, ObjectsColorDetector.Get(out ObjectsColorDetectorDataGet[] Colour, out double Scale));
+            Assert.Equal(0.05, Scale);
+            Assert.Equal(Expected, Colour.Single().ObjectsDetected.Select(_Object));
+
+            // The rest works on the gray frame thresholded at 128, set through the filter chain.
+            Assert.Equal(PxEthClientResult.CommandOk, Filtering.ReadPar(out FilterPar Filter));
+            Filter.GrayImage = 1;
+            Filter.ThresHoldType = 0;
+            Filter.ThreSholdValue = 128;
+            Filter.ThreSholdMaxValue = 255;
+            Assert.Equal(PxEthClientResult.CommandOk, Filtering.SetPar(Filter));
+            Assert.Equal(PxEthClientResult.CommandOk, ObjectsAreaDetector.SetPar(new[] { new ObjectsAreaDetectorPar { RegionWidth = 320, RegionHeight = 240, MinAreaDetected = 500, MaxAreaDetected = 5000 } }));
+            Assert.Equal(PxEthClientResult.CommandOk, ObjectsAreaDetector.Get(out ObjectsAreaDetectorDataGet[] Area, out Scale));
+            Assert.Equal(Expected, Area.Single().ObjectsDetected.Select(_Object));
+
+            Assert.Equal(PxEthClientResult.CommandOk, HoleMarker.SetPar(new HolePar { CameraRegionX = 160, CameraRegionWidth = 160, CameraRegionHeight = 160, HoleDiameter = 60 }));
+            Assert.Equal(PxEthClientResult.CommandOk, HoleMarker.Get(out MarkerDataGet Hole));
+            Assert.Equal("True 220 70 61 61", string.Join(" ", Hole.AcqOk, Hole.CenterXrefCameraOrigin, Hole.CenterYrefCameraOrigin, Hole.Width, Hole.Height));
+            Assert.Equal(PxEthClientResult.CommandOk, FindMatchMarker.SetPar(new FindMatchPar { ModelImage = "model.png", StepAngle = 1, ScoreOk = 900 }));
+            Assert.Equal(PxEthClientResult.CommandOk, FindMatchMarker.Get(out MarkerDataGet Match));
+            Assert.Equal("True 70 70 -90 -50 80", string.Join(" ", Match.AcqOk, Match.CenterXrefCameraOrigin, Match.CenterYrefCameraOrigin, Match.CenterXrefCameraCenter, Match.CenterYrefCameraCenter, Match.Width));
+            Assert.Equal(PxEthClientResult.CommandOk, FindMatchMarker.GetArray(out MarkerDataGet[] Matches));
+            Assert.Equal("70 70", string.Join(" ", Matches.Single().CenterXrefCameraOrigin, Matches.Single().CenterYrefCameraOrigin));
+
+            Assert.Equal(PxEthClientResult.CommandOk, FitCircle.SetPar(new[] { new FitCirclePar { CenterX = 215, CenterY = 75, ExternalRadius = 50, InternalRadius = 10, StartAngle = 0, EndAngle = 360, StepAngle = 10, GrayValue = 100, Dark = 0 } }));
+            Assert.Equal(PxEthClientResult.CommandOk, FitCircle.Get(out FitCircleDataGet[] Fit, out Scale));
+            Assert.Equal("True 219 70", string.Join(" ", Fit[0].AcqOk, Fit[0].FitCircleCenterX, Fit[0].FitCircleCenterY));
+            Assert.InRange(Fit[0].FitCircleRadius, 29, 31);
+            Assert.Equal(PxEthClientResult.CommandOk, GenericCirclesDetector.SetPar(new GenericCirclesPar { CameraRegionWidth = 320, CameraRegionHeight = 240, CirclesMinDistance = 50, CirclesParam2 = 20 }));
+            Assert.Equal(PxEthClientResult.CommandOk, GenericCirclesDetector.Get(out GenericCirclesDataGet[] Circles));
+            Assert.InRange(Circles.Single().CenterX, 217, 223);
+            Assert.InRange(Circles.Single().CenterY, 64, 73);
+            Assert.InRange(Circles.Single().Diameter, 52, 64);
+            // Lines of at least 40 px: the square's top and bottom edges.
+            Assert.Equal(PxEthClientResult.CommandOk, GenericLinesDetector.SetPar(new GenericLinesPar { CameraRegionWidth = 320, CameraRegionHeight = 240 }));
+            Assert.Equal(PxEthClientResult.CommandOk, GenericLinesDetector.Get(out GenericLinesDataGet[] Lines));
+            Assert.Equal(2, Lines.Length);
+            Assert.All(Lines, L => Assert.InRange(L.Angle, 175, 180));
+            Assert.Equal(new[] { 37.0, 100.5 }, Lines.Select(L => (L.P1.Y + L.P2.Y) / 2).OrderBy(Y => Y).ToArray());
+        }
+
+        /// <summary>
+        /// White 320 x 240 with a black 60 x 60 square at x 40..99, y 40..99, a black disc of
+        /// diameter 61 at (220, 70) with a white notch from 30 to 120 degrees, and a quadrant
+        /// target of diameter 80 at (160, 175): a black ring with black quadrants 20..110 and
+        /// 200..290 degrees.
+        /// </summary>
+        static Cv.Mat _Markers()
+        {
+            var M = new Cv.Mat(240, 320, Cv.MatType.CV_8UC3, new Cv.Scalar(255, 255, 255));
+            Cv.Cv2.Rectangle(M, new Cv.Rect(40, 40, 60, 60), new Cv.Scalar(0, 0, 0), -1);
+            Cv.Cv2.Circle(M, new Cv.Point(220, 70), 30, new Cv.Scalar(0, 0, 0), -1);
+            Cv.Cv2.Ellipse(M, new Cv.Point(220, 70), new Cv.Size(34, 34), 0, -120, -30, new Cv.Scalar(255, 255, 255), -1);
+            Cv.Cv2.Circle(M, new Cv.Point(160, 175), 40, new Cv.Scalar(0, 0, 0), 2);
+            Cv.Cv2.Ellipse(M, new Cv.Point(160, 175), new Cv.Size(40, 40), 0, -110, -20, new Cv.Scalar(0, 0, 0), -1);
+            Cv.Cv2.Ellipse(M, new Cv.Point(160, 175), new Cv.Size(40, 40), 0, -290, -200, new Cv.Scalar(0, 0, 0), -1);
+            return M;
+        }
+
+        static string _Marker(MarkerDataGet M)
+        {
+            return string.Join(" ", M.AcqOk, M.ScaleFactor, M.CenterXrefCameraOrigin, M.CenterYrefCameraOrigin, M.CenterXrefCameraCenter, M.CenterYrefCameraCenter, M.Width, M.Height);
+        }
+
+        [Fact]
+        public void MarkersGetTheirResultsFromTheCameraFrame()
+        {
+            _Start(_Markers());
+            Assert.Equal(PxEthClientResult.CommandOk, SquareMarker.SetPar(new SquarePar { CameraRegionWidth = 140, CameraRegionHeight = 140, BorderLeft = 0, SquareWidth = 60, SquareHeight = 60, Tolerance = 10 }));
+            Assert.Equal(PxEthClientResult.CommandOk, SquareMarker.Get(out MarkerDataGet Square));
+            Assert.Equal("True 0.05 69 69 -90 -50 59 59", _Marker(Square));
+            Assert.Equal(0, Square.Angle);
+            // The notch of the disc starts at 30 degrees; the quadrant target's black-to-white edge is at 110.
+            Assert.Equal(PxEthClientResult.CommandOk, CircleMarker.SetPar(new MarkerPar { CameraRegionX = 170, CameraRegionWidth = 100, CameraRegionHeight = 140, BorderLeft = 0, Diameter = 60 }));
+            Assert.Equal(PxEthClientResult.CommandOk, CircleMarker.Get(out MarkerDataGet Circle));
+            Assert.Equal("True 0.05 220 70 60 -50 61 61", _Marker(Circle));
+            Assert.InRange(Circle.Angle, 28, 32);
+            Assert.Equal(PxEthClientResult.CommandOk, Type1Marker.SetPar(new MarkerPar { CameraRegionX = 100, CameraRegionY = 120, CameraRegionWidth = 120, CameraRegionHeight = 120, BorderLeft = 0, Diameter = 80, PercentageDiameter = 60 }));
+            Assert.Equal(PxEthClientResult.CommandOk, Type1Marker.Get(out MarkerDataGet Type1));
+            Assert.Equal("True 0.05 160 175 0 55 82 82", _Marker(Type1));
+            Assert.InRange(Type1.Angle, 108, 114);
+        }
+
+        [Fact]
+        public void CrossLinesGetTheCornerOfTheCameraFrame()
+        {
+            // A dark corner at (160, 120): its top edge falls 4 px to the left, its right edge leans 5 px.
+            var Scene = new Cv.Mat(240, 320, Cv.MatType.CV_8UC3, new Cv.Scalar(255, 255, 255));
+            Cv.Cv2.FillConvexPoly(Scene, new[] { new Cv.Point(0, 124), new Cv.Point(160, 120), new Cv.Point(165, 239), new Cv.Point(0, 239) }, new Cv.Scalar(0, 0, 0));
+            _Start(Scene);
+            Assert.Equal(PxEthClientResult.CommandOk, CrossLines.SetPar(new[] { new CrossLinesPar { CenterX = 160, CenterY = 120, Width = 200, Height = 200, GrayValue = 100,
+                EnableLine1 = 1, EnableLine2 = 1, GripStep = 50, LineNearCrossPoint = 10, LineAngleTolerance = 5, LineDefinition = 10, Noise = 1, ProbeStep = 5 } }));
+            Assert.Equal(PxEthClientResult.CommandOk, CrossLines.Get(out CrossLinesDataGet[] Cross, out double Scale));
+            Assert.Equal("True 159 119", string.Join(" ", Cross[0].AcqOk, Cross[0].CrossPointX, Cross[0].CrossPointY));
+            Assert.InRange(Cross[0].AngleDrgLine1, 271, 274);
+            Assert.InRange(Cross[0].AngleDrgLine2, 180.5, 182.5);
+        }
+
         [Fact]
         public void NoServerGivesSendErrorAndDroppedReplyGivesReceiveError()
         {

@@ -237,10 +237,10 @@ namespace PxDetector
                         _Data[i].ObjectsDetected[j].CenterYrefCameraCenter = GetClient.GetInt();
                         _Data[i].ObjectsDetected[j].CenterXrefCameraOrigin = GetClient.GetInt();
                         _Data[i].ObjectsDetected[j].CenterYrefCameraOrigin = GetClient.GetInt();
-                        _Data[i].ObjectsDetected[j].CenterXGravityrefCameraCenter = GetClient.GetInt();
-                        _Data[i].ObjectsDetected[j].CenterYGravityrefCameraCenter = GetClient.GetInt();
                         _Data[i].ObjectsDetected[j].CenterXGravityrefCameraOrigin = GetClient.GetInt();
                         _Data[i].ObjectsDetected[j].CenterYGravityrefCameraOrigin = GetClient.GetInt();
+                        _Data[i].ObjectsDetected[j].CenterXGravityrefCameraCenter = GetClient.GetInt();
+                        _Data[i].ObjectsDetected[j].CenterYGravityrefCameraCenter = GetClient.GetInt();
                         _Data[i].ObjectsDetected[j].AreaDetected = GetClient.GetInt();
                         // The angle is scaled by 100 on the wire. For example, 4550 becomes 45.50.
                         _Data[i].ObjectsDetected[j].Angle = GetClient.GetIntD(100);
