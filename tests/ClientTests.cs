@@ -401,6 +401,27 @@ namespace PxVision.Tests
         }
 
         [Fact]
+        public void ReadersGetTheCodeAndTextOfTheCameraFrame()
+        {
+            // White 320 x 240: a CODE_128 of "PX-4711" written by ZXing in the top half, "PX 2026"
+            // drawn in the bottom half.
+            var Writer = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.CODE_128, Options = new ZXing.Common.EncodingOptions { Width = 300, Height = 100, Margin = 10 } };
+            var Pixels = Writer.Write("PX-4711");
+            var Scene = new Cv.Mat(240, 320, Cv.MatType.CV_8UC3, new Cv.Scalar(255, 255, 255));
+            using (var C = Cv.Mat.FromPixelData(Pixels.Height, Pixels.Width, Cv.MatType.CV_8UC4, Pixels.Pixels))
+                Cv.Cv2.CvtColor(C, new Cv.Mat(Scene, new Cv.Rect(10, 10, Pixels.Width, Pixels.Height)), Cv.ColorConversionCodes.BGRA2BGR);
+            Cv.Cv2.PutText(Scene, "PX 2026", new Cv.Point(40, 200), Cv.HersheyFonts.HersheySimplex, 1.5, new Cv.Scalar(0, 0, 0), 3);
+            _Start(Scene);
+            Assert.Equal(PxEthClientResult.CommandOk, BarCodeReader.SetPar(new BarCodeReaderPar()));
+            Assert.Equal(PxEthClientResult.CommandOk, BarCodeReader.Get(out BarCodeReaderDataGet Bar));
+            Assert.Equal(PxEthClientResult.CommandOk, OcrReader.SetPar(new OcrReaderPar { CameraRegionY = 130, CameraRegionWidth = 320, CameraRegionHeight = 110, BorderLeft = -1, ScoreOk = 50 }));
+            Assert.Equal(PxEthClientResult.CommandOk, OcrReader.Get(out OcrReaderDataGet Ocr));
+            Assert.Equal("True CODE_128 PX-4711", string.Join(" ", Bar.AcqOk, Bar.BarCodeFormat, Bar.BarCodeResult));
+            Assert.Equal("True PX 2026", Ocr.AcqOk + " " + Ocr.OcrResult.Trim());
+            Assert.InRange(Ocr.Score, 50, 100);
+        }
+
+        [Fact]
         public void NoServerGivesSendErrorAndDroppedReplyGivesReceiveError()
         {
             GetClient.Disconnect();
