@@ -110,13 +110,6 @@ namespace PxVision.Tests
             return M;
         }
 
-        static string _Dump(object O)
-        {
-            if (O == null) return "null";
-            if (O is Array A) return "[" + string.Join("; ", A.Cast<object>().Select(_Dump)) + "]";
-            return "{" + string.Join(",", O.GetType().GetFields().Select(F => F.Name + "=" + (F.GetValue(O) is Array B ? _Dump(B) : F.GetValue(O)))) + "}";
-        }
-
         /// <summary>
         /// An object of T whose int, byte and double fields (and int/byte array elements) hold
         /// values counted from Seed (bytes 1..19, below the tools' limits; doubles in halves,
@@ -419,6 +412,52 @@ namespace PxVision.Tests
             Assert.Equal("True CODE_128 PX-4711", string.Join(" ", Bar.AcqOk, Bar.BarCodeFormat, Bar.BarCodeResult));
             Assert.Equal("True PX 2026", Ocr.AcqOk + " " + Ocr.OcrResult.Trim());
             Assert.InRange(Ocr.Score, 50, 100);
+        }
+
+        /// <summary>
+        /// Sends a get-results request with the image flag as the Get overloads that return an
+        /// ImageSource do, reads the reply, then the frame that follows it as a message of its own.
+        /// </summary>
+        static Cv.Mat _GetRaw(byte Command, byte ImageFlag)
+        {
+            GetClient.DataSend[0] = Command;
+            GetClient.DataSend[1] = 2;
+            GetClient.DataSend[2] = ImageFlag;
+            Assert.True(GetClient.SendEth(GetClient.DataSend, 3));
+            Assert.True(GetClient.ReadEth() > 4);
+            Assert.Equal(Command, GetClient.DataReceived[4]);
+            byte[] Reply = GetClient.DataReceived.Take(6).ToArray();
+            int N = GetClient.ReadEth();
+            var Image = Cv.Cv2.ImDecode(GetClient.DataReceived.Skip(4).Take(N - 4).ToArray(), Cv.ImreadModes.Color);
+            Reply.CopyTo(GetClient.DataReceived, 0);
+            return Image;
+        }
+
+        [Fact]
+        public void ImageFlagSendsTheFrameAfterTheReplyAndEmptyListsGiveNoObjectsConfigured()
+        {
+            _Start(_Band());
+            // No probe set: reading gives NoObjectsConfigured; the server answers a get with its error code 0.
+            Assert.Equal(PxEthClientResult.NoObjectsConfigured, ProbeSinglePoint.ReadPar(out ProbeSinglePointPar[] None));
+            Assert.Null(None);
+            Assert.Equal(PxEthClientResult.CommandError, ProbeSinglePoint.Get(out ProbeSinglePointDataGet[] Nothing, out double Scale));
+            Assert.Null(Nothing);
+
+            // Flag 1 sends the camera frame after the reply, flag 2 the frame with the results drawn.
+            Assert.Equal(PxEthClientResult.CommandOk, ProbeSinglePoint.SetPar(new[] { new ProbeSinglePointPar { StartX = 20, StartY = 120, EndX = 300, EndY = 120, GrayValue = 100 } }));
+            using (var Plain = _GetRaw(9, 1))
+            using (var Drawn = _GetRaw(9, 2))
+            {
+                Assert.Equal(1, GetClient.DataReceived[5]);
+                Assert.Equal(new Cv.Size(320, 240), Plain.Size());
+                Assert.Equal(new Cv.Vec3b(0, 0, 0), Plain.At<Cv.Vec3b>(60, 150));
+                Assert.True(Plain.At<Cv.Vec3b>(60, 50).Item0 > 240);
+                Assert.Equal(new Cv.Size(320, 240), Drawn.Size());
+                Assert.True(Cv.Cv2.Norm(Plain, Drawn) > 0);
+            }
+            // Both frames were read to their end: the next call reads its own reply.
+            Assert.Equal(PxEthClientResult.CommandOk, ProbeSinglePoint.Get(out ProbeSinglePointDataGet[] Probe, out Scale));
+            Assert.Equal(100, Probe[0].CenterXrefCameraOrigin);
         }
 
         [Fact]
