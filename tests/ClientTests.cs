@@ -42,13 +42,13 @@ namespace PxVision.Tests
 
         public void Dispose()
         {
-            Assert.True(_Differ.Count == 0, string.Join("\n", _Differ));
             GetClient.Disconnect();
             if (_Director?.MyPxCamera.CaptureVideo != null) _Director.DisconnectAll();
             _Director?.MyPxEthServer.Disconnect();
             _Device?.Stop();
             Environment.CurrentDirectory = _OldDir;
             try { Directory.Delete(_Dir, true); } catch { }
+            Assert.True(_Differ.Count == 0, string.Join("\n", _Differ));
         }
 
         static int _FreePort()
@@ -158,15 +158,11 @@ namespace PxVision.Tests
         public void SettingsToolsReadBackWhatWasSet()
         {
             _Start();
-            var Filter = _Filled<FilterPar>(0);
-            Filter.FilterPosition = Enumerable.Range(0, 12).Select(i => (byte)(11 - i)).ToArray();
-            Filter.GrayImage = 2;
-            Filter.MorphologyType = 3;
-            Filter.ErosionType = 2;
-            Filter.ErosionAnchor = 1;
-            Filter.DilateType = 1;
-            Filter.DilateAnchor = 0;
-            _RoundTrip(Filtering.SetPar, Filtering.ReadPar, Filter);
+            _RoundTrip(Filtering.SetPar, Filtering.ReadPar, _Filled<FilterPar>(0, P =>
+            {
+                P.FilterPosition = Enumerable.Range(0, 12).Select(i => (byte)(11 - i)).ToArray();
+                P.GrayImage = 2; P.MorphologyType = 3; P.ErosionType = 2; P.ErosionAnchor = 1; P.DilateType = 1; P.DilateAnchor = 0;
+            }));
 
             Assert.Equal(PxEthClientResult.CommandOk, CameraSetting.ReadPar(out CameraSettingPar Camera));
             Camera.ConversionFactorMM = 0.025;
@@ -174,9 +170,9 @@ namespace PxVision.Tests
             Camera.ImagesAdd = 2;
             _RoundTrip(CameraSetting.SetPar, CameraSetting.ReadPar, Camera);
 
-            var Mask = _Filled<ImageMaskPar>(0);
-            Mask.MaskImage = "";
-            _RoundTrip(ImageMask.SetPar, ImageMask.ReadPar, Mask);
+            // The mask file name stays empty: the server checks a name against the ModelImages
+            // folder with Windows paths.
+            _RoundTrip(ImageMask.SetPar, ImageMask.ReadPar, _Filled<ImageMaskPar>(0));
 
             Assert.Equal(PxEthClientResult.CommandOk, JobsManager.SaveJobName("ClientJob"));
             Assert.Equal(PxEthClientResult.CommandOk, JobsManager.ReadJobs(out string[] Jobs));
