@@ -34,7 +34,7 @@ namespace PxEthClientLib.DataClient
         /// <summary>
         /// Send and receive timeout in milliseconds.
         /// </summary>
-        public static int MyTimeout = 10000;
+        const int _Timeout = 10000;
 
         static TcpClient _Client;
         static NetworkStream _Stream;
@@ -49,8 +49,8 @@ namespace PxEthClientLib.DataClient
             {
                 _Client = new TcpClient();
                 _Client.NoDelay = true;
-                _Client.SendTimeout = MyTimeout;
-                _Client.ReceiveTimeout = MyTimeout;
+                _Client.SendTimeout = _Timeout;
+                _Client.ReceiveTimeout = _Timeout;
                 _Client.Connect(IpAddress, Port);
                 _Stream = _Client.GetStream();
                 return true;
