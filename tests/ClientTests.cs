@@ -433,11 +433,21 @@ namespace PxVision.Tests
         public void ImageFlagSendsTheFrameAfterTheReplyAndEmptyListsGiveNoObjectsConfigured()
         {
             _Start(_Band());
-            // No probe set: reading gives NoObjectsConfigured; the server answers a get with its error code 0.
+            // No probe set: reading gives NoObjectsConfigured; the server answers a get with its
+            // error code 0.
             Assert.Equal(PxEthClientResult.NoObjectsConfigured, ProbeSinglePoint.ReadPar(out ProbeSinglePointPar[] None));
             Assert.Null(None);
             Assert.Equal(PxEthClientResult.CommandError, ProbeSinglePoint.Get(out ProbeSinglePointDataGet[] Nothing, out double Scale));
             Assert.Null(Nothing);
+            // No frame follows that error reply even when one was asked for: the next call reads
+            // its own reply.
+            GetClient.DataSend[0] = 9;
+            GetClient.DataSend[1] = 2;
+            GetClient.DataSend[2] = 1;
+            Assert.True(GetClient.SendEth(GetClient.DataSend, 3));
+            Assert.Equal(5, GetClient.ReadEth());
+            Assert.Equal(0, GetClient.DataReceived[4]);
+            Assert.Equal(PxEthClientResult.NoObjectsConfigured, ProbeSinglePoint.ReadPar(out None));
 
             // Flag 1 sends the camera frame after the reply, flag 2 the frame with the results drawn.
             Assert.Equal(PxEthClientResult.CommandOk, ProbeSinglePoint.SetPar(new[] { new ProbeSinglePointPar { StartX = 20, StartY = 120, EndX = 300, EndY = 120, GrayValue = 100 } }));
