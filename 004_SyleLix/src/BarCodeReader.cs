@@ -1,4 +1,3 @@
-using CameraManager;
 using System;
 using System.Drawing;
 using System.Windows;

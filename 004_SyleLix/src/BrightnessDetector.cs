@@ -5,10 +5,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows;
 using System.Windows.Controls;
-using static SyleLix.FormatProvider;
-using static SyleLix.ImageDraw;
+using ImageDraw;
 using static SyleLix.MainWindow;
-using static NorreVo.PxConstant;
 using static NorreVo.PxCore;
 using System.Drawing.Drawing2D;
 using System.Windows.Input;
@@ -715,7 +713,7 @@ namespace SyleLix
                 // frame with an error result becomes the image _ShowDraw draws on when not in
                 // multi-frame capture.
                 _OffImage = _ImageOut.Clone();
-                if (_R != PxVisionError.ERR_NONE) return;
+                if (_R != PxVisionError.VisionNoError) return;
                 MyWindow.PutImageInVision(_ImageOut);
                 _ShowDraw(false);
             }

@@ -608,7 +608,7 @@ namespace SyleLix
                 // latest frame even when the measurement fails.
                 _OffImage = _ImageBgr.Clone();
 
-                if (_PxError != PxCore.PxVisionError.Ok)
+                if (_PxError != PxCore.PxVisionError.VisionNoError)
                     return;
 
                 MyWindow.PutImageInVision(_ImageBgr);

@@ -58,7 +58,7 @@ namespace SyleLix
                 NorreVo.PxCore.PxVisionError _Error = MyWindow.MyVisionDirector.InitPxVision();
 
                 // A failed init closes the window; SetCls runs only after a successful one.
-                if (_Error != NorreVo.PxCore.PxVisionError.Ok)
+                if (_Error != NorreVo.PxCore.PxVisionError.VisionNoError)
                 {
                     string _Message = "PX VISION ERROR";
                     _Message = _Message + "\n" + _Error.ToString();

@@ -2,7 +2,6 @@ using PxCameraManager;
 using System;
 using System.Windows;
 using System.Windows.Media;
-using VisionStyleProp;
 
 namespace SyleLix
 {

@@ -6,7 +6,6 @@ using Emgu.CV;
 using ImageDraw;
 using NorreVo;
 using PxVisionDirector;
-using PxVisionGraph;
 using Color = System.Windows.Media.Color;
 using Point = System.Windows.Point;
 

@@ -706,7 +706,7 @@ namespace SyleLix
                 // The clone is taken before the error check, so a failed pass still refreshes the
                 // offline image used for redraws when capture is stopped.
                 _OffImage = ImageOut.Clone();
-                if (_Err != PxCore.PxVisionError.OK) return;
+                if (_Err != PxCore.PxVisionError.VisionNoError) return;
                 MyWindow.PutImageInVision(ImageOut);
                 _ShowDraw(false);
             }

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Emgu.CV;
 using PxCameraManager;
-using SyleLix.Pages;
 using NorreVo;
 using PxVisionDirector;
 using FlowDirection = System.Windows.FlowDirection;

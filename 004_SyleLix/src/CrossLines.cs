@@ -2,7 +2,6 @@
 
 using System;
 using NorreVo;
-using VisionStyleProp;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;

@@ -1,14 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using CrossFindLib;
-using MarkerLib;
-using PxVision.Core.Common;
-using PxVision.Core.Common.ProcessImage.Deming;
-using NorreVo.Directer.Utilitys;
-using CheckState = MarkerLib.CheckState;
-using SyleLix.Panel;
-using NorreVo.Directer;
 
 namespace SyleLix
 {

@@ -600,7 +600,7 @@ namespace SyleLix
                 // The frame is kept before the error check, so later multi-frame redraws have a
                 // base image even when measuring failed.
                 _OffImage = _ImageOutBgr.Clone();
-                if (_Error != PxVisionError.Ok) return;
+                if (_Error != PxVisionError.VisionNoError) return;
                 MyWindow.PutImageInVision(_ImageOutBgr);
                 _ShowDraw(false);
 

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using NorreVo.BasicFilters;
 using System.Drawing;
 using NorreVo;
 using Microsoft.Win32;

@@ -8,8 +8,6 @@
   using Emgu.CV.UI;
   using Emgu.CV.Util;
   using NorreVo;
-  using AppColor;
-  using ToSVG;
 
   namespace SyleLix
   {

@@ -545,7 +545,7 @@ namespace SyleLix
                 if (MyWindow.CaptureIsStart == false) return;
                 // On an error result or a missing frame only the camera region is drawn, with no
                 // match marker.
-                if (Ret != PxCore.PxVisionError.Success) _DrawElements(ref ImageOut, Frame, true);
+                if (Ret != PxCore.PxVisionError.VisionNoError) _DrawElements(ref ImageOut, Frame, true);
                 else
                 {
                     if (Frame != null) _DrawElements(ref ImageOut, Frame, false);

@@ -608,7 +608,7 @@ namespace SyleLix
                 // frame even when measuring failed.
                 _OffImage = _ImageOut.Clone();
 
-                if (_Error != PxCore.PxVisionError.NoError)
+                if (_Error != PxCore.PxVisionError.VisionNoError)
                     return;
 
                 // Only a frame without errors is shown and overdrawn.

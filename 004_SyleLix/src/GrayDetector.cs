@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using NorreVo.Utilities;
 using Emgu.CV;
 using Emgu.CV.Structure;
 using System.Windows.Controls;
@@ -719,7 +718,7 @@ namespace SyleLix
                 // Cloned before the error check, so the offline redraw uses the latest output even
                 // when detection reported an error.
                 _OffImage = _ImageOut.Clone();
-                if (_Error != PxCore.PxVisionError.Ok) return;
+                if (_Error != PxCore.PxVisionError.VisionNoError) return;
                 MyWindow.PutImageInVision(_ImageOut);
                 _ShowDraw(false);
 

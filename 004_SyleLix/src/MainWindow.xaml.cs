@@ -12,8 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Ink; 
 using System.Windows.Input; 
 using System.Windows.Media; 
-using VisionStyleProp; 
-using PxCamera; 
 using NorreVo; 
 using Emgu.CV; 
 using Emgu.CV.Structure; 
@@ -903,7 +901,7 @@ namespace SyleLix
 
 
       // If no new camera frame was retrieved, nothing is processed for this event.
-      if (!MyVisionDirector.MyPxCamera.FrameRetrive(FrameCapture)) return;
+      if (!MyVisionDirector.MyPxCamera.FrameRetrive(FrameCapture, 0)) return;
       // This guard stops a new frame from starting processing while the previous one is still
       // running. The catch below makes sure _Busy is always cleared, so an exception in a page
       // cannot block capture for good.
@@ -1766,7 +1764,7 @@ namespace SyleLix
       // If initialisation fails, the method returns before SetCls. The vision classes and sliders
       // are then not built, and the user is offered a camera choice instead.
       PxCore.PxVisionError _PxVisionError = MyVisionDirector.InitPxVision(CfgFileName,_UseCamera);
-      if (_PxVisionError != PxCore.PxVisionError.Ok)
+      if (_PxVisionError != PxCore.PxVisionError.VisionNoError)
       {
         string sError = Locale.Instance["@_PX VISION ERROR"];
         sError = sError + "\n" + _PxVisionError.ToString();

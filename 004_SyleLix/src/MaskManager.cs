@@ -158,19 +158,19 @@ namespace SyleLix
             catch
             {
                 MyWindow.ComboModeFrame.Text = _ComboModeFrame[0];
-                MyWindow.MyVisionDirector.MyImageMask.SetImageMaskFrameMode = ImageMask.ImageMaskFrameMode.Disable;
+                MyWindow.MyVisionDirector.MyImageMask.SetImageMaskFrameMode = ImageMask.ImageMaskFrameMode.None;
             }
 
             try
             {
                 // Same fallback as above: an invalid stored mask mode resets both the combo and
-                // the mask to EightBit, the first entry.
+                // the mask to AbsDiff, the first entry.
                 MyWindow.ComboMaskMode.Text = _ComboMaskMode[MyWindow.MyVisionDirector.MyPxCore.MyPxImageMask.ImageMaskMode];
             }
             catch 
             {
                 MyWindow.ComboMaskMode.Text = _ComboMaskMode[0];
-                MyWindow.MyVisionDirector.MyImageMask.SetImageMaskMode = ImageMask.ImageMaskMode.EightBit;
+                MyWindow.MyVisionDirector.MyImageMask.SetImageMaskMode = ImageMask.ImageMaskMode.AbsDiff;
             }
 
         }

@@ -28,6 +28,19 @@ namespace SyleLix
         internal const int MOVECROSSLINES = 16;
         internal const int GETHSV = 17;
         internal const int MOVEPROBEANGLE = 18;
+        // Armed states (function + 100) the pages compare with MouseFunctionActivated.
+        internal const int None = 0;
+        internal const int Circle = GETCIRCLE + 100;
+        internal enum EMouseFunction
+        {
+            // The conversion factor is picked with the line function.
+            MouseConversionFactor = GETLINE + 100
+        }
+        internal enum GenericMouseActivatedType
+        {
+            // No mouse function armed: move mode keeps the generic arrow cursor off the handles.
+            KeepGeneric = None
+        }
         // ### Delegates ###
         internal delegate void DGetHsv(int Hmin, int Hmax, int Smin, int Smax, int Vmin, int Vmax);
         internal delegate void DGetPoly(bool Cancel);
@@ -401,7 +414,7 @@ namespace SyleLix
                 // point then snaps exactly onto it, reports completion and ends the mode.
                 if (PolyLineList.Count > 1)
                 {
-                    if (PxVisionUtility.PxGeneral.IsNearPoint(_Line.P2, PolyLineList[0].P1, PxVisionUtility.PxGeneral.NearLevel.Near))
+                    if (PxVisionUtility.PxGeneral.IsNearPoint(_Line.P2, PolyLineList[0].P1, PxVisionUtility.PxGeneral.NearLevel.NormalNear))
                     {
                         _Line.P2 = new System.Drawing.Point(PolyLineList[0].P1.X, PolyLineList[0].P1.Y);
                         PolyLineList.Add(_Line);
@@ -663,7 +676,7 @@ namespace SyleLix
                     {
                         if (PolyLineList.Count > 1)
                         {
-                            if (PxVisionUtility.PxGeneral.IsNearPoint(_L.P2, PolyLineList[0].P1, PxVisionUtility.PxGeneral.NearLevel.Near))
+                            if (PxVisionUtility.PxGeneral.IsNearPoint(_L.P2, PolyLineList[0].P1, PxVisionUtility.PxGeneral.NearLevel.NormalNear))
                             {
                                 // The closing marker radius is 3% of the visible image width, kept
                                 // between 5 and 20. For example, a control 800 wide at zoom 2

@@ -145,30 +145,30 @@ namespace SyleLix
         {
             MyPage.CheckCircleArea.IsChecked = true;
             if (GetObjectsAreaDetectorSet[IndexObjectsAreaDetector].AreaType ==
-                PxObiectsSet.TypeArea.TAreaCircle) return;
+                PxObiectsSet.TypeArea.Circle) return;
             MyPage.CheckFreeArea.IsChecked = false;
             MyPage.CheckRectArea.IsChecked = false;
-            GetObjectsAreaDetectorSet[IndexObjectsAreaDetector].AreaType = PxObiectsSet.TypeArea.TAreaCircle;
+            GetObjectsAreaDetectorSet[IndexObjectsAreaDetector].AreaType = PxObiectsSet.TypeArea.Circle;
         }
 
         private void CheckFreeArea_Click(object sender, RoutedEventArgs e)
         {
             MyPage.CheckFreeArea.IsChecked = true;
             if (GetObjectsAreaDetectorSet[IndexObjectsAreaDetector].AreaType ==
-                PxObiectsSet.TypeArea.TAreaDefault) return;
+                PxObiectsSet.TypeArea.Free) return;
             MyPage.CheckRectArea.IsChecked = false;
             MyPage.CheckCircleArea.IsChecked = false;
-            GetObjectsAreaDetectorSet[IndexObjectsAreaDetector].AreaType = PxObiectsSet.TypeArea.TAreaDefault;
+            GetObjectsAreaDetectorSet[IndexObjectsAreaDetector].AreaType = PxObiectsSet.TypeArea.Free;
         }
 
         private void CheckRectArea_Click(object sender, RoutedEventArgs e)
         {
             MyPage.CheckRectArea.IsChecked = true;
             if (GetObjectsAreaDetectorSet[IndexObjectsAreaDetector].AreaType ==
-                PxObiectsSet.TypeArea.TAreaRectangle) return;
+                PxObiectsSet.TypeArea.Rectangle) return;
             MyPage.CheckFreeArea.IsChecked = false;
             MyPage.CheckCircleArea.IsChecked = false;
-            GetObjectsAreaDetectorSet[IndexObjectsAreaDetector].AreaType = PxObiectsSet.TypeArea.TAreaRectangle;
+            GetObjectsAreaDetectorSet[IndexObjectsAreaDetector].AreaType = PxObiectsSet.TypeArea.Rectangle;
         }
 
         private void BtnRectWHByMouse_Click(object sender, RoutedEventArgs e)
@@ -433,14 +433,14 @@ namespace SyleLix
             MyPage.CheckCircleArea.IsChecked = false;
 
             if (GetObjectsAreaDetectorSet[IndexObjectsAreaDetector].AreaType == PxObiectsSet.TypeArea
-                .TAreaDefault) MyPage.CheckFreeArea.IsChecked = true;
+                .Free) MyPage.CheckFreeArea.IsChecked = true;
 
             if (GetObjectsAreaDetectorSet[IndexObjectsAreaDetector].AreaType == PxObiectsSet.TypeArea
-                .TAreaRectangle)
+                .Rectangle)
                 MyPage.CheckRectArea.IsChecked = true;
 
             if (GetObjectsAreaDetectorSet[IndexObjectsAreaDetector].AreaType == PxObiectsSet.TypeArea
-                .TAreaCircle) MyPage.CheckCircleArea.IsChecked = true;
+                .Circle) MyPage.CheckCircleArea.IsChecked = true;
         }
         #endregion
 
@@ -657,7 +657,7 @@ namespace SyleLix
                         out _FrameIn,out _FrameOut);
                 // The display image and the saved output image are updated only after a successful
                 // detection.
-                if (result != PxVisionError.TNoError) return;
+                if (result != PxVisionError.VisionNoError) return;
                 MyWindow.GetDataFrame(_FrameIn, out _ImageOut);
                 
                 _ShowDraw();

@@ -238,26 +238,26 @@ namespace SyleLix
             MyPage.CheckFreeArea.IsChecked = true;
 
             // Clicking the type already selected changes nothing else.
-            if(GetObjectsColorDetectorSet[IndexObjectsColorDetector].AreaType == NorreVo.PxObiectsSet.TypeArea.area)
+            if(GetObjectsColorDetectorSet[IndexObjectsColorDetector].AreaType == NorreVo.PxObiectsSet.TypeArea.Free)
                 return;
 
             MyPage.CheckRectArea.IsChecked = false;
             MyPage.CheckCircleArea.IsChecked = false;
 
-            GetObjectsColorDetectorSet[IndexObjectsColorDetector].AreaType = NorreVo.PxObiectsSet.TypeArea.area;
+            GetObjectsColorDetectorSet[IndexObjectsColorDetector].AreaType = NorreVo.PxObiectsSet.TypeArea.Free;
         }
 
         private void CheckRectArea_Click(object sender, RoutedEventArgs e)
         {
             MyPage.CheckRectArea.IsChecked = true;
 
-            if (GetObjectsColorDetectorSet[IndexObjectsColorDetector].AreaType == NorreVo.PxObiectsSet.TypeArea.rectangle)
+            if (GetObjectsColorDetectorSet[IndexObjectsColorDetector].AreaType == NorreVo.PxObiectsSet.TypeArea.Rectangle)
                 return;
 
             MyPage.CheckFreeArea.IsChecked = false;
             MyPage.CheckCircleArea.IsChecked = false;
 
-            GetObjectsColorDetectorSet[IndexObjectsColorDetector].AreaType = NorreVo.PxObiectsSet.TypeArea.rectangle;
+            GetObjectsColorDetectorSet[IndexObjectsColorDetector].AreaType = NorreVo.PxObiectsSet.TypeArea.Rectangle;
         }
 
         private void CheckRGBHSV_Click(object sender, RoutedEventArgs e)
@@ -269,13 +269,13 @@ namespace SyleLix
         {
             MyPage.CheckCircleArea.IsChecked = true;
 
-            if (GetObjectsColorDetectorSet[IndexObjectsColorDetector].AreaType == NorreVo.PxObiectsSet.TypeArea.circle)
+            if (GetObjectsColorDetectorSet[IndexObjectsColorDetector].AreaType == NorreVo.PxObiectsSet.TypeArea.Circle)
                 return;
 
             MyPage.CheckFreeArea.IsChecked = false;
             MyPage.CheckRectArea.IsChecked = false;
 
-            GetObjectsColorDetectorSet[IndexObjectsColorDetector].AreaType = NorreVo.PxObiectsSet.TypeArea.circle;
+            GetObjectsColorDetectorSet[IndexObjectsColorDetector].AreaType = NorreVo.PxObiectsSet.TypeArea.Circle;
         }
 
 
@@ -615,13 +615,13 @@ namespace SyleLix
 
             // Boxes are cleared first, then only the one matching the stored area type is checked,
             // so a switch between detectors leaves no stale check.
-            if (GetObjectsColorDetectorSet[IndexObjectsColorDetector].AreaType == NorreVo.PxObiectsSet.TypeArea.area)
+            if (GetObjectsColorDetectorSet[IndexObjectsColorDetector].AreaType == NorreVo.PxObiectsSet.TypeArea.Free)
                 MyPage.CheckFreeArea.IsChecked = true;
 
-            if (GetObjectsColorDetectorSet[IndexObjectsColorDetector].AreaType == NorreVo.PxObiectsSet.TypeArea.rectangle) 
+            if (GetObjectsColorDetectorSet[IndexObjectsColorDetector].AreaType == NorreVo.PxObiectsSet.TypeArea.Rectangle) 
                 MyPage.CheckRectArea.IsChecked = true;
 
-            if (GetObjectsColorDetectorSet[IndexObjectsColorDetector].AreaType == NorreVo.PxObiectsSet.TypeArea.circle)
+            if (GetObjectsColorDetectorSet[IndexObjectsColorDetector].AreaType == NorreVo.PxObiectsSet.TypeArea.Circle)
                 MyPage.CheckCircleArea.IsChecked = true;
 
             if (GetObjectsColorDetectorSet[IndexObjectsColorDetector].DetectionMode == 1)
@@ -936,7 +936,7 @@ namespace SyleLix
                 _OffImage = _FrameDetection[0].Clone();
 
                 // On any error the new frame is kept but nothing is drawn.
-                if (_Error != PxCore.PxVisionError.Ok)
+                if (_Error != PxCore.PxVisionError.VisionNoError)
                     return;
 
                 _ShowDraw();                                                                //DrawResults();

@@ -242,7 +242,7 @@ namespace SyleLix
                 // Parsed with the window's number format to match how _ShowData writes the angle;
                 // bad text is ignored by the empty catch.
                 double _NewAngle = double.Parse(MyPage.TxtBaseAngle.Text, MyWindow.NewProvider);
-                GetProbeAngleSet[IndexProbeAngle].SetPositionByAngle(_NewAngle);
+                GetProbeAngleSet[IndexProbeAngle].SetPositionByAngle(_NewAngle, true);
                 _ShowDraw(false);
                 _ShowData();
             }
@@ -520,7 +520,7 @@ namespace SyleLix
                 // Saved before the error check so stored-frame redraws still have a frame after a
                 // failed measurement.
                 _OffImage = _ImageOut.Clone();
-                if (_Error != PxCore.PxVisionError.Ok) return;
+                if (_Error != PxCore.PxVisionError.VisionNoError) return;
                 MyWindow.PutImageInVision(_ImageOut);
                 _ShowDraw(false);
             }

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using PXVISIONDIRECTOR;
 using Emgu.CV;
 using Emgu.CV.Structure;
 using System.Drawing;

@@ -4,7 +4,6 @@ using Emgu.CV.CvEnum;
 using Emgu.CV.Structure;
 using System.Drawing;
 using System.Reflection;
-using Expo;
 using System.Windows;
 
 namespace SyleLix
@@ -283,7 +282,7 @@ namespace SyleLix
 
         private void _DrawCenterLine(ref Image<Bgr, Byte> _Image, Bgr _Color, int _Thickness, PointF _Center)
         {
-            Expo.ImageDraw.GenericDraw.DrawCross(ref _Image, _Center.X, _Center.Y, (float)MyWindow.MyVisionDirector.MyPxCamera.CurrentFrameWidth,
+            ImageDraw.GenericDraw.DrawCross(ref _Image, _Center.X, _Center.Y, (float)MyWindow.MyVisionDirector.MyPxCamera.CurrentFrameWidth,
                 (float)MyWindow.MyVisionDirector.MyPxCamera.CurrentFrameHeight, _Color, _Thickness);
         }
        

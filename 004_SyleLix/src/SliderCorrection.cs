@@ -12,7 +12,6 @@ using PxVisionDirector;
 using NorreVo;
 using System.Drawing.Printing;
 
-using PxVisionDirector.VisionJob;
 
 namespace SyleLix
 {
