@@ -5,7 +5,6 @@ using Grid = System.Windows.Controls.Grid;
 using Image = System.Windows.Controls.Image;
 using System.Drawing;
 using System.Windows;
-using Emgu.CV.Cuda;
 using PxCameraManager;
 using PxVisionDirector;
 using Color = System.Windows.Media.Color;

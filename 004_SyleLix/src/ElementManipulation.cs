@@ -129,7 +129,7 @@ namespace SyleLix
         {
             PxCore.PxSetI PxDati = (PxCore.PxSetI)(object)DataSet;
             double[] _Data = new double[4];
-            if (DataSet.TypeRegion == (int)PxCore.PxDetectorTypeRegion.Rectangle)
+            if (DataSet.TypeRegion == PxDetectorSet.PxTypeRoiRegion.Rect)
             {
                 _Data[0] = PxDati.StartX - PxDati.Width;
                 _Data[1] = PxDati.StartY;
