@@ -52,13 +52,22 @@ namespace Emgu.CV.UI
             get => _Image;
             set
             {
+                // Frames arrive on the camera thread: the image is kept at once, the drawing
+                // moves to the control's thread.
                 _Image = value;
-                Bitmap _Old = _Bitmap;
-                _Bitmap = value?.Bitmap;
-                _Old?.Dispose();
-                _SetScrollBars();
-                Invalidate();
+                Bitmap _New = value?.Bitmap;
+                if (InvokeRequired) BeginInvoke(new Action(() => _SetBitmap(_New)));
+                else _SetBitmap(_New);
             }
+        }
+
+        private void _SetBitmap(Bitmap NewBitmap)
+        {
+            Bitmap _Old = _Bitmap;
+            _Bitmap = NewBitmap;
+            _Old?.Dispose();
+            _SetScrollBars();
+            Invalidate();
         }
 
         /// <summary>
