@@ -1,6 +1,5 @@
 using Emgu.CV.CvEnum;
 using Emgu.CV.Structure;
-using Emgu.CV.XFeatures2D;
 using NorreVo;
 using PxVisionUtility;
 
@@ -41,7 +40,7 @@ namespace PxGenericDetector
             if (InputImage == null)
             {
                 var Error = MyVisionDirector.MyPxCamera.GetFrames(out _Temp);
-                if (Error != PxCore.PxVisionError.Ok) return Error;
+                if (Error != PxCore.PxVisionError.VisionNoError) return Error;
                 if (_Temp == null) return PxCore.PxVisionError.ImageCapturedNull;
             }
             else
@@ -54,7 +53,7 @@ namespace PxGenericDetector
 
             LinesFound = _FilterFrames();
             Image = _Temp;
-            return PxCore.PxVisionError.Ok;
+            return PxCore.PxVisionError.VisionNoError;
 
         }
         /// <summary>
