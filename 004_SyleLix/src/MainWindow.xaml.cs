@@ -12,8 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Ink; 
 using System.Windows.Input; 
 using System.Windows.Media; 
-using VisionStyleProp; 
-using PxCamera; 
 using NorreVo; 
 using Emgu.CV; 
 using Emgu.CV.Structure; 
@@ -903,7 +901,7 @@ namespace SyleLix
 
 
       // If no new camera frame was retrieved, nothing is processed for this event.
-      if (!MyVisionDirector.MyPxCamera.FrameRetrive(FrameCapture)) return;
+      if (!MyVisionDirector.MyPxCamera.FrameRetrive(FrameCapture, 0)) return;
       // This guard stops a new frame from starting processing while the previous one is still
       // running. The catch below makes sure _Busy is always cleared, so an exception in a page
       // cannot block capture for good.
@@ -1303,10 +1301,15 @@ namespace SyleLix
 
    internal void DisableEvents() 
     { 
+      // SetFilterPar writes the gray mode combo; its handler stays off meanwhile.
+      ComboGrayMode.SelectionChanged -= ComboGrayMode_SelectionChanged;
     } 
 
     internal void EnableEvents() 
     { 
+      // Removed first, so repeated calls attach the handler once.
+      ComboGrayMode.SelectionChanged -= ComboGrayMode_SelectionChanged;
+      ComboGrayMode.SelectionChanged += ComboGrayMode_SelectionChanged;
     }
 
     private void _LoadImage()
@@ -1766,7 +1769,7 @@ namespace SyleLix
       // If initialisation fails, the method returns before SetCls. The vision classes and sliders
       // are then not built, and the user is offered a camera choice instead.
       PxCore.PxVisionError _PxVisionError = MyVisionDirector.InitPxVision(CfgFileName,_UseCamera);
-      if (_PxVisionError != PxCore.PxVisionError.Ok)
+      if (_PxVisionError != PxCore.PxVisionError.VisionNoError)
       {
         string sError = Locale.Instance["@_PX VISION ERROR"];
         sError = sError + "\n" + _PxVisionError.ToString();
@@ -1783,7 +1786,7 @@ namespace SyleLix
       }
 
       SetCls();
-      ComboGrayMode.SelectionChanged += new SelectionChangedEventHandler(ComboGrayMode_SelectionChanged);
+      EnableEvents();
       // A server mode given on the command line overrides the one from the configuration, and it
       // is shown in the combo below.
       if (ArgServer != -1) MyVisionDirector.MyPxEthServer.Enable = ArgServer; 
