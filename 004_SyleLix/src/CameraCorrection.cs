@@ -112,6 +112,7 @@ namespace SyleLix
                 _SliderCorrection[i].TxtVal.Text = _Values[i].ToString(MyWindow.NewProvider);
                 _SliderCorrection[i].SetSliderByText();
             }
+            MyPxCamera.EnableCameraCorrection = false;
             MyPage.CheckEnableCorrection.IsChecked = false;
         }
 
