@@ -1,5 +1,5 @@
 using PxCameraManager;
-using PxCore;
+using static NorreVo.PxCore;
 using PxVisionUtility;
 using System;
 using System.Collections.Generic;
@@ -13,10 +13,10 @@ namespace NorreVo
 {
     public class PxCrossLines : CfgI
     {
-        private readonly PxCore.PxCore MyPxCore;
+        private readonly PxCore MyPxCore;
         public List<PxCrossLinesSet> CrossLinesSet;
 
-        public PxCrossLines(PxCore.PxCore _MyPxCore)
+        public PxCrossLines(PxCore _MyPxCore)
         {
             MyPxCore = _MyPxCore;
             SetDefault();
@@ -296,7 +296,7 @@ namespace NorreVo
             }
 
             var _AfterBorder = _SourceOrg.Clone();
-            _AfterBorder = _AfterBorder.GetBorderDimension(_Border, _SourceOrg.Width, _SourceOrg.Height);
+            _AfterBorder = PxGeneral.GetBorderDimension(_AfterBorder, _Border, _SourceOrg.Width, _SourceOrg.Height, 0, 0);
             _Contours = new Emgu.CV.Util.VectorOfVectorOfPoint();
             var _Hierarchy = new Emgu.CV.Mat();
             FindContours(_AfterBorder, _Contours, _Hierarchy, RetrType.List, ChainApproxMethod.ChainApproxSimple,
