@@ -88,7 +88,7 @@ namespace SyleLix
         private void _SetSlider()
         {
             // The diameter slider is internal because the page's circle pick writes to it.
-            SliderHoleDiameter = new SliderSetting(MyWindow, MyPxHoleDetection, MyPage.GridHoleDiameter, "HoleDiameter", "Hole Diameter", 1, 3000);
+            SliderHoleDiameter = new SliderSetting(MyWindow, MyPxHoleDetection, MyPage.GridHoleDiameter, "HoleDiameter", "Hole Diameter", 1, 3000, 1);
             _SliderTolerance = new SliderSetting(MyWindow, MyPxHoleDetection, MyPage.GridTolerance, "Tolerance", "Tolerance", 0, 100, 0);
         }
 
@@ -176,6 +176,9 @@ namespace SyleLix
         {
             _DisableEvents();
             MyPxHoleDetection.SetDefault();
+            // The sliders are pointed at the same properties again, so they show the defaults.
+            SliderHoleDiameter.SetTarget(MyPxHoleDetection, "HoleDiameter", MyPxHoleDetection.HoleDiameter);
+            _SliderTolerance.SetTarget(MyPxHoleDetection, "Tolerance", MyPxHoleDetection.Tolerance);
             _SetHoleParametersValues();
             _EnableEvents();
         }

@@ -91,15 +91,15 @@ namespace SyleLix
         private void _SetSlider()
         {
             // Width and height are internal because the page's rectangle pick writes to them.
-            SliderSquareWidth = new SliderSetting(MyWindow, MyPxSquareDetection, MyPage.GridSquareWidth, "SquareWidth", "Square Width", 1, 3000);
-            SliderSquareHeight = new SliderSetting(MyWindow, MyPxSquareDetection, MyPage.GridSquareHeight, "SquareHeight", "Square Height", 1, 3000);
+            SliderSquareWidth = new SliderSetting(MyWindow, MyPxSquareDetection, MyPage.GridSquareWidth, "SquareWidth", "Square Width", 1, 3000, 1);
+            SliderSquareHeight = new SliderSetting(MyWindow, MyPxSquareDetection, MyPage.GridSquareHeight, "SquareHeight", "Square Height", 1, 3000, 1);
             _SliderTolerance = new SliderSetting(MyWindow, MyPxSquareDetection, MyPage.GridTolerance, "Tolerance", "Tolerance", 0, 100, 0);
             // Accuracy runs from 0.000001 to 0.1 with six decimals, as for the other markers.
             _SliderAccuracy = new SliderSetting(MyWindow, MyPxSquareDetection, MyPage.GridAccuracy, "Accuracy", "Accuracy", 0.000001, 0.1, 0, 6);
             _SliderAccuracy.SliderValue.SmallChange = 0.000001;
             _SliderAccuracy.SliderValue.LargeChange = 0.0001;
             // The bounding box travels as one byte on the network, so it stays within 0 to 255.
-            _SliderBoundingBox = new SliderSetting(MyWindow, MyPxSquareDetection, MyPage.GridBoundingBox, "BoundingBox", "Bounding Box", 0, 255);
+            _SliderBoundingBox = new SliderSetting(MyWindow, MyPxSquareDetection, MyPage.GridBoundingBox, "BoundingBox", "Bounding Box", 0, 255, 1);
         }
 
         internal bool SetBorder()
@@ -186,6 +186,12 @@ namespace SyleLix
         {
             _DisableEvents();
             MyPxSquareDetection.SetDefault();
+            // The sliders are pointed at the same properties again, so they show the defaults.
+            SliderSquareWidth.SetTarget(MyPxSquareDetection, "SquareWidth", MyPxSquareDetection.SquareWidth);
+            SliderSquareHeight.SetTarget(MyPxSquareDetection, "SquareHeight", MyPxSquareDetection.SquareHeight);
+            _SliderTolerance.SetTarget(MyPxSquareDetection, "Tolerance", MyPxSquareDetection.Tolerance);
+            _SliderAccuracy.SetTarget(MyPxSquareDetection, "Accuracy", MyPxSquareDetection.Accuracy);
+            _SliderBoundingBox.SetTarget(MyPxSquareDetection, "BoundingBox", MyPxSquareDetection.BoundingBox);
             _SetSquareParametersValues();
             _EnableEvents();
         }
