@@ -340,7 +340,7 @@ namespace SyleLix
                 {
                     MyPage.LblPixelFitCircle.Content = _Pixel;
                     MyPage.LblMMFitCircle.Content = _MM;
-                    MyPage.LblOkFitCircle.Content = _AcqOk.ToString() + "    " + _Time + " " + _FpsS;
+                    MyPage.LblOkFitCircle.Content = _Time == "" ? _AcqOk.ToString() : _AcqOk.ToString() + "    " + _Time + " " + _FpsS;
                     MyPage.LblErrFitCircle.Content = _AcqErr.ToString();
                 }), System.Windows.Threading.DispatcherPriority.Background);
             }

@@ -357,7 +357,7 @@ namespace SyleLix
                 {
                     MyPage.LblFitLineAngleValue.Content = _Angle;
                     MyPage.LblMMFitLine.Content = _Length;
-                    MyPage.LblOkFitLine.Content = _AcqOk.ToString() + "    " + _Time + " " + _FpsS;
+                    MyPage.LblOkFitLine.Content = _Time == "" ? _AcqOk.ToString() : _AcqOk.ToString() + "    " + _Time + " " + _FpsS;
                     MyPage.LblErrFitLine.Content = _AcqErr.ToString();
                 }), System.Windows.Threading.DispatcherPriority.Background);
             }
