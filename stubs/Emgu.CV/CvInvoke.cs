@@ -135,7 +135,7 @@ namespace Emgu.CV
         public static Moments Moments(IInputArray arr, bool binaryImage = false)
         {
             Cv.Moments m = Cv.Cv2.Moments(In(arr), binaryImage);
-            return new Moments { M00 = m.M00, M10 = m.M10, M01 = m.M01, M20 = m.M20, M11 = m.M11, M02 = m.M02, M30 = m.M30, M21 = m.M21, M12 = m.M12, M03 = m.M03, Mu20 = m.Mu20, Mu11 = m.Mu11, Mu02 = m.Mu02, Mu30 = m.Mu30, Mu21 = m.Mu21, Mu12 = m.Mu12, Mu03 = m.Mu03 };
+            return new Moments { M00 = m.M00, M10 = m.M10, M01 = m.M01 };
         }
         public static void FillConvexPoly(IInputOutputArray img, IInputArray points, MCvScalar color, LineType lineType = LineType.EightConnected, int shift = 0)
         {

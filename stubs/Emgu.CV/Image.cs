@@ -86,7 +86,6 @@ namespace Emgu.CV
             get { return _Roi.IsEmpty ? new Rectangle(0, 0, Width, Height) : _Roi; }
             set { _Roi = value.IsEmpty ? Rectangle.Empty : Rectangle.Intersect(value, new Rectangle(0, 0, _Full.Cols, _Full.Rows)); }
         }
-        public bool IsROISet { get { return !_Roi.IsEmpty; } }
         public int Width { get { return _Roi.IsEmpty ? _Full.Cols : _Roi.Width; } }
         public int Height { get { return _Roi.IsEmpty ? _Full.Rows : _Roi.Height; } }
         public int Cols { get { return Width; } }

@@ -127,8 +127,6 @@ namespace Emgu.CV
         public int NumberOfChannels { get { return CvMat.Empty() ? 0 : CvMat.Channels(); } }
         public DepthType Depth { get { return CvMat.Empty() ? DepthType.Default : (DepthType)CvMat.Depth(); } }
         public bool IsEmpty { get { return CvMat.IsDisposed || CvMat.Empty(); } }
-        public int ElementSize { get { return (int)CvMat.ElemSize(); } }
-        public IntPtr DataPointer { get { return CvMat.Data; } }
 
         public Mat Clone() { return new Mat(CvMat.Clone()); }
 

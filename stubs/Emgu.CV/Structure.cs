@@ -115,9 +115,7 @@ namespace Emgu.CV.Structure
 
     public partial class Moments
     {
-        public double M00, M10, M01, M20, M11, M02, M30, M21, M12, M03;
-        public double Mu20, Mu11, Mu02, Mu30, Mu21, Mu12, Mu03;
-        public PointF GravityCenter { get { return new PointF((float)(M10 / M00), (float)(M01 / M00)); } }
+        public double M00, M10, M01;
     }
 }
 
@@ -136,11 +134,6 @@ namespace Emgu.CV.Structure
         {
             OpenCvSharp.Point2f[] p = new OpenCvSharp.RotatedRect(new OpenCvSharp.Point2f(Center.X, Center.Y), new OpenCvSharp.Size2f(Size.Width, Size.Height), Angle).Points();
             return Array.ConvertAll(p, v => new PointF(v.X, v.Y));
-        }
-        public Rectangle MinAreaRect()
-        {
-            OpenCvSharp.Rect r = new OpenCvSharp.RotatedRect(new OpenCvSharp.Point2f(Center.X, Center.Y), new OpenCvSharp.Size2f(Size.Width, Size.Height), Angle).BoundingRect();
-            return new Rectangle(r.X, r.Y, r.Width, r.Height);
         }
     }
 }

@@ -66,7 +66,6 @@ namespace Emgu.CV.Util
         public VectorOfVectorOfPoint() { }
         public VectorOfVectorOfPoint(Point[][] values) { foreach (Point[] v in values) Push(new VectorOfPoint(v)); }
         public void Push(VectorOfPoint[] values) { Items.AddRange(values); }
-        public Point[][] ToArrayOfArray() { return Items.Select(v => v.ToArray()).ToArray(); }
         internal Cv.Point[][] CvData { get { return Items.Select(v => v.CvData).ToArray(); } }
         internal void Set(Cv.Point[][] values) { Items.Clear(); foreach (Cv.Point[] v in values) Items.Add(new VectorOfPoint(v.Select(CvTypes.Pt).ToArray())); }
     }
@@ -75,7 +74,6 @@ namespace Emgu.CV.Util
     {
         public VectorOfVectorOfPointF() { }
         public VectorOfVectorOfPointF(PointF[][] values) { foreach (PointF[] v in values) Push(new VectorOfPointF(v)); }
-        public PointF[][] ToArrayOfArray() { return Items.Select(v => v.ToArray()).ToArray(); }
         internal Cv.Point2f[][] CvData { get { return Items.Select(v => v.CvData).ToArray(); } }
     }
 
@@ -83,7 +81,6 @@ namespace Emgu.CV.Util
     {
         public VectorOfVectorOfPoint3D32F() { }
         public VectorOfVectorOfPoint3D32F(MCvPoint3D32f[][] values) { Items.AddRange(values); }
-        public MCvPoint3D32f[][] ToArrayOfArray() { return Items.ToArray(); }
         internal Cv.Point3f[][] CvData { get { return Items.Select(v => v.Select(p => new Cv.Point3f(p.X, p.Y, p.Z)).ToArray()).ToArray(); } }
     }
 
@@ -114,7 +111,6 @@ namespace Emgu.CV.Util
     public partial class VectorOfVectorOfDMatch : VectorBase<VectorOfDMatch>
     {
         public VectorOfVectorOfDMatch() { }
-        public MDMatch[][] ToArrayOfArray() { return Items.Select(v => v.ToArray()).ToArray(); }
         internal void Set(Cv.DMatch[][] values)
         {
             Items.Clear();
