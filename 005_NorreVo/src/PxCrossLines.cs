@@ -21,8 +21,8 @@ namespace NorreVo
             MyPxCore = _MyPxCore;
             SetDefault();
             MyPxCore.TypesAcq.Add(this);
-            _FitLine1 = new PxFitLine(_MyPxCore, true);
-            _FitLine2 = new PxFitLine(_MyPxCore, true);
+            _FitLine1 = new PxFitLine(_MyPxCore, false);
+            _FitLine2 = new PxFitLine(_MyPxCore, false);
         }
 
         public int GetMaxCount => 5;
