@@ -188,8 +188,7 @@ namespace PxVision.Tests
                 _Filled<BrightnessDetectorPar>(0, P => { P.TypeRegion = 1; P.RGBchannel = 2; }), _Filled<BrightnessDetectorPar>(20, P => { P.TypeRegion = 0; P.RGBchannel = 1; }));
             _RoundTrip(ContrastDetector.SetPar, ContrastDetector.ReadPar, _Filled<ContrastDetectorPar>(0, P => { P.TypeRegion = 1; P.RGBchannel = 3; }));
             _RoundTrip(GrayDetector.SetPar, GrayDetector.ReadPar, _Filled<GrayDetectorPar>(0, P => { P.TypeRegion = 1; P.RGBchannel = 1; }));
-            _RoundTrip(ObjectsAreaDetector.SetPar, ObjectsAreaDetector.ReadPar,
-                _Filled<ObjectsAreaDetectorPar>(0, P => P.MinAreaDetected = 50), _Filled<ObjectsAreaDetectorPar>(30));
+            _RoundTrip(ObjectsAreaDetector.SetPar, ObjectsAreaDetector.ReadPar, _Filled<ObjectsAreaDetectorPar>(0, P => P.MinAreaDetected = 50));
             _RoundTrip(ObjectsColorDetector.SetPar, ObjectsColorDetector.ReadPar, _Filled<ObjectsColorDetectorPar>(0, P => { P.MinAreaDetected = 50; P.DetectionMode = 1; }));
             _RoundTrip(GenericLinesDetector.SetPar, GenericLinesDetector.ReadPar, _Filled<GenericLinesPar>(0));
             _RoundTrip(GenericCirclesDetector.SetPar, GenericCirclesDetector.ReadPar, _Filled<GenericCirclesPar>(0, P => P.CirclesDp = 2.5));

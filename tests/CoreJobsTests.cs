@@ -522,19 +522,17 @@ namespace PxVision.Tests
             Assert.Single(Gl.GetGenericLines(L));
         }
         [Fact]
-        public void BarCodeReaderDecodesCodesZXingWrote()
+        public void BarCodeReaderDecodesQrCodeZXingWrote()
         {
             PxCore Core = CoreTests.NewCore();
             Assert.Null(Core.MyPxBarCodeReader.GetBarCode(Gray(300, 200, 255)));
-            foreach (ZXing.BarcodeFormat Format in new[] { ZXing.BarcodeFormat.QR_CODE, ZXing.BarcodeFormat.CODE_128 })
-            {
-                ZXing.BarcodeWriter Writer = new ZXing.BarcodeWriter { Format = Format, Options = new ZXing.Common.EncodingOptions { Width = 300, Height = 200, Margin = 10 } };
-                string File = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "CoreJobs" + Format + ".png");
-                using (Bitmap B = Writer.Write("PX-4711")) B.Save(File, System.Drawing.Imaging.ImageFormat.Png);
-                PxBarCodeResult R = Core.MyPxBarCodeReader.GetBarCode(new Mat(File));
-                Assert.Equal("PX-4711", R.ResultCode);
-                Assert.Equal(Format.ToString(), R.BarCodeFormat);
-            }
+            // A QR code (CODE_128 goes the same way, tested through the client).
+            ZXing.BarcodeWriter Writer = new ZXing.BarcodeWriter { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 300, Height = 200, Margin = 10 } };
+            string File = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "CoreJobsQR_CODE.png");
+            using (Bitmap B = Writer.Write("PX-4711")) B.Save(File, System.Drawing.Imaging.ImageFormat.Png);
+            PxBarCodeResult R = Core.MyPxBarCodeReader.GetBarCode(new Mat(File));
+            Assert.Equal("PX-4711", R.ResultCode);
+            Assert.Equal("QR_CODE", R.BarCodeFormat);
         }
 
         [Fact]

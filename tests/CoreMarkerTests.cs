@@ -1,13 +1,11 @@
 using System;
 using System.Drawing;
 using System.Linq;
-using System.Xml;
 using Emgu.CV;
 using Emgu.CV.CvEnum;
 using Emgu.CV.Structure;
 using Emgu.CV.Util;
 using NorreVo;
-using PxCameraManager;
 using Xunit;
 
 namespace PxVision.Tests
@@ -18,15 +16,6 @@ namespace PxVision.Tests
     /// </summary>
     public class CoreMarkerTests
     {
-        static PxCore NewCore()
-        {
-            PxCore Core = new PxCore();
-            PxCamera Camera = new PxCamera();
-            Core.MyPxCamera = Camera;
-            Camera.MyPxCore = Core;
-            return Core;
-        }
-
         static Mat Canvas(byte Value)
         {
             Mat M = new Mat(480, 640, DepthType.Cv8U, 1);
@@ -57,7 +46,7 @@ namespace PxVision.Tests
         [Fact]
         public void SquareIsFoundTurnedInsideItsRegion()
         {
-            PxCore Core = NewCore();
+            PxCore Core = CoreTests.NewCore();
             Mat Frame = Canvas(255);
             // A 120 px black square turned 25 degrees, centred at (300, 220); its corners lie
             // 60*sqrt(2) from the centre.
@@ -94,7 +83,7 @@ namespace PxVision.Tests
         [Fact]
         public void MarkerCircleGivesCentreDiameterAndNotchAngle()
         {
-            PxCore Core = NewCore();
+            PxCore Core = CoreTests.NewCore();
             Mat Frame = Canvas(255);
             // A black disc of diameter 121 with a white notch from 30 to 120 degrees.
             CvInvoke.Circle(Frame, new Point(200, 150), 60, new MCvScalar(0), -1);
@@ -115,7 +104,7 @@ namespace PxVision.Tests
         [Fact]
         public void MarkerType1FindsQuadrantTargetAndItsAxes()
         {
-            PxCore Core = NewCore();
+            PxCore Core = CoreTests.NewCore();
             Mat Frame = Canvas(255);
             // A quadrant target of diameter 100: a black ring, black quadrants from 20 to 110 and
             // 200 to 290 degrees; the first black-to-white edge is at 110 degrees.
@@ -136,39 +125,9 @@ namespace PxVision.Tests
         }
 
         [Fact]
-        public void MarkerSettingsGoThroughTheirConfiguration()
-        {
-            PxCore Core = NewCore();
-            Core.MyPxSquareDetection.SquareWidth = 77;
-            Core.MyPxSquareDetection.Accuracy = 0.0015;
-            Core.MyPxMarkerCircleDetection.WhiteValue = 180;
-            Core.MyPxMarkerCircleDetection.CameraRegion = new Rectangle(5, 6, 70, 80);
-            Core.MyPxMarkerType1Detection.PixelNoise = 7;
-            XmlDocument Doc = new XmlDocument();
-            XmlElement Root = Doc.CreateElement("Core");
-            Doc.AppendChild(Root);
-            foreach (CfgNode N in new CfgNode[] { Core.MyPxSquareDetection.GetConfig, Core.MyPxMarkerCircleDetection.GetConfig, Core.MyPxMarkerType1Detection.GetConfig })
-                Root.AppendChild(N(Doc));
-            PxCore Other = NewCore();
-            Assert.Equal(PxCore.PxVisionError.VisionNoError, Other.MyPxSquareDetection.LoadConfig(Root));
-            Assert.Equal(PxCore.PxVisionError.VisionNoError, Other.MyPxMarkerCircleDetection.LoadConfig(Root));
-            Assert.Equal(PxCore.PxVisionError.VisionNoError, Other.MyPxMarkerType1Detection.LoadConfig(Root));
-            Assert.Equal(77, Other.MyPxSquareDetection.SquareWidth);
-            Assert.Equal(0.0015, Other.MyPxSquareDetection.Accuracy);
-            Assert.Equal(180, Other.MyPxMarkerCircleDetection.WhiteValue);
-            Assert.Equal(new Rectangle(5, 6, 70, 80), Other.MyPxMarkerCircleDetection.CameraRegion);
-            Assert.Equal(7, Other.MyPxMarkerType1Detection.PixelNoise);
-            // A region that does not parse fails the load.
-            Root.SelectSingleNode("SquareDetection/CameraRegion").Attributes["Value"].Value = "1,2,x,4";
-            Assert.Equal(PxCore.PxVisionError.CfgLoadError, Other.MyPxSquareDetection.LoadConfig(Root));
-        }
-
-        delegate XmlElement CfgNode(XmlDocument Doc);
-
-        [Fact]
         public void ContoursBsplineRoundsTheCorners()
         {
-            PxCore Core = NewCore();
+            PxCore Core = CoreTests.NewCore();
             Mat Frame = Canvas(0);
             Poly(Frame, new[] { new Point(100, 100), new Point(299, 100), new Point(299, 299), new Point(100, 299) }, 255);
             PxFindContours Fc = Core.MyPxFindContours;
@@ -190,7 +149,7 @@ namespace PxVision.Tests
         [Fact]
         public void ContoursReducePointsByAngleAndLength()
         {
-            PxCore Core = NewCore();
+            PxCore Core = CoreTests.NewCore();
             Mat Frame = Canvas(0);
             Poly(Frame, new[] { new Point(100, 100), new Point(299, 100), new Point(299, 299), new Point(100, 299) }, 255);
             PxFindContours Fc = Core.MyPxFindContours;

@@ -37,6 +37,11 @@ namespace PxVision.Tests
             core.MyPxHoleDetection.HoleDiameter = 123;
             core.MyPxHoleDetection.Tolerance = 7.5;
             core.MyPxHoleDetection.CameraRegion = new Rectangle(10, 20, 300, 200);
+            core.MyPxSquareDetection.SquareWidth = 77;
+            core.MyPxSquareDetection.Accuracy = 0.0015;
+            core.MyPxMarkerCircleDetection.WhiteValue = 180;
+            core.MyPxMarkerCircleDetection.CameraRegion = new Rectangle(5, 6, 70, 80);
+            core.MyPxMarkerType1Detection.PixelNoise = 7;
             XmlElement root = SaveCfg(core, new XmlDocument());
 
             PxCore loaded = NewCore();
@@ -44,14 +49,23 @@ namespace PxVision.Tests
             Assert.Equal(123, loaded.MyPxHoleDetection.HoleDiameter);
             Assert.Equal(7.5, loaded.MyPxHoleDetection.Tolerance);
             Assert.Equal(new Rectangle(10, 20, 300, 200), loaded.MyPxHoleDetection.CameraRegion);
+            Assert.Equal(77, loaded.MyPxSquareDetection.SquareWidth);
+            Assert.Equal(0.0015, loaded.MyPxSquareDetection.Accuracy);
+            Assert.Equal(180, loaded.MyPxMarkerCircleDetection.WhiteValue);
+            Assert.Equal(new Rectangle(5, 6, 70, 80), loaded.MyPxMarkerCircleDetection.CameraRegion);
+            Assert.Equal(7, loaded.MyPxMarkerType1Detection.PixelNoise);
         }
 
         [Fact]
-        public void UnparsableValueGivesCfgLoadError()
+        public void UnparsableValueOrRegionGivesCfgLoadError()
         {
             XmlElement root = SaveCfg(NewCore(), new XmlDocument());
             XmlNode diameter = root.SelectSingleNode("HoleDetection/HoleDiameter");
             foreach (XmlAttribute a in diameter.Attributes) a.Value = "not a number";
+            Assert.Equal(PxCore.PxVisionError.CfgLoadError, NewCore().LoadConfig(root));
+            // A region that does not parse fails its module's load.
+            root = SaveCfg(NewCore(), new XmlDocument());
+            root.SelectSingleNode("SquareDetection/CameraRegion").Attributes["Value"].Value = "1,2,x,4";
             Assert.Equal(PxCore.PxVisionError.CfgLoadError, NewCore().LoadConfig(root));
         }
 
