@@ -382,6 +382,15 @@ namespace PxVision.Tests
             Assert.InRange(X.CrossPointY, 148.5, 151);
             Assert.InRange(X.AngleDrgLine1, 271, 273);
             Assert.InRange(X.AngleDrgLine2, 180.5, 182);
+            // Hough mode takes the edge image of the director's filter chain (default Canny); the
+            // sloped top edge's segment ends ~24 px short of the corner, so Near Cross is 30.
+            X.ModeSearch = 1;
+            X.LineNearCrossPoint = 30;
+            Mat Edges = Chain(Core, Corner);
+            X = Core.MyPxCrossLines.GetCrossLines(ref Edges)[0];
+            Assert.True(X.GetOk);
+            Assert.InRange(X.CrossPointX, 199.5, 201);
+            Assert.InRange(X.CrossPointY, 149.5, 150.5);
         }
         /// <summary>Gray 50 with a 150 right half in the region x 100..199, y 100..149.</summary>
         static Mat HalfLit()
