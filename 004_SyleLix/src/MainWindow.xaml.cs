@@ -1301,15 +1301,10 @@ namespace SyleLix
 
    internal void DisableEvents() 
     { 
-      // SetFilterPar writes the gray mode combo; its handler stays off meanwhile.
-      ComboGrayMode.SelectionChanged -= ComboGrayMode_SelectionChanged;
     } 
 
     internal void EnableEvents() 
     { 
-      // Removed first, so repeated calls attach the handler once.
-      ComboGrayMode.SelectionChanged -= ComboGrayMode_SelectionChanged;
-      ComboGrayMode.SelectionChanged += ComboGrayMode_SelectionChanged;
     }
 
     private void _LoadImage()
@@ -1786,7 +1781,7 @@ namespace SyleLix
       }
 
       SetCls();
-      EnableEvents();
+      ComboGrayMode.SelectionChanged += new SelectionChangedEventHandler(ComboGrayMode_SelectionChanged);
       // A server mode given on the command line overrides the one from the configuration, and it
       // is shown in the combo below.
       if (ArgServer != -1) MyVisionDirector.MyPxEthServer.Enable = ArgServer; 

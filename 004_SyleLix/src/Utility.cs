@@ -337,8 +337,8 @@ namespace SyleLix
         {
             if (Zoom <= 0) return;
             // The zoom event raised by this change comes from code: OnZoomScaleChange only re-arms
-            // IsWheel for it.
-            MyWindow.IsWheel = false;
+            // IsWheel for it. An unchanged scale raises no event, so IsWheel stays armed.
+            if (Zoom != MyWindow.PxVisionImage.ZoomScale) MyWindow.IsWheel = false;
             MyWindow.PxVisionImage.SetZoomScale(Zoom, System.Drawing.Point.Empty);
             PrintZoomPerc(Zoom);
         }
