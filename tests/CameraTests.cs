@@ -25,6 +25,7 @@ namespace PxVision.Tests
         private readonly CameraDevice _Device;
         private readonly string _OldDir = Environment.CurrentDirectory;
         private readonly string _CfgName = "camera_" + Guid.NewGuid().ToString("N") + ".cfg";
+        private readonly int _ServerPort = _FreePort();
         private readonly PxDirector _Director = new PxDirector();
         private readonly PxCamera _Camera;
 
@@ -51,6 +52,7 @@ namespace PxVision.Tests
         {
             if (_Camera.CaptureVideo != null)
                 _Director.DisconnectAll();
+            _Director.MyPxEthServer.Disconnect();
             _Device.Stop();
             File.Delete(_ImagePath);
             File.Delete(Path.Combine(Environment.CurrentDirectory, _CfgName));
@@ -82,7 +84,7 @@ namespace PxVision.Tests
             return _Node;
         }
 
-        /// <summary>The director's own cfg with this camera; then InitPxVision.</summary>
+        /// <summary>The director's own cfg with this camera and its server on loopback; then InitPxVision.</summary>
         private PxCore.PxVisionError _Init(int _TcpPort = -1, string _DllPath = "PxPlusCamera.dll")
         {
             string _Path = Path.Combine(Environment.CurrentDirectory, _CfgName);
@@ -91,6 +93,10 @@ namespace PxVision.Tests
             _Doc.Load(_Path);
             var _Root = _Doc.SelectSingleNode("PxVisionConfig");
             _Root.ReplaceChild(CameraSetting(_Doc, _TcpPort < 0 ? _Device.MyTcpPort : _TcpPort, _DllPath), _Root.SelectSingleNode("CameraSetting"));
+            var _Server = (XmlElement)_Root.SelectSingleNode("PxEthServer");
+            _Server.SetAttribute("Enable", "1");
+            _Server.SetAttribute("IpAddress", "127.0.0.1");
+            _Server.SetAttribute("Port", _ServerPort.ToString());
             _Doc.Save(_Path);
             return _Director.InitPxVision(_CfgName, true);
         }
@@ -260,6 +266,61 @@ namespace PxVision.Tests
             Assert.Null(_Camera.CaptureVideo);
             Assert.Equal(PxCore.PxVisionError.VisionNoError, _Init());
             AssertPixel(_Grab(), 250, 170, 200, 200, 200);
+        }
+
+        [Fact]
+        public void ServerCamera_ReadsAndSetsParametersAndSendsTheFrame()
+        {
+            Assert.Equal(PxCore.PxVisionError.VisionNoError, _Init());
+            using (var _Client = new TcpClient("127.0.0.1", _ServerPort))
+            {
+                var _Stream = _Client.GetStream();
+                _Stream.ReadTimeout = 10000;
+                byte[] _Reply = _Ask(_Stream, 22, 0);
+                Assert.Equal(22, _Reply[0]);
+                Assert.Equal(1 + 23 * 4, _Reply.Length);
+                Assert.Equal(5000000, BitConverter.ToInt32(_Reply, 1));
+                Assert.Equal(100, BitConverter.ToInt32(_Reply, 1 + 4 * 4));
+                Assert.Equal(80, BitConverter.ToInt32(_Reply, 1 + 20 * 4));
+
+                var _Set = new byte[2 + 23 * 4];
+                _Set[0] = 22;
+                _Set[1] = 1;
+                int[] _Values = { 5000000, 0, -1, -1, 150, 50, 50, 50, 5, 0, -5, 3, 0, 0, 0, 0, 0, 4600, 1, 1, 60, 0, 1 };
+                for (int i = 0; i < _Values.Length; i++)
+                    BitConverter.GetBytes(_Values[i]).CopyTo(_Set, 2 + i * 4);
+                Assert.Equal(new byte[] { 22 }, _Ask(_Stream, _Set));
+                Assert.Equal(150, _Device.MyProperties[PxCamera.BRIGHTNESS][3]);
+                Assert.Equal(60, _Camera.PowerLed);
+
+                Assert.Equal(new byte[] { 22 }, _Ask(_Stream, 22, 2, 1));
+                var _Frame = new Mat();
+                CvInvoke.Imdecode(_Read(_Stream), Emgu.CV.CvEnum.ImreadModes.Color, _Frame);
+                Assert.Equal(W, _Frame.Width);
+                AssertPixel(_Frame.ToImage<Bgr, byte>(), 40, 30, 40, 80, 200);
+            }
+        }
+
+        private static byte[] _Ask(NetworkStream _Stream, params byte[] _Payload)
+        {
+            _Stream.Write(BitConverter.GetBytes(_Payload.Length), 0, 4);
+            _Stream.Write(_Payload, 0, _Payload.Length);
+            return _Read(_Stream);
+        }
+
+        private static byte[] _Read(NetworkStream _Stream)
+        {
+            byte[] _Head = _ReadExactly(_Stream, 4);
+            return _ReadExactly(_Stream, BitConverter.ToInt32(_Head, 0));
+        }
+
+        private static byte[] _ReadExactly(NetworkStream _Stream, int _Count)
+        {
+            byte[] _Buf = new byte[_Count];
+            for (int _Got = 0, _N; _Got < _Count; _Got += _N)
+                if ((_N = _Stream.Read(_Buf, _Got, _Count - _Got)) == 0)
+                    throw new IOException("closed");
+            return _Buf;
         }
 
         private static int _FreePort()
