@@ -262,6 +262,9 @@ namespace PxVision.Tests
         {
             Assert.Equal(PxCore.PxVisionError.ErorIniCamera, _Init(_FreePort()));
             Assert.Null(_Camera.CaptureVideo);
+            // The no-camera dialog's save: with no driver loaded the address is still checked and kept.
+            Assert.True(_Camera.SetIpAddr("127.0.0.2"));
+            Assert.Equal("127.0.0.2", _Camera.CameraIpAddress);
             Assert.Equal(PxCore.PxVisionError.ErorIniCamera, _Init(-1, "NoSuchDriver.dll"));
             Assert.Null(_Camera.CaptureVideo);
             Assert.Equal(PxCore.PxVisionError.VisionNoError, _Init());

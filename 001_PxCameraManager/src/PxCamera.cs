@@ -663,7 +663,7 @@ namespace PxCameraManager
                 return false;
             }
             CameraIpAddress = IpAddr;
-            return CaptureVideo.SetIpAddr(IpAddr);
+            return CaptureVideo == null || CaptureVideo.SetIpAddr(IpAddr);
         }
 
         /// <summary>

@@ -63,8 +63,8 @@ namespace SyleLix
                 {
                     // Both indices must be set before SetNewFilterPosition is raised, so the
                     // filtering side reads a complete source and destination pair.
-                    MyWindow.MyVisionDirector.MyPxCore.MyPxFiltering.FilterSourceIndex = _Source - 1;
-                    MyWindow.MyVisionDirector.MyPxCore.MyPxFiltering.FilterDestIndex = Dest - 1;
+                    MyWindow.MyVisionDirector.MyPxCore.MyPxFiltering.FilterSourceIndex = _Source;
+                    MyWindow.MyVisionDirector.MyPxCore.MyPxFiltering.FilterDestIndex = Dest;
                     // Tags are 1-based positions and the array is 0-based, so position 3 is
                     // _LblSource[2]. Only Content is swapped, and each label keeps its Tag and
                     // column.

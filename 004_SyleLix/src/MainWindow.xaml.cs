@@ -234,8 +234,11 @@ namespace SyleLix
       CaptureIsStart = false; 
       // Instance vision classes 
       _InstanzClass(); 
+      // A window that closed itself during the start (dialog exit, failed re-init) sets up nothing more.
+      bool _Open = false;
+      foreach (Window _W in Application.Current.Windows) if (_W == this) _Open = true;
 
-      if (_StartOk)
+      if (_StartOk && _Open)
       {
         _SetGridMenu();
         _SetMeasureMenu();

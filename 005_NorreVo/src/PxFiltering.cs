@@ -214,6 +214,8 @@ namespace NorreVo
             _OriginalPxFilterDelegate = new DPxFilter[FilterName.Length];
             for (int i = 0; i < this.FilterName.Length; i++)
                 _OriginalPxFilterDelegate[i] = this.PxFilterDelegate[i];
+            // The positions are those of the order just built, 0..11.
+            for (int i = 0; i < NewFilterPosition.Length; i++) NewFilterPosition[i] = i;
                //Backup_
         }
 

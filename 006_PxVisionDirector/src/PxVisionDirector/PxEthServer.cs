@@ -44,9 +44,20 @@ namespace PxVisionDirector
         public event EventHandler<string> ConnectionTo;
         public event EventHandler<string> DisconnectTo;
         /// <summary>
-        /// 0 off, 1 monitor in the main window, 2 monitor window, 3 hidden monitor window.
+        /// 0 off, 1 monitor in the main window, 2 monitor window, 3 hidden monitor window. A mode
+        /// above 0 starts listening (if not already), 0 stops it.
         /// </summary>
-        public int Enable;
+        public int Enable
+        {
+            get { return _Enable; }
+            set
+            {
+                _Enable = value;
+                if (_Enable == 0) Disconnect();
+                else if (_Listener == null) _Start();
+            }
+        }
+        private int _Enable;
         public string IpAddress = "127.0.0.1";
         public int Port = 5000;
 
@@ -77,7 +88,7 @@ namespace PxVisionDirector
             {
                 try
                 {
-                    Enable = int.Parse(PxGeneral.GetElementStringset(Node, "Enable"));
+                    _Enable = int.Parse(PxGeneral.GetElementStringset(Node, "Enable"));
                     IpAddress = PxGeneral.GetElementStringset(Node, "IpAddress");
                     Port = int.Parse(PxGeneral.GetElementStringset(Node, "Port"));
                 }
