@@ -170,13 +170,17 @@ namespace PxVision.Tests
             Camera.ImagesAdd = 2;
             _RoundTrip(CameraSetting.SetPar, CameraSetting.ReadPar, Camera);
 
-            // The mask file name stays empty: the server checks a name against the ModelImages
-            // folder with Windows paths.
             _RoundTrip(ImageMask.SetPar, ImageMask.ReadPar, _Filled<ImageMaskPar>(0));
 
             Assert.Equal(PxEthClientResult.CommandOk, JobsManager.SaveJobName("ClientJob"));
             Assert.Equal(PxEthClientResult.CommandOk, JobsManager.ReadJobs(out string[] Jobs));
             Assert.Contains("ClientJob", Jobs);
+            Assert.Equal(PxEthClientResult.CommandOk, JobsManager.SetJobName("ClientJob"));
+            // OCR engine 0 (the client's default) needs the legacy classifier, which Debian's eng
+            // data lacks: the job saved with it does not load, and the server answers on.
+            Assert.Equal(PxEthClientResult.CommandOk, OcrReader.SetPar(new OcrReaderPar()));
+            Assert.Equal(PxEthClientResult.CommandOk, JobsManager.SaveJobName("Engine0"));
+            Assert.Equal(PxEthClientResult.CommandError, JobsManager.SetJobName("Engine0"));
             Assert.Equal(PxEthClientResult.CommandOk, JobsManager.SetJobName("ClientJob"));
         }
 
@@ -402,11 +406,15 @@ namespace PxVision.Tests
             _Start(Scene);
             Assert.Equal(PxEthClientResult.CommandOk, BarCodeReader.SetPar(new BarCodeReaderPar()));
             Assert.Equal(PxEthClientResult.CommandOk, BarCodeReader.Get(out BarCodeReaderDataGet Bar));
-            Assert.Equal(PxEthClientResult.CommandOk, OcrReader.SetPar(new OcrReaderPar { CameraRegionY = 130, CameraRegionWidth = 320, CameraRegionHeight = 110, BorderLeft = -1, ScoreOk = 50 }));
+            Assert.Equal(PxEthClientResult.CommandOk, OcrReader.SetPar(new OcrReaderPar { CameraRegionY = 130, CameraRegionWidth = 320, CameraRegionHeight = 110, BorderLeft = -1, Engine = 3, ScoreOk = 50 }));
             Assert.Equal(PxEthClientResult.CommandOk, OcrReader.Get(out OcrReaderDataGet Ocr));
             Assert.Equal("True CODE_128 PX-4711", string.Join(" ", Bar.AcqOk, Bar.BarCodeFormat, Bar.BarCodeResult));
             Assert.Equal("True PX 2026", Ocr.AcqOk + " " + Ocr.OcrResult.Trim());
             Assert.InRange(Ocr.Score, 50, 100);
+            // A language without data: the engine built for the next read fails, so no reading.
+            Assert.Equal(PxEthClientResult.CommandOk, OcrReader.SetPar(new OcrReaderPar { Engine = 3, Language = "xxx" }));
+            Assert.Equal(PxEthClientResult.CommandOk, OcrReader.Get(out Ocr));
+            Assert.False(Ocr.AcqOk);
         }
 
         /// <summary>
@@ -463,6 +471,15 @@ namespace PxVision.Tests
             // Both frames were read to their end: the next call reads its own reply.
             Assert.Equal(PxEthClientResult.CommandOk, ProbeSinglePoint.Get(out ProbeSinglePointDataGet[] Probe, out Scale));
             Assert.Equal(100, Probe[0].CenterXrefCameraOrigin);
+
+            // A white mask file in ModelImages (mode AbsDiff): the next frame comes inverted.
+            new Cv.Mat(240, 320, Cv.MatType.CV_8UC3, new Cv.Scalar(255, 255, 255)).SaveImage(Path.Combine(_Dir, "ModelImages", "mask.png"));
+            Assert.Equal(PxEthClientResult.CommandOk, ImageMask.SetPar(new ImageMaskPar { ImageMaskEnable = 1, MaskImage = "mask.png" }));
+            using (var Masked = _GetRaw(9, 1))
+            {
+                Assert.True(Masked.At<Cv.Vec3b>(60, 150).Item0 > 240);
+                Assert.True(Masked.At<Cv.Vec3b>(60, 50).Item0 < 15);
+            }
         }
 
         [Fact]

@@ -29,10 +29,30 @@ namespace Emgu.CV.OCR
         public Tesseract(string dataPath, string language, OcrEngineMode mode, string whiteList = null, bool enforceLocale = true)
         {
             string path = CvTypes.NativePath(dataPath).TrimEnd('/', '\\');
-            // Tesseract itself aborts the process on missing data: fail as a managed exception instead.
-            if (!System.IO.File.Exists(System.IO.Path.Combine(path, language + ".traineddata")))
+            string file = System.IO.Path.Combine(path, language + ".traineddata");
+            // Tesseract itself aborts the process on missing data, or on a mode the data lacks the
+            // components for: fail as a managed exception instead.
+            if (!System.IO.File.Exists(file) || !_Serves(file, mode))
                 throw new ArgumentException("Unable to create ocr model using Path " + dataPath + " and language " + language);
             _Ocr = Cv.Text.OCRTesseract.Create(path, language, whiteList, (int)mode);
+        }
+
+        /// <summary>
+        /// Reads the file's table of components (an int32 count, then an int64 offset per tessdata
+        /// type, -1 when absent): modes 0 and 2 need the legacy classifier (inttemp, pffmtable,
+        /// normproto: types 3 to 5), 1 and 2 the LSTM model (type 17), 3 either.
+        /// </summary>
+        static bool _Serves(string file, OcrEngineMode mode)
+        {
+            using (var reader = new System.IO.BinaryReader(System.IO.File.OpenRead(file)))
+            {
+                long[] offsets = new long[reader.ReadInt32()];
+                for (int i = 0; i < offsets.Length; i++) offsets[i] = reader.ReadInt64();
+                bool legacy = offsets.Length > 5 && offsets[3] >= 0 && offsets[4] >= 0 && offsets[5] >= 0;
+                bool lstm = offsets.Length > 17 && offsets[17] >= 0;
+                if (mode == OcrEngineMode.Default) return legacy || lstm;
+                return (legacy || mode == OcrEngineMode.LstmOnly) && (lstm || mode == OcrEngineMode.TesseractOnly);
+            }
         }
 
         public void SetImage(IInputArray image) { _Image = image.GetInputMat().Clone(); }

@@ -174,6 +174,8 @@ namespace Ocr
             MyVisionDirector.MyPxCore.MyPxOcrReader.EngineMode = (Emgu.CV.OCR.OcrEngineMode)MyVisionDirector.MyPxEthServer.MyCommandManager.GetByte();
             MyVisionDirector.MyPxCore.MyPxOcrReader.ScoreOk = (int)MyVisionDirector.MyPxEthServer.MyCommandManager.GetByte();
             MyVisionDirector.MyPxCore.MyPxOcrReader.Language = MyVisionDirector.MyPxEthServer.MyCommandManager.GetString();
+            // The engine is built again with the new settings on the next read.
+            MyVisionDirector.MyPxCore.MyPxOcrReader.InitOcr = true;
 
             MyVisionDirector.MyPxEthServer.SendMessage[4] = 21;
             MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);

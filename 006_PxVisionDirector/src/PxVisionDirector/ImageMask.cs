@@ -206,8 +206,8 @@ namespace PxVisionDirector
                 // A trailing separator is forced so a sibling folder is not accepted by prefix,
                 // for example "Models2\a.jpg" against "Models\".
                 string folder = System.IO.Path.GetFullPath(PxVisionUtility.PxGeneral.ModelImagesPath + @"\");
-                if (!folder.EndsWith(@"\"))
-                    folder += @"\";
+                if (!folder.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
+                    folder += System.IO.Path.DirectorySeparatorChar;
                 string full = System.IO.Path.GetFullPath(path);
                 // Case is ignored because Windows paths are case-insensitive.
                 return full.StartsWith(folder, System.StringComparison.OrdinalIgnoreCase);
