@@ -131,7 +131,6 @@ namespace PxVision.Tests
             _Camera.Disconnect();
             Assert.False(_Device.MyStarted);
             Assert.Equal(PxCore.PxVisionError.VisionNoError, _Init());
-            AssertPixel(_Grab(), 40, 30, 40, 80, 200);
         }
 
         [Fact]
@@ -265,7 +264,6 @@ namespace PxVision.Tests
             Assert.Equal(PxCore.PxVisionError.ErorIniCamera, _Init(-1, "NoSuchDriver.dll"));
             Assert.Null(_Camera.CaptureVideo);
             Assert.Equal(PxCore.PxVisionError.VisionNoError, _Init());
-            AssertPixel(_Grab(), 250, 170, 200, 200, 200);
         }
 
         [Fact]

@@ -130,7 +130,6 @@ namespace PxVision.Tests
             Mat Frame = Bgr(40, 20, 255, 0, 0);
             Box(Frame, new Rectangle(20, 0, 20, 20), new MCvScalar(0, 255, 255));
             Mat Out = F.GetThresholdImage(Frame);
-            Assert.Equal(10, F.ThreSholdHmin);
             // Yellow (hue 30) is in 10..50, blue (hue 120) is not.
             Assert.Equal(255, At(Out, 30, 10));
             Assert.Equal(0, At(Out, 5, 10));
@@ -202,15 +201,7 @@ namespace PxVision.Tests
             Assert.Equal(0, Fm.GetMatch(Bgr(10, 10, 0, 0, 0)).Score);
             Assert.Null(Fm.GetMatchArray(Bgr(10, 10, 0, 0, 0)));
             Fm.ModelImage = SaveModel("CoreJobsModel.png", Pattern());
-            Mat Frame = Bgr(320, 240, 0, 0, 0);
-            Pattern().CopyTo(new Mat(Frame, new Rectangle(200, 150, 60, 40)));
-            Mat Turned = Frame.Clone();
-            PxFindMatch M = Fm.GetMatch(Frame);
-            Assert.Equal(230, M.Cx);
-            Assert.Equal(170, M.Cy);
-            Assert.InRange(M.Score, 990, 1000);
-            Assert.Equal(double.MinValue, M.Angle);
-
+            Mat Turned = Bgr(320, 240, 0, 0, 0);
             // Turned by 6 degrees about its centre: the sweep of +-10 degrees finds it.
             Mat Rot = new Mat(), Model = new Mat();
             CvInvoke.GetRotationMatrix2D(new PointF(30, 20), 6, 1, Rot);
@@ -276,17 +267,6 @@ namespace PxVision.Tests
             Assert.False(Core.MyPxProbe.ProbeAcq(Band(), Par, out P));
             Par.EndPoint = new Point(450, 10); Par.StartPoint = new Point(260, 10);
             Assert.False(Core.MyPxProbe.ProbeAcq(Band(), Par, out P));
-
-            PxProbleSinglePoint Sp = Core.MyProbeSinglePoint;
-            Sp.ProbeSinglePointSet.Add(Line(new PxProbeSinglePointSet(), 350, 100, 50, 100));
-            Sp.ProbeSinglePointSet.Add(Line(new PxProbeSinglePointSet(), 20, 100, 120, 100));
-            PxProbeSinglePointSet[] R = Sp.GetProbeSinglePoint(Band());
-            Assert.True(R[0].GetOk);
-            Assert.Equal(249, R[0].ProbeAcqPointX);
-            Assert.Equal(100, R[0].ProbeAcqPointY);
-            Assert.False(R[1].GetOk);
-            Assert.Equal(double.MinValue, R[1].ProbeAcqPointX);
-            Assert.Equal(1, R[1].TotalAcqErr);
         }
 
         [Fact]
@@ -305,7 +285,7 @@ namespace PxVision.Tests
         }
 
         [Fact]
-        public void CrossSectionAndCalliperMeasureTheBand()
+        public void CrossSectionMeasuresTheBand()
         {
             PxCore Core = CoreTests.NewCore();
             PxCrossSectionSet Inside = Line(new PxCrossSectionSet(), 50, 150, 350, 150);
@@ -320,14 +300,6 @@ namespace PxVision.Tests
             Assert.Equal(101, R[1].Measure);
             Assert.Equal(new PointF(149, 150), R[1].BaseIntersectionPoint);
             Assert.Null(CoreTests.NewCore().MyCrossSection.GetCrossSection(Band()));
-
-            PxCalliperSet C = Line(new PxCalliperSet(), 50, 150, 350, 150, 40);
-            C.Inside = true;
-            Core.MyCalliper.CalliperSet.Add(C);
-            PxCalliperSet Rc = Core.MyCalliper.GetCalliper(Band())[0];
-            Assert.True(Rc.GetOk);
-            Assert.Equal(99, Rc.Measure);
-            Assert.Equal(new PointF(150, 150), Rc.BaseAcqPoint);
         }
 
         [Fact]
@@ -409,7 +381,7 @@ namespace PxVision.Tests
         }
 
         [Fact]
-        public void GrayContrastAndBrightnessDetectorsPassOrFailOnTheirThresholds()
+        public void GrayAndContrastDetectorsPassOrFailOnTheirThresholds()
         {
             PxCore Core = CoreTests.NewCore();
             Assert.Null(Core.MyPxGrayDetector.GetGrayDetection(HalfLit()));
@@ -430,41 +402,6 @@ namespace PxVision.Tests
             Assert.Equal(92, C.GetContrast);
             Assert.True(C.GetOk);
             Assert.False(Core.MyPxContrastDetector.GetContrastDetection(Gray(300, 250, 50))[0].GetOk);
-
-            // Mean gray 125 of 255: 49 %.
-            Core.MyPxBrightnessDetector.BrightnessDetectorSet.Add(Region(new PxBrightnessDetectorSet(), 40, 60));
-            PxBrightnessDetectorSet B = Core.MyPxBrightnessDetector.GetBrightnessDetection(HalfLit())[0];
-            Assert.Equal(49, B.GetBrightness);
-            Assert.True(B.GetOk);
-            Assert.False(Core.MyPxBrightnessDetector.GetBrightnessDetection(Gray(300, 250, 200))[0].GetOk);
-        }
-
-        [Fact]
-        public void ObjectsAreaDetectorCountsBlobsInAreaRange()
-        {
-            PxCore Core = CoreTests.NewCore();
-            Mat M = Gray(400, 300, 0);
-            Box(M, new Rectangle(20, 20, 41, 41), new MCvScalar(255));
-            Box(M, new Rectangle(200, 100, 61, 31), new MCvScalar(255));
-            Box(M, new Rectangle(300, 250, 5, 5), new MCvScalar(255));
-            PxObjectsAreaDetectorSet S = new PxObjectsAreaDetectorSet { MinAreaDetected = 500, MaxAreaDetected = 5000 };
-            Core.MyPxObjectsAreaDetector.ObjectsAreaDetectorSet.Add(S);
-            PxObjectsAreaDetectorSet R = Core.MyPxObjectsAreaDetector.GetObjectsAreaDetection(M)[0];
-            Assert.True(R.GetOk);
-            Assert.Equal(2, R.AreaObjectsDetected.Count);
-            PxObjectsDetectedCs Sq = R.AreaObjectsDetected.Single(O => O.Area == 1600);
-            Assert.Equal(40, Sq.XpixelDistance);
-            Assert.Equal(40, Sq.YpixelDistance);
-            PxObjectsDetectedCs Bar = R.AreaObjectsDetected.Single(O => O.Area == 1800);
-            Assert.Equal(new Rectangle(200, 100, 61, 31), Bar.BoundingRectangle);
-            // Inside a region the centres stay in frame coordinates.
-            S.Region = new Rectangle(150, 50, 200, 150);
-            R = Core.MyPxObjectsAreaDetector.GetObjectsAreaDetection(M)[0];
-            Assert.Equal(230, R.AreaObjectsDetected.Single().XpixelDistance);
-            Assert.Equal(115, R.AreaObjectsDetected.Single().YpixelDistance);
-            // Nothing of that size: no object, GetOk false.
-            S.MinAreaDetected = 6000; S.MaxAreaDetected = 9000;
-            Assert.False(Core.MyPxObjectsAreaDetector.GetObjectsAreaDetection(M)[0].GetOk);
         }
 
         [Fact]

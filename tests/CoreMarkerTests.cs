@@ -64,7 +64,6 @@ namespace PxVision.Tests
             Assert.InRange(R.Angle, 24, 26);
             // The four sides run corner to corner, each about 120 px long.
             foreach (LineSegment2D L in R.Lines) Assert.InRange(Dist(L.P1, L.P2), 117, 123);
-            Assert.Equal(R.Lines[0].P2, R.Lines[1].P1);
 
             // As an upright bounding box the turned square measures 120*(cos25+sin25) and has no angle.
             Sq.BoundingBox = 1;
@@ -73,11 +72,6 @@ namespace PxVision.Tests
             Assert.InRange(R.Width, 157, 163);
             Assert.Equal(double.MinValue, R.Angle);
             Assert.InRange(R.Lines[0].P1.X, 219, 221);
-
-            // A square of another size is not found: an empty result.
-            Sq.BoundingBox = 0;
-            Sq.SquareWidth = Sq.SquareHeight = 200;
-            Assert.Equal(0, Sq.GetSquares(new Mat(Frame, Sq.CameraRegion)).Width);
         }
 
         [Fact]

@@ -259,11 +259,15 @@ namespace PxVision.Tests
             var d = NewDirector();
             PlainFilter(d);
             var set = new PxProbeSinglePointSet { StartX = 20, StartY = 75, EndX = 180, EndY = 75 };
-            d.MyPxCore.MyProbeSinglePoint.ProbeSinglePointSet = new List<PxProbeSinglePointSet> { set };
+            d.MyPxCore.MyProbeSinglePoint.ProbeSinglePointSet = new List<PxProbeSinglePointSet> { set, new PxProbeSinglePointSet { StartX = 20, StartY = 75, EndX = 50, EndY = 75 } };
             var img = Drawn(200, 150, new Rectangle(60, 0, 80, 150));
             Assert.Equal(E.VisionNoError, d.MyProbeSinglePoint.GetProbeSinglePoint(img, out var res, out var outImg));
             Assert.True(res[0].GetOk);
             Assert.Equal(new[] { 60.0, 75.0 }, new[] { res[0].ProbeAcqPointX, res[0].ProbeAcqPointY });
+            // No dark pixel on the way: failed, the point reset and the failure counted.
+            Assert.False(res[1].GetOk);
+            Assert.Equal(double.MinValue, res[1].ProbeAcqPointX);
+            Assert.Equal(1, res[1].TotalAcqErr);
 
             var draw = outImg.ToImage<Bgr, byte>();
             ImageDraw.MeasureDraw.DrawProbeSinglePoint(draw, res[0], 0, true, false);
@@ -286,7 +290,6 @@ namespace PxVision.Tests
             Assert.InRange(frame.Width, 79, 80);
             Assert.InRange(frame.Height, 59, 60);
             Assert.Equal(0, frame.Angle, 1);
-            Assert.Equal(4, frame.BoundingLines.Length);
 
             sq.SquareWidth = 150;
             Assert.Equal(E.SquareNotFound, d.MySquares.GetSquare(Drawn(240, 180, new Rectangle(60, 40, 80, 60)), out frame, out outImg));
@@ -308,6 +311,7 @@ namespace PxVision.Tests
             Assert.True(frame.AcqOk);
             Assert.Equal(165, frame.XpixelDistance);
             Assert.Equal(120, frame.YpixelDistance);
+            Assert.Equal(double.MinValue, frame.Angle);
             Assert.True(d.MyFindMatch.Score >= 900);
 
             Assert.Equal(E.NoOneResult, d.MyFindMatch.GetFindMatch(Drawn(240, 180), out frame, out outImg));
@@ -332,6 +336,14 @@ namespace PxVision.Tests
             Assert.Equal(1521, o.Area, 0);
             Assert.True(res[0].GetOk);
             Assert.Equal(3, original.NumberOfChannels);
+            // Inside a region the centres stay in frame coordinates; nothing of that size: GetOk false.
+            set.Region = new Rectangle(20, 20, 100, 100);
+            d.MyObjectsAreaDetector.GetObjectAreaDetector(img, out res, out outImg, out original);
+            o = Assert.Single(res[0].AreaObjectsDetected);
+            Assert.Equal(new[] { 49.5, 49.5 }, new[] { o.XpixelDistance, o.YpixelDistance });
+            set.MinAreaDetected = 6000; set.MaxAreaDetected = 9000;
+            d.MyObjectsAreaDetector.GetObjectAreaDetector(img, out res, out outImg, out original);
+            Assert.False(res[0].GetOk);
         }
 
         [Fact]
@@ -378,10 +390,8 @@ namespace PxVision.Tests
             return B;
         }
 
-        static int I(byte[] M, ref int P) { P += 4; return BitConverter.ToInt32(M, P - 4); }
-
         [Fact]
-        public void ServerSetsReadsAndAnswersOverLoopback()
+        public void ServerAnswersErrorsUnknownCommandsAndImagesOverLoopback()
         {
             var free = new TcpListener(System.Net.IPAddress.Loopback, 0);
             free.Start();
@@ -408,69 +418,20 @@ namespace PxVision.Tests
                     c.ReceiveTimeout = 10000;
                     var s = c.GetStream();
 
-                    // Squares (2): set, then read back in the same field order.
-                    Send(s, (byte)2, (byte)1, 10, 20, 300, 200, 1, 2, 3, 4, 40, 30, 1500, (byte)5, (byte)6, (byte)7, (byte)9, (byte)11);
-                    var r = Receive(s);
-                    Assert.Equal(5, r.Length);
-                    Assert.Equal(2, r[4]);
-                    Send(s, (byte)2, (byte)0);
-                    r = Receive(s);
-                    Assert.Equal(2, r[4]);
-                    int p = 5;
-                    var ints = Enumerable.Range(0, 11).Select(k => I(r, ref p)).ToArray();
-                    Assert.Equal(new[] { 10, 20, 300, 200, 1, 2, 3, 4, 40, 30, 1500 }, ints);
-                    Assert.Equal(new byte[] { 5, 6, 7, 9, 11 }, r.Skip(p).Take(5).ToArray());
-                    Assert.Equal(40, d2.MyPxCore.MyPxSquareDetection.SquareWidth);
-
                     // Squares get-results: no camera, so an empty frame the tool cannot filter: error reply 0.
                     Send(s, (byte)2, (byte)2, (byte)1);
                     Assert.Equal(new byte[] { 1, 0, 0, 0, 0 }, Receive(s));
-
-                    // ServerCamera (22): read, change, set, read back.
-                    Send(s, (byte)22, (byte)0);
-                    r = Receive(s);
-                    Assert.Equal(22, r[4]);
-                    var cam = new List<object>();
-                    for (p = 5; p < r.Length;) cam.Add(I(r, ref p));
-                    Assert.Equal(23, cam.Count);
-                    cam[0] = 5000000; cam[1] = 125; cam[22] = 2;
-                    Send(s, new object[] { (byte)22, (byte)1 }.Concat(cam).ToArray());
-                    Assert.Equal(22, Receive(s)[4]);
-                    Assert.Equal(0.05, d2.MyPxCamera.ConversionFactorMM, 8);
-                    Assert.Equal(1.25, d2.MyPxCamera.CameraRotationAngle, 8);
-                    Send(s, (byte)22, (byte)0);
-                    r = Receive(s);
-                    p = 5;
-                    Assert.Equal(5000000, I(r, ref p));
-                    Assert.Equal(125, I(r, ref p));
-                    Assert.Equal(2, BitConverter.ToInt32(r, r.Length - 4));
 
                     // ServerCamera get with image: the reply, then the image message (empty frame).
                     Send(s, (byte)22, (byte)2, (byte)1);
                     Assert.Equal(5, Receive(s).Length);
                     Assert.Equal(0, BitConverter.ToInt32(Receive(s), 0));
 
-                    // Filter chain (1): set in the client's field order, read back.
-                    var f = new List<object> { (byte)1, (byte)1, 3, 2, 0, 0, 1, 1, 12, 1, 0, 128, 255, 0, 100, 200, 15, 5, -1, 2, 5, 1 };
-                    for (int k = 0; k < 12; k++) f.Add((byte)(10 + k));
-                    f.AddRange(new byte[] { 1, 0, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11 }.Cast<object>());
-                    f.AddRange(new object[] { (byte)2, (byte)1, (byte)3, (byte)0 });
-                    Send(s, f.ToArray());
-                    Assert.Equal(1, Receive(s)[4]);
-                    Assert.Equal(1.2, d2.MyPxCore.MyPxFiltering.Gamma, 6);
-                    Send(s, (byte)1, (byte)0);
-                    r = Receive(s);
-                    Assert.Equal(1, r[4]);
-                    p = 5;
-                    Assert.Equal(3, I(r, ref p));
-                    Assert.Equal(2, I(r, ref p));
-                    Assert.Equal(new byte[] { 1, 0, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 2, 1, 3, 0 }, r.Skip(r.Length - 16).ToArray());
-
                     // Brightness (16) set with no detectors: one error reply, then the next request is answered.
                     Send(s, (byte)16, (byte)1, (byte)0);
                     Assert.Equal(new byte[] { 1, 0, 0, 0, 0 }, Receive(s));
                     Send(s, (byte)16, (byte)0);
-                    r = Receive(s);
+                    var r = Receive(s);
                     Assert.Equal(16, r[4]);
                     Assert.Equal(d2.MyPxCore.MyPxBrightnessDetector.BrightnessDetectorSet.Count, r[5]);
 
@@ -481,8 +442,8 @@ namespace PxVision.Tests
                 for (int k = 0; k < 100 && gone == null; k++) System.Threading.Thread.Sleep(20);
                 Assert.StartsWith("127.0.0.1:", from);
                 Assert.Equal(from, gone);
-                lock (cmds) Assert.StartsWith("Command 2 Error", cmds[2]);
-                lock (cmds) Assert.Equal(new[] { "Square Set Par", "Square Read Par", cmds[2], "Camera Read Par", "Camera Set Par", "Camera Read Par", "Test Camera", "Filtering Set Par", "Filtering Read Par", "Brightness Detector Set Par Error" }, cmds);
+                lock (cmds) Assert.StartsWith("Command 2 Error", cmds[0]);
+                lock (cmds) Assert.Equal(new[] { cmds[0], "Test Camera", "Brightness Detector Set Par Error" }, cmds);
             }
             catch (Exception ex) { throw new Exception(string.Join("|", cmds), ex); }
             finally

@@ -12,7 +12,6 @@ namespace Emgu.CV.UI
         public enum FunctionalModeOption
         {
             Minimum = 0,
-            RightClickMenu = 1,
             PanAndZoom = 2,
             Everything = 3
         }

@@ -7,7 +7,7 @@ using Cv = OpenCvSharp;
 
 namespace Emgu.CV.CvEnum
 {
-    public enum ImwriteFlags { JpegQuality = 1, PngCompression = 16 }
+    public enum ImwriteFlags { JpegQuality = 1 }
 }
 
 namespace Emgu.CV

@@ -20,7 +20,6 @@ namespace Emgu.CV
         public Image(int width, int height) { _Alloc(height, width); }
         public Image(Size size) : this(size.Width, size.Height) { }
         public Image(int width, int height, TColor value) : this(width, height) { SetValue(value); }
-        public Image(string fileName) : this(0, 0) { CommitOutput(Cv.Cv2.ImRead(CvTypes.NativePath(fileName), new TColor().Dimension == 1 ? Cv.ImreadModes.Grayscale : Cv.ImreadModes.Color)); }
 
         internal static int Channels { get { return new TColor().Dimension; } }
 
@@ -137,7 +136,6 @@ namespace Emgu.CV
         }
 
         public void SetValue(TColor color) { _View.SetTo(color.MCvScalar.CvData); }
-        public void SetValue(TColor color, Image<Gray, byte> mask) { _View.SetTo(color.MCvScalar.CvData, mask.GetInputMat()); }
 
         public Image<TColor, TDepth> Sub(TColor val)
         {

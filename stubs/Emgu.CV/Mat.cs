@@ -108,7 +108,6 @@ namespace Emgu.CV
         /// <summary>A view of the region of mat: the pixels are shared.</summary>
         public Mat(Mat mat, Rectangle roi) { CvMat = new Cv.Mat(mat.CvMat, CvTypes.Rc(roi)); }
         public Mat(int rows, int cols, DepthType type, int channels) { CvMat = new Cv.Mat(rows, cols, Cv.MatType.MakeType((int)type, channels)); }
-        public Mat(Size size, DepthType type, int channels) : this(size.Height, size.Width, type, channels) { }
         public Mat(string fileName, ImreadModes loadType = ImreadModes.Color) { CvMat = Cv.Cv2.ImRead(CvTypes.NativePath(fileName), (Cv.ImreadModes)loadType); }
 
         public Cv.Mat GetInputMat() { return CvMat; }
@@ -125,7 +124,6 @@ namespace Emgu.CV
         public int Height { get { return CvMat.Rows; } }
         public Size Size { get { return new Size(CvMat.Cols, CvMat.Rows); } }
         public int NumberOfChannels { get { return CvMat.Empty() ? 0 : CvMat.Channels(); } }
-        public DepthType Depth { get { return CvMat.Empty() ? DepthType.Default : (DepthType)CvMat.Depth(); } }
         public bool IsEmpty { get { return CvMat.IsDisposed || CvMat.Empty(); } }
 
         public Mat Clone() { return new Mat(CvMat.Clone()); }

@@ -15,7 +15,6 @@ namespace Emgu.CV.Structure
         public double V0, V1, V2, V3;
         public MCvScalar(double v0, double v1 = 0, double v2 = 0, double v3 = 0) { V0 = v0; V1 = v1; V2 = v2; V3 = v3; }
         internal OpenCvSharp.Scalar CvData { get { return new OpenCvSharp.Scalar(V0, V1, V2, V3); } }
-        internal static MCvScalar From(OpenCvSharp.Scalar s) { return new MCvScalar(s.Val0, s.Val1, s.Val2, s.Val3); }
     }
 
     public partial struct Bgr : IColor
@@ -96,7 +95,7 @@ namespace Emgu.CV.Structure
 
     public partial struct MDMatch
     {
-        public int QueryIdx, TrainIdx, ImgIdx;
+        public int QueryIdx, TrainIdx;
         public float Distance;
     }
 

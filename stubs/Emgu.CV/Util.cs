@@ -115,7 +115,7 @@ namespace Emgu.CV.Util
         {
             Items.Clear();
             foreach (Cv.DMatch[] v in values)
-                Items.Add(new VectorOfDMatch(v.Select(d => new MDMatch { QueryIdx = d.QueryIdx, TrainIdx = d.TrainIdx, ImgIdx = d.ImgIdx, Distance = d.Distance }).ToArray()));
+                Items.Add(new VectorOfDMatch(v.Select(d => new MDMatch { QueryIdx = d.QueryIdx, TrainIdx = d.TrainIdx, Distance = d.Distance }).ToArray()));
         }
     }
 }

@@ -43,8 +43,7 @@ namespace PxCameraDevice
         public List<int[]> MyResolutions = new List<int[]>();
         public bool MyStarted;
         public byte MyLedStatus, MyLedPower;
-        public int MyLedCommands, MyGrabs;
-        public string MyNewIpAddress;
+        public int MyGrabs;
 
         /// <summary>
         /// Capture properties by the ids PxCamera sends: {min, max, default, value}. When empty,
@@ -204,7 +203,6 @@ namespace PxCameraDevice
                 case 4:
                     MyLedStatus = _Args[0];
                     MyLedPower = _Args[1];
-                    MyLedCommands++;
                     break;
                 case 5:
                     if (!MyProperties.TryGetValue(_Int(_Args, 0), out _Prop))
@@ -229,9 +227,6 @@ namespace PxCameraDevice
                     foreach (var _P in MyProperties)
                         foreach (int _V in new[] { _P.Key, _P.Value[0], _P.Value[1], _P.Value[2] })
                             _Out.AddRange(BitConverter.GetBytes(_V));
-                    break;
-                case 10:
-                    MyNewIpAddress = _Args[3] + "." + _Args[2] + "." + _Args[1] + "." + _Args[0];
                     break;
                 case 12:
                     _Out.AddRange(BitConverter.GetBytes(MyVersion));

@@ -1,4 +1,5 @@
 using PxEthClientLib;
+using DataClient = PxEthClientLib.DataClient;
 using System.Windows;
 
 namespace PxEthClientGeneral

@@ -1,5 +1,3 @@
-// `using PxEthClientLib;` does not bring in the namespace DataClient that callers name as DataClient.GetClient.
-global using DataClient = PxEthClientLib.DataClient;
 using System;
 using System.IO;
 using System.Net.Sockets;

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Media;
 using PxEthClientLib;
+using DataClient = PxEthClientLib.DataClient;
 
 namespace PxGenericDetector
 {

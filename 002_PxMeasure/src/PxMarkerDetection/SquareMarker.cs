@@ -1,4 +1,5 @@
 using PxEthClientLib;
+using DataClient = PxEthClientLib.DataClient;
 using System;
 using System.Linq;
 using System.Windows;

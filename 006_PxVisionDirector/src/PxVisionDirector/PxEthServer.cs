@@ -106,9 +106,9 @@ namespace PxVisionDirector
         /// </summary>
         public void Disconnect()
         {
-            TcpListener l = _Listener;
+            TcpListener _Old = _Listener;
             _Listener = null;
-            try { l?.Stop(); } catch { }
+            try { _Old?.Stop(); } catch { }
             try { _Client?.Close(); } catch { }
         }
 
@@ -125,22 +125,22 @@ namespace PxVisionDirector
                 _Listener = null;
                 return PxCore.PxVisionError.LoadConfigurationFail;
             }
-            Thread t = new Thread(_Listen);
-            t.IsBackground = true;
-            t.Start(_Listener);
+            Thread _Thread = new Thread(_Listen);
+            _Thread.IsBackground = true;
+            _Thread.Start(_Listener);
             return PxCore.PxVisionError.VisionNoError;
         }
 
         //-----------------------------------------
         private void _Listen(object _L)
         {
-            TcpListener l = (TcpListener)_L;
-            while (_Listener == l)
+            TcpListener _Own = (TcpListener)_L;
+            while (_Listener == _Own)
             {
                 string Remote;
                 try
                 {
-                    _Client = l.AcceptTcpClient();
+                    _Client = _Own.AcceptTcpClient();
                     _Stream = _Client.GetStream();
                     Remote = _Client.Client.RemoteEndPoint.ToString();
                 }
@@ -164,16 +164,16 @@ namespace PxVisionDirector
         {
             Array.Clear(ReceiveMessage, 0, _Received);
             if (!_ReadBytes(0, 4)) return false;
-            int n = BitConverter.ToInt32(ReceiveMessage, 0);
-            if (n < 0) return false;
-            if (n + 8 > ReceiveMessage.Length)
+            int _Length = BitConverter.ToInt32(ReceiveMessage, 0);
+            if (_Length < 0) return false;
+            if (_Length + 8 > ReceiveMessage.Length)
             {
-                byte[] b = new byte[n + 8];
-                Array.Copy(ReceiveMessage, b, 4);
-                ReceiveMessage = b;
+                byte[] _Bigger = new byte[_Length + 8];
+                Array.Copy(ReceiveMessage, _Bigger, 4);
+                ReceiveMessage = _Bigger;
             }
-            _Received = n + 4;
-            return _ReadBytes(4, n);
+            _Received = _Length + 4;
+            return _ReadBytes(4, _Length);
         }
 
         private bool _ReadBytes(int Offset, int Count)
@@ -182,10 +182,10 @@ namespace PxVisionDirector
             {
                 while (Count > 0)
                 {
-                    int r = _Stream.Read(ReceiveMessage, Offset, Count);
-                    if (r <= 0) return false;
-                    Offset += r;
-                    Count -= r;
+                    int _Read = _Stream.Read(ReceiveMessage, Offset, Count);
+                    if (_Read <= 0) return false;
+                    Offset += _Read;
+                    Count -= _Read;
                 }
                 return true;
             }
@@ -204,38 +204,38 @@ namespace PxVisionDirector
         {
             _Replied = false;
             BufferPointer = 6;
-            PxDirector d = MyVisionDirector;
+            PxDirector _Director = MyVisionDirector;
             try
             {
                 switch (ReceiveMessage[4])
                 {
                     case 1: _Filtering(); break;
-                    case 2: d.MySquares.Server(); break;
-                    case 3: d.MyHole.Server(); break;
-                    case 4: d.MyFindMatch.Server(); break;
-                    case 5: d.MyMarkerType1.Server(); break;
-                    case 6: d.MyMarkerCircle.Server(); break;
-                    case 7: d.MyCrossSection.Server(); break;
-                    case 8: d.MyGapCrossSection.Server(); break;
-                    case 9: d.MyProbeSinglePoint.Server(); break;
-                    case 10: d.MyCalliper.Server(); break;
-                    case 11: d.MyProbeLine.Server(); break;
-                    case 12: d.MyFitLine.Server(); break;
-                    case 13: d.MyFitCircle.Server(); break;
-                    case 14: d.MyGrayDetector.Server(); break;
-                    case 15: d.MyContrastDetector.Server(); break;
-                    case 16: d.MyBrightnessDetector.Server(); break;
-                    case 17: d.MyObjectsAreaDetector.Server(); break;
-                    case 18: d.MyObjectsColorDetector.Server(); break;
-                    case 19: d.MyImageMask.Server(); break;
-                    case 20: d.MyBarCodeReader.Server(); break;
-                    case 21: d.MyOcrReader.Server(); break;
-                    case 22: d.MyServerCamera.Server(); break;
-                    case 23: d.MyPxVisionJobs.Server(); break;
-                    case 24: d.MyCrossLines.Server(); break;
-                    case 25: d.MyProbeAngle.Server(); break;
-                    case 26: d.MyGenericLinesDetector.Server(); break;
-                    case 27: d.MyGenericCirclesDetector.Server(); break;
+                    case 2: _Director.MySquares.Server(); break;
+                    case 3: _Director.MyHole.Server(); break;
+                    case 4: _Director.MyFindMatch.Server(); break;
+                    case 5: _Director.MyMarkerType1.Server(); break;
+                    case 6: _Director.MyMarkerCircle.Server(); break;
+                    case 7: _Director.MyCrossSection.Server(); break;
+                    case 8: _Director.MyGapCrossSection.Server(); break;
+                    case 9: _Director.MyProbeSinglePoint.Server(); break;
+                    case 10: _Director.MyCalliper.Server(); break;
+                    case 11: _Director.MyProbeLine.Server(); break;
+                    case 12: _Director.MyFitLine.Server(); break;
+                    case 13: _Director.MyFitCircle.Server(); break;
+                    case 14: _Director.MyGrayDetector.Server(); break;
+                    case 15: _Director.MyContrastDetector.Server(); break;
+                    case 16: _Director.MyBrightnessDetector.Server(); break;
+                    case 17: _Director.MyObjectsAreaDetector.Server(); break;
+                    case 18: _Director.MyObjectsColorDetector.Server(); break;
+                    case 19: _Director.MyImageMask.Server(); break;
+                    case 20: _Director.MyBarCodeReader.Server(); break;
+                    case 21: _Director.MyOcrReader.Server(); break;
+                    case 22: _Director.MyServerCamera.Server(); break;
+                    case 23: _Director.MyPxVisionJobs.Server(); break;
+                    case 24: _Director.MyCrossLines.Server(); break;
+                    case 25: _Director.MyProbeAngle.Server(); break;
+                    case 26: _Director.MyGenericLinesDetector.Server(); break;
+                    case 27: _Director.MyGenericCirclesDetector.Server(); break;
                 }
             }
             catch (Exception ex)
@@ -254,46 +254,46 @@ namespace PxVisionDirector
         /// </summary>
         private void _Filtering()
         {
-            PxFiltering f = MyVisionDirector.MyPxCore.MyPxFiltering;
-            PxFiltering.DPxFilter[] Orig = { f.GetGrayImage, f.GetImageContrast, f.GetGammaImage, f.GetGaussianImage, f.GetBlurImage, f.GetMedianBlurImage,
-                f.GetErodeImage, f.GetDilateImage, f.GetThresholdImage, f.GetCannyImage, f.GetLaplacianImage, f.GetMorphology };
-            PxCommandManager c = MyCommandManager;
+            PxFiltering _Filter = MyVisionDirector.MyPxCore.MyPxFiltering;
+            PxFiltering.DPxFilter[] Orig = { _Filter.GetGrayImage, _Filter.GetImageContrast, _Filter.GetGammaImage, _Filter.GetGaussianImage, _Filter.GetBlurImage, _Filter.GetMedianBlurImage,
+                _Filter.GetErodeImage, _Filter.GetDilateImage, _Filter.GetThresholdImage, _Filter.GetCannyImage, _Filter.GetLaplacianImage, _Filter.GetMorphology };
+            PxCommandManager _Manager = MyCommandManager;
             SendMessage[4] = 1;
             if (ReceiveMessage[5] == 1)
             {
-                f.GaussianBlur = c.GetInt(); f.Blur = c.GetInt(); f.MedianBlur = c.GetInt(); f.Laplacian = c.GetInt();
-                f.Erode = c.GetInt(); f.Dilate = c.GetInt(); f.Gamma = c.GetIntD(10); f.GrayImage = c.GetInt();
-                f.ThresholdPtr = c.GetInt(); f.ThreSholdValue = c.GetInt(); f.ThreSholdMaxValue = c.GetInt(); f.AdaptiveParam1 = c.GetInt();
-                f.CannyThreShold1 = c.GetInt(); f.CannyThreShold2 = c.GetInt();
-                f.Alpha = c.GetIntD(10); f.Beta = c.GetInt(); f.EqualizeHist = c.GetInt();
-                f.Morphology = c.GetInt(); f.MorphologySize = c.GetInt(); f.MorphologyIterations = c.GetInt();
-                f.ThreSholdRmin = c.GetByte(); f.ThreSholdRmax = c.GetByte(); f.ThreSholdGmin = c.GetByte(); f.ThreSholdGmax = c.GetByte();
-                f.ThreSholdBmin = c.GetByte(); f.ThreSholdBmax = c.GetByte(); f.ThreSholdHmin = c.GetByte(); f.ThreSholdHmax = c.GetByte();
-                f.ThreSholdSmin = c.GetByte(); f.ThreSholdSmax = c.GetByte(); f.ThreSholdVmin = c.GetByte(); f.ThreSholdVmax = c.GetByte();
+                _Filter.GaussianBlur = _Manager.GetInt(); _Filter.Blur = _Manager.GetInt(); _Filter.MedianBlur = _Manager.GetInt(); _Filter.Laplacian = _Manager.GetInt();
+                _Filter.Erode = _Manager.GetInt(); _Filter.Dilate = _Manager.GetInt(); _Filter.Gamma = _Manager.GetIntD(10); _Filter.GrayImage = _Manager.GetInt();
+                _Filter.ThresholdPtr = _Manager.GetInt(); _Filter.ThreSholdValue = _Manager.GetInt(); _Filter.ThreSholdMaxValue = _Manager.GetInt(); _Filter.AdaptiveParam1 = _Manager.GetInt();
+                _Filter.CannyThreShold1 = _Manager.GetInt(); _Filter.CannyThreShold2 = _Manager.GetInt();
+                _Filter.Alpha = _Manager.GetIntD(10); _Filter.Beta = _Manager.GetInt(); _Filter.EqualizeHist = _Manager.GetInt();
+                _Filter.Morphology = _Manager.GetInt(); _Filter.MorphologySize = _Manager.GetInt(); _Filter.MorphologyIterations = _Manager.GetInt();
+                _Filter.ThreSholdRmin = _Manager.GetByte(); _Filter.ThreSholdRmax = _Manager.GetByte(); _Filter.ThreSholdGmin = _Manager.GetByte(); _Filter.ThreSholdGmax = _Manager.GetByte();
+                _Filter.ThreSholdBmin = _Manager.GetByte(); _Filter.ThreSholdBmax = _Manager.GetByte(); _Filter.ThreSholdHmin = _Manager.GetByte(); _Filter.ThreSholdHmax = _Manager.GetByte();
+                _Filter.ThreSholdSmin = _Manager.GetByte(); _Filter.ThreSholdSmax = _Manager.GetByte(); _Filter.ThreSholdVmin = _Manager.GetByte(); _Filter.ThreSholdVmax = _Manager.GetByte();
                 for (int i = 0; i < Orig.Length; i++)
                 {
-                    f.NewFilterPosition[i] = c.GetByte();
-                    f.PxFilterDelegate[i] = Orig[f.NewFilterPosition[i]];
+                    _Filter.NewFilterPosition[i] = _Manager.GetByte();
+                    _Filter.PxFilterDelegate[i] = Orig[_Filter.NewFilterPosition[i]];
                 }
-                f.ErodeType = c.GetByte(); f.ErodeAnchor = c.GetByte(); f.DilateType = c.GetByte(); f.DilateAnchor = c.GetByte();
-                c.Send(5);
+                _Filter.ErodeType = _Manager.GetByte(); _Filter.ErodeAnchor = _Manager.GetByte(); _Filter.DilateType = _Manager.GetByte(); _Filter.DilateAnchor = _Manager.GetByte();
+                _Manager.Send(5);
                 CommandReceived?.Invoke("Filtering Set Par");
                 return;
             }
             if (ReceiveMessage[5] != 0) return;
             BufferPointer = 5;
-            c.SetInt(f.GaussianBlur); c.SetInt(f.Blur); c.SetInt(f.MedianBlur); c.SetInt(f.Laplacian);
-            c.SetInt(f.Erode); c.SetInt(f.Dilate); c.SetIntD(f.Gamma, 10); c.SetInt(f.GrayImage);
-            c.SetInt(f.ThresholdPtr); c.SetInt((int)f.ThreSholdValue); c.SetInt((int)f.ThreSholdMaxValue); c.SetInt(f.AdaptiveParam1);
-            c.SetInt((int)f.CannyThreShold1); c.SetInt((int)f.CannyThreShold2);
-            c.SetIntD(f.Alpha, 10); c.SetInt(f.Beta); c.SetInt(f.EqualizeHist);
-            c.SetInt(f.Morphology); c.SetInt(f.MorphologySize); c.SetInt(f.MorphologyIterations);
-            c.SetByte(f.ThreSholdRmin); c.SetByte(f.ThreSholdRmax); c.SetByte(f.ThreSholdGmin); c.SetByte(f.ThreSholdGmax);
-            c.SetByte(f.ThreSholdBmin); c.SetByte(f.ThreSholdBmax); c.SetByte((byte)f.ThreSholdHmin); c.SetByte((byte)f.ThreSholdHmax);
-            c.SetByte(f.ThreSholdSmin); c.SetByte(f.ThreSholdSmax); c.SetByte(f.ThreSholdVmin); c.SetByte(f.ThreSholdVmax);
-            for (int i = 0; i < f.PxFilterDelegate.Length; i++) c.SetByte((byte)Array.IndexOf(Orig, f.PxFilterDelegate[i]));
-            c.SetByte((byte)f.ErodeType); c.SetByte((byte)f.ErodeAnchor); c.SetByte((byte)f.DilateType); c.SetByte((byte)f.DilateAnchor);
-            c.Send(BufferPointer);
+            _Manager.SetInt(_Filter.GaussianBlur); _Manager.SetInt(_Filter.Blur); _Manager.SetInt(_Filter.MedianBlur); _Manager.SetInt(_Filter.Laplacian);
+            _Manager.SetInt(_Filter.Erode); _Manager.SetInt(_Filter.Dilate); _Manager.SetIntD(_Filter.Gamma, 10); _Manager.SetInt(_Filter.GrayImage);
+            _Manager.SetInt(_Filter.ThresholdPtr); _Manager.SetInt((int)_Filter.ThreSholdValue); _Manager.SetInt((int)_Filter.ThreSholdMaxValue); _Manager.SetInt(_Filter.AdaptiveParam1);
+            _Manager.SetInt((int)_Filter.CannyThreShold1); _Manager.SetInt((int)_Filter.CannyThreShold2);
+            _Manager.SetIntD(_Filter.Alpha, 10); _Manager.SetInt(_Filter.Beta); _Manager.SetInt(_Filter.EqualizeHist);
+            _Manager.SetInt(_Filter.Morphology); _Manager.SetInt(_Filter.MorphologySize); _Manager.SetInt(_Filter.MorphologyIterations);
+            _Manager.SetByte(_Filter.ThreSholdRmin); _Manager.SetByte(_Filter.ThreSholdRmax); _Manager.SetByte(_Filter.ThreSholdGmin); _Manager.SetByte(_Filter.ThreSholdGmax);
+            _Manager.SetByte(_Filter.ThreSholdBmin); _Manager.SetByte(_Filter.ThreSholdBmax); _Manager.SetByte((byte)_Filter.ThreSholdHmin); _Manager.SetByte((byte)_Filter.ThreSholdHmax);
+            _Manager.SetByte(_Filter.ThreSholdSmin); _Manager.SetByte(_Filter.ThreSholdSmax); _Manager.SetByte(_Filter.ThreSholdVmin); _Manager.SetByte(_Filter.ThreSholdVmax);
+            for (int i = 0; i < _Filter.PxFilterDelegate.Length; i++) _Manager.SetByte((byte)Array.IndexOf(Orig, _Filter.PxFilterDelegate[i]));
+            _Manager.SetByte((byte)_Filter.ErodeType); _Manager.SetByte((byte)_Filter.ErodeAnchor); _Manager.SetByte((byte)_Filter.DilateType); _Manager.SetByte((byte)_Filter.DilateAnchor);
+            _Manager.Send(BufferPointer);
             CommandReceived?.Invoke("Filtering Read Par");
         }
     }
@@ -330,9 +330,9 @@ namespace PxVisionDirector
         {
             byte[] Data = new byte[0];
             if (Image != null && !Image.IsEmpty) Data = CvInvoke.Imencode(".png", Image);
-            byte[] m = new byte[Data.Length + 4];
-            Array.Copy(Data, 0, m, 4, Data.Length);
-            _Write(m, m.Length);
+            byte[] _Message = new byte[Data.Length + 4];
+            Array.Copy(Data, 0, _Message, 4, Data.Length);
+            _Write(_Message, _Message.Length);
         }
 
         private void _Write(byte[] Message, int TotalLength)
@@ -350,9 +350,9 @@ namespace PxVisionDirector
         //-----------------------------------------
         public int GetInt()
         {
-            int v = BitConverter.ToInt32(MyServer.ReceiveMessage, MyServer.BufferPointer);
+            int _Value = BitConverter.ToInt32(MyServer.ReceiveMessage, MyServer.BufferPointer);
             MyServer.BufferPointer += 4;
-            return v;
+            return _Value;
         }
 
         public double GetIntD(int Scale)
@@ -369,9 +369,9 @@ namespace PxVisionDirector
         {
             int Start = MyServer.BufferPointer;
             while (MyServer.ReceiveMessage[MyServer.BufferPointer] != 0) MyServer.BufferPointer++;
-            string s = Encoding.UTF8.GetString(MyServer.ReceiveMessage, Start, MyServer.BufferPointer - Start);
+            string _Text = Encoding.UTF8.GetString(MyServer.ReceiveMessage, Start, MyServer.BufferPointer - Start);
             MyServer.BufferPointer++;
-            return s;
+            return _Text;
         }
 
         /// <summary>
@@ -379,8 +379,8 @@ namespace PxVisionDirector
         /// </summary>
         public Rectangle ReadCameraRegion()
         {
-            int x = GetInt(), y = GetInt(), w = GetInt(), h = GetInt();
-            return new Rectangle(x, y, w, h);
+            int _X = GetInt(), _Y = GetInt(), _Width = GetInt(), _Height = GetInt();
+            return new Rectangle(_X, _Y, _Width, _Height);
         }
 
         /// <summary>
@@ -388,8 +388,8 @@ namespace PxVisionDirector
         /// </summary>
         public Bgr ReadColor()
         {
-            byte b = GetByte(), g = GetByte(), r = GetByte();
-            return new Bgr(b, g, r);
+            byte _Blue = GetByte(), _Green = GetByte(), _Red = GetByte();
+            return new Bgr(_Blue, _Green, _Red);
         }
 
         //-----------------------------------------
@@ -419,10 +419,10 @@ namespace PxVisionDirector
 
         public void SetString(string Value)
         {
-            byte[] b = Encoding.UTF8.GetBytes(Value ?? "");
-            _Room(b.Length + 1);
-            b.CopyTo(MyServer.SendMessage, MyServer.BufferPointer);
-            MyServer.BufferPointer += b.Length;
+            byte[] _Bytes = Encoding.UTF8.GetBytes(Value ?? "");
+            _Room(_Bytes.Length + 1);
+            _Bytes.CopyTo(MyServer.SendMessage, MyServer.BufferPointer);
+            MyServer.BufferPointer += _Bytes.Length;
             MyServer.SendMessage[MyServer.BufferPointer++] = 0;
         }
 
@@ -447,9 +447,9 @@ namespace PxVisionDirector
             SetInt((int)Frame.Height);
             for (int i = 0; BoundingPoints && i < 4; i++)
             {
-                Point p = Frame.BoundingLines != null && i < Frame.BoundingLines.Length ? Frame.BoundingLines[i].P1 : Point.Empty;
-                SetInt(p.X);
-                SetInt(p.Y);
+                Point _Point = Frame.BoundingLines != null && i < Frame.BoundingLines.Length ? Frame.BoundingLines[i].P1 : Point.Empty;
+                SetInt(_Point.X);
+                SetInt(_Point.Y);
             }
             if (Send) this.Send(MyServer.BufferPointer);
         }
