@@ -391,14 +391,13 @@ namespace PxVision.Tests
         }
 
         [Fact]
-        public void ServerAnswersErrorsUnknownCommandsAndImagesOverLoopback()
+        public void ServerFollowsEnableAndAnswersErrorsUnknownCommandsAndImagesOverLoopback()
         {
             var free = new TcpListener(System.Net.IPAddress.Loopback, 0);
             free.Start();
             int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
             var d = NewDirector();
-            d.MyPxEthServer.Enable = 1;
             d.MyPxEthServer.IpAddress = "127.0.0.1";
             d.MyPxEthServer.Port = port;
             d.SavePxVisionCfg();
@@ -412,6 +411,9 @@ namespace PxVision.Tests
             Assert.Equal(E.VisionNoError, d2.InitPxVision("PxVision.cfg", false));
             try
             {
+                // The cfg leaves the server off (Enable 0): a mode above 0 starts listening.
+                Assert.Equal(0, d2.MyPxEthServer.Enable);
+                d2.MyPxEthServer.Enable = 1;
                 using (var c = new TcpClient())
                 {
                     c.Connect("127.0.0.1", port);
@@ -444,6 +446,9 @@ namespace PxVision.Tests
                 Assert.Equal(from, gone);
                 lock (cmds) Assert.StartsWith("Command 2 Error", cmds[0]);
                 lock (cmds) Assert.Equal(new[] { cmds[0], "Test Camera", "Brightness Detector Set Par Error" }, cmds);
+                // Enable 0 stops listening: a new connection is refused.
+                d2.MyPxEthServer.Enable = 0;
+                Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port));
             }
             catch (Exception ex) { throw new Exception(string.Join("|", cmds), ex); }
             finally
