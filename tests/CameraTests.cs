@@ -210,6 +210,30 @@ namespace PxVision.Tests
         }
 
         [Fact]
+        public void GetFramesAndDisconnect_WaitForTheRunningCapturePass()
+        {
+            Assert.Equal(PxCore.PxVisionError.VisionNoError, _Init());
+            bool _InPass = false;
+            var _Entered = new ManualResetEventSlim();
+            _Camera.ImageGrabbed += (s, e) =>
+            {
+                _InPass = true;
+                _Entered.Set();
+                Thread.Sleep(500);
+                _InPass = false;
+            };
+            _Camera.StartCapture();
+            Assert.True(_Entered.Wait(20000));
+            _Grab();
+            Assert.False(_InPass);
+            _Entered.Reset();
+            _Camera.StartCapture();
+            Assert.True(_Entered.Wait(20000));
+            _Camera.Disconnect();
+            Assert.False(_InPass);
+        }
+
+        [Fact]
         public void ImagesAdd_SumsFrames()
         {
             Assert.Equal(PxCore.PxVisionError.VisionNoError, _Init());

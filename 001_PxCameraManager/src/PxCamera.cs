@@ -853,8 +853,11 @@ namespace PxCameraManager
 
         public void Disconnect()
         {
-            // Clearing the flag lets the capture loop end after its current pass.
+            // Clearing the flag lets the capture loop end after its current pass, which is waited
+            // for before the driver is released.
             StopThread = false;
+            if (CaptureThread.IsAlive && Thread.CurrentThread != CaptureThread)
+                CaptureThread.Join();
             CaptureVideo.Dispose();
         }
 
@@ -1599,6 +1602,8 @@ namespace PxCameraManager
             // A single grab stops continuous capture first, so the two do not compete for the
             // driver.
             if (StopThread) StopCapture();
+            if (CaptureThread.IsAlive && Thread.CurrentThread != CaptureThread)
+                CaptureThread.Join();
             ActivateLed();
             
             // Waits DelayLedOn milliseconds after switching on, so the light has settled before
