@@ -365,7 +365,7 @@ namespace SyleLix
 
         private void _GetPoly(bool _Cancel)
         {
-            if (MouseFunctions.PolyLineList.Count > 2 && _Cancel == false)
+            if (MouseFunctions.PolyLineList.Count > 2 && _Cancel == false && IndexPoly != -1)
             {
                 // The polygon is closed by repeating the first vertex at the end. Three clicked
                 // points give a four-point array, for example (10,10),(50,10),(30,40),(10,10).
@@ -563,6 +563,7 @@ namespace SyleLix
 
             // Only as many invalid-region buttons as there are polygons stay visible, up to the
             // five buttons on the grid.
+            IndexPoly = -1;
             Utility.InvisibleVisible(MyPage.GridInvalidRegion, _FilRg.Poly.Count, 5, _SaveColor, "BtnI_");
             if (_FilRg.Poly.Count > 0) IndexPoly = 0;
             else IndexPoly = -1;
