@@ -127,7 +127,7 @@ namespace SyleLix
             // cannot change under the running test.
             MyPage.BtnAdd.IsEnabled = !e;
             MyPage.BtnRemove.IsEnabled = !e;
-            MyPage.BtnGetByMouse.IsEnabled = !e;
+            MyPage.BtnGetByMouse.IsEnabled = !e && IndexCalliper != -1;
             // Starting capture also leaves move mode.
             if (e)
                 ElementManipulation.NoMoveObj(MyPage.BtnMove);
