@@ -370,7 +370,7 @@ namespace SyleLix
         {
             // A polygon needs at least three vertices. Point arrays are closed by repeating the
             // first vertex, so a triangle is stored as four points.
-            if (MouseFunctions.PolyLineList.Count > 2 && _Cancel == false)
+            if (MouseFunctions.PolyLineList.Count > 2 && _Cancel == false && IndexPoly != -1)
             {
                 System.Drawing.Point[] Points = new System.Drawing.Point[MouseFunctions.PolyLineList.Count + 1];
                 for (int i = 0; i < MouseFunctions.PolyLineList.Count; i++) Points[i] = MouseFunctions.PolyLineList[i].P1;
@@ -562,6 +562,7 @@ namespace SyleLix
             MyPage.CheckRed.IsChecked = false;
             MyPage.CheckBlue.IsChecked = false;
             MyPage.CheckGreen.IsChecked = false;
+            IndexPoly = -1;
             Utility.InvisibleVisible(MyPage.GridInvalidRegion, TempData.Poly.Count, 5, _SaveColor, "BtnI_");
             if (TempData.Poly.Count > 0) IndexPoly = 0; else IndexPoly = -1;
             switch (TempData.RgbChannel)
