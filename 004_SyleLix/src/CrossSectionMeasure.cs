@@ -116,7 +116,7 @@ namespace SyleLix
         {
             MyPage.BtnAdd.IsEnabled = !e;
             MyPage.BtnRemove.IsEnabled = !e;
-            MyPage.BtnGetByMouse.IsEnabled = !e;
+            MyPage.BtnGetByMouse.IsEnabled = !e && IndexCrossSection != -1;
             // A running capture also ends any move mode, so handles cannot be dragged while frames
             // arrive.
             if (e) ElementManipulation.NoMoveObj(MyPage.BtnMove);
