@@ -448,6 +448,7 @@ namespace SyleLix
             MyPage.BtnDelPath.IsEnabled = false;
             MyPage.BtnDelPath.IsEnabled = false;
             _SaveScreenROI = null;
+            _UndoPathDeleted.Clear();
             _DeselectAll();
             _RefreshAll();
         }
