@@ -383,13 +383,13 @@ namespace SyleLix
         /// </summary>
         private void _GetPoly(bool _Cancel)
         {
-            if (MouseFunctions.PolyLineList.Count > 2 && _Cancel == false)
+            if (MouseFunctions.PolyLineList.Count > 2 && _Cancel == false && IndexPoly != -1)
             {
                 Point[] _Arr = new Point[MouseFunctions.PolyLineList.Count + 1];
                 for (int i = 0; i < MouseFunctions.PolyLineList.Count; i++) _Arr[i] = MouseFunctions.PolyLineList[i].P1;
                 _Arr[MouseFunctions.PolyLineList.Count] = MouseFunctions.PolyLineList[0].P1;
-                // Requires a valid selected polygon; the mouse button is only reachable from the
-                // detector editor.
+                // Only reached with a valid selected polygon; the mouse button is only reachable
+                // from the detector editor.
                 GetGrayDetectorSet[IndexGrayDetector].Poly[IndexPoly].Clear();
                 GetGrayDetectorSet[IndexGrayDetector].Poly[IndexPoly].Push(_Arr);
                 _ShowIdxPoly();
