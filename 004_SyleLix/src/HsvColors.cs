@@ -138,6 +138,7 @@ namespace SyleLix
             // gives 127.5.
             double Value = 255 * e.GetPosition(GridV).X / GridV.ActualWidth;
             if (Value > 255) Value = 255;
+            if (_NoButtonPressed(e)) _BarVminMove = _BarVmaxMove = false;
             if (_BarVminMove)
             {
                 // The min bar cannot pass the max value currently shown in its text box. Reading
@@ -162,6 +163,7 @@ namespace SyleLix
         {
             double Value = 255 * e.GetPosition(GridS).X / GridS.ActualWidth;
             if (Value > 255) Value = 255;
+            if (_NoButtonPressed(e)) _BarSminMove = _BarSmaxMove = false;
             if (_BarSminMove)
             {
                 if (Value >= SmaxValue) Value = SmaxValue;
@@ -181,6 +183,7 @@ namespace SyleLix
             // scale can be reached with the pointer.
             double PointX = 360 * e.GetPosition(GridH).X / GridH.ActualWidth;
             if (PointX > 359.3) PointX = 360;
+            if (_NoButtonPressed(e)) _BarHminMove = _BarHmaxMove = false;
             if (_BarHminMove)
             {
                 if (PointX >= HmaxValue) PointX = HmaxValue;
@@ -201,6 +204,13 @@ namespace SyleLix
         void GridH_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
             _BarHminMove = _BarHmaxMove = false;
+        }
+
+        private static bool _NoButtonPressed(System.Windows.Input.MouseEventArgs e)
+        {
+            return e.LeftButton == System.Windows.Input.MouseButtonState.Released
+                && e.RightButton == System.Windows.Input.MouseButtonState.Released
+                && e.MiddleButton == System.Windows.Input.MouseButtonState.Released;
         }
 
         void BtnSetH_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -651,10 +661,10 @@ namespace SyleLix
 
         private void HSVtoRGB(out byte _R, out byte _G, out byte _B, double _H, double _S, double _V)
         {
-            // Zero saturation returns white whatever V is.
+            // Zero saturation returns the grey of the given V.
             if (_S == 0.0)
             {
-                _R = _G = _B = 255;
+                _R = _G = _B = Convert.ToByte(PxGeneral.LimitValue((int)(_V * 255.0), 0, 255));
             }
             else
             {
