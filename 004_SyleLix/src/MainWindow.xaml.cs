@@ -639,6 +639,7 @@ namespace SyleLix
 	 break;
        // The displayed image, including any overlays, is saved as a JPG.
        case 1: Image<Bgr, byte> _Img = (Image<Bgr, byte>)PxVisionImage.Image;
+	 if (_Img == null) break;
 	 Utility.SaveJpgImage(_Img.Mat,null);
 	 break;
       }
