@@ -555,7 +555,7 @@ namespace SyleLix
 
         private static void _PerformCrop()
         {
-            Mat _SaveMat = new Mat(_SaveImage.Mat, new System.Drawing.Rectangle(_MouseDown[0], _MouseDown[1], _MouseUp[0] - _MouseDown[0], _MouseUp[1] - _MouseDown[1]));
+            Mat _SaveMat = new Mat(_SaveImage.Mat, new System.Drawing.Rectangle(Math.Min(_MouseDown[0], _MouseUp[0]), Math.Min(_MouseDown[1], _MouseUp[1]), Math.Abs(_MouseUp[0] - _MouseDown[0]), Math.Abs(_MouseUp[1] - _MouseDown[1])));
             Utility.SaveJpgImage(_SaveMat, null);
         }
 
