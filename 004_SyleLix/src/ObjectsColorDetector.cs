@@ -653,7 +653,8 @@ namespace SyleLix
 
             MyWindow.MyVisionDirector.MyObjectsColorDetector.GetObjectsColorDetectorSetted.Add(_ObjectsColorDetector);
 
-            _ShowDraw();
+            if (IndexObjectsColorDetector != -1)
+                _ShowDraw();
 
             _ComboCount.SetComboValues(MyWindow.MyVisionDirector.MyObjectsColorDetector.ObjectsColorDetectorNumber);
 
@@ -838,7 +839,7 @@ namespace SyleLix
                         // and the area twice, since area scales with the square; with a factor of
                         // 0.1, a 200 by 100 pixel rect becomes 20 by 10 and an area of 20000
                         // becomes 200.
-                        if (_PixelMM)
+                        if (PixelMM)
                         {
                             _W *= MyWindow.MyVisionDirector.MyPxCamera.ConversionFactorMM;
                             _H *= MyWindow.MyVisionDirector.MyPxCamera.ConversionFactorMM;
