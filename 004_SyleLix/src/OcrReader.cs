@@ -55,7 +55,7 @@ namespace SyleLix {
         }
 
         private void CmbLanguage_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-            MyPxOcrReader.Language = MyPage.CmbLanguage.Text;
+            MyPxOcrReader.Language = MyPage.CmbLanguage.SelectedItem?.ToString() ?? MyPage.CmbLanguage.Text;
             MyPxOcrReader.InitOcr = true;
         }
         private void MyWindow_MenuClose(object sender, EventArgs e) {
