@@ -472,7 +472,7 @@ namespace SyleLix
 		{
 			_DisableEvents();
 			MyWindow.MyVisionDirector.MyPxCore.MyProbeSinglePoint.SetDefault();
-			_SetParamatersValues();
+			MyWindow.SetFilterPar();
 			_EnableEvents();
 		}
 		// Start Video 
