@@ -162,6 +162,16 @@ namespace PxVision.Tests
             Assert.InRange(C.Points.Count, 36, 42);
             for (int i = 1; i < C.Points.Count - 1; i++)
                 Assert.True(Dist(C.Points[i - 1], C.Points[i]) >= 20);
+
+            // In a region only an outline as long as the region's border is taken for it: a comb
+            // outline far longer than that is kept.
+            Mat Comb = Canvas(0);
+            Poly(Comb, new[] { new Point(120, 120), new Point(369, 120), new Point(369, 139), new Point(120, 139) }, 255);
+            for (int x = 130; x < 370; x += 25)
+                Poly(Comb, new[] { new Point(x, 140), new Point(x + 7, 140), new Point(x + 7, 379), new Point(x, 379) }, 255);
+            Fc.CameraRegion = new Rectangle(100, 100, 300, 300);
+            Fc.GetContours(new Mat(Comb, Fc.CameraRegion));
+            Assert.Single(Fc.Contours);
         }
 
         static double Dist(Point A, Point B) => Math.Sqrt((A.X - B.X) * (A.X - B.X) + (A.Y - B.Y) * (A.Y - B.Y));

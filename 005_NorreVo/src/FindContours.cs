@@ -781,7 +781,7 @@ namespace NorreVo
                         // itself and skipped.
                         double _Taxedarea = CameraRegion.Width * 2 + CameraRegion.Height * 2;
                         double _diffarea = (_Taxedarea * 100.0 / _CurrentLen) - 100.0;
-                    if (_diffarea <= 2) continue;
+                    if (Math.Abs(_diffarea) <= 2) continue;
                 }
                 //test to know if it's greater or smaller than a certain len
                 if (_TestMinMaxLen(_CurrentLen,i)) continue;
