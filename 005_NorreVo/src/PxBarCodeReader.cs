@@ -121,7 +121,8 @@ namespace NorreVo
             {
                 // Any exception from the decoder, such as one from an unsupported image, is
                 // treated as the same failure as no barcode found and returns null.
-                _MyResult = _MyBarCodeReader.Decode(Source.Bitmap);
+                using (var _Bitmap = Source.Bitmap)
+                    _MyResult = _MyBarCodeReader.Decode(_Bitmap);
             }
             catch
             {
