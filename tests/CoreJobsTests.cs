@@ -372,6 +372,13 @@ namespace PxVision.Tests
             return M;
         }
 
+        static Emgu.CV.Util.VectorOfPoint Quad(Rectangle R)
+        {
+            Emgu.CV.Util.VectorOfPoint V = new Emgu.CV.Util.VectorOfPoint();
+            V.Push(new[] { R.Location, new Point(R.Right - 1, R.Top), new Point(R.Right - 1, R.Bottom - 1), new Point(R.Left, R.Bottom - 1) });
+            return V;
+        }
+
         static T Region<T>(T S, int Min, int Max) where T : PxDetectorSet
         {
             S.SetNewRegion(0, new double[] { 100, 100, 100, 50 });
@@ -385,6 +392,13 @@ namespace PxVision.Tests
         {
             PxCore Core = CoreTests.NewCore();
             Assert.Null(Core.MyPxGrayDetector.GetGrayDetection(HalfLit()));
+            // Brightness (50 + 200) / 2 of 255 = 49 %, also when a set listed before it excludes
+            // the lit half with a polygon.
+            PxBrightnessDetectorSet MaskingB = Region(new PxBrightnessDetectorSet(), 0, 100);
+            MaskingB.Poly.Add(Quad(new Rectangle(150, 100, 50, 50)));
+            Core.MyPxBrightnessDetector.BrightnessDetectorSet.Add(MaskingB);
+            Core.MyPxBrightnessDetector.BrightnessDetectorSet.Add(Region(new PxBrightnessDetectorSet(), 0, 100));
+            Assert.Equal(49, Core.MyPxBrightnessDetector.GetBrightnessDetection(HalfLit())[1].GetBrightness);
             // Half the region lies in the gray band 100..250.
             PxGrayDetectorSet G = Region(new PxGrayDetectorSet { GrayMinLevel = 100, GrayMaxLevel = 250 }, 45, 55);
             Core.MyPxGrayDetector.GrayDetectorSet.Add(G);

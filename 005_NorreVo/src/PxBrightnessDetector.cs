@@ -169,8 +169,8 @@ namespace NorreVo
         }
 
         /// <summary>
-        /// The image passed in is drawn on, and because GetBrightnessDetection passes the same
-        /// image to every set, shapes drawn for one set remain in the pixels read by later sets.
+        /// The image passed in is drawn on, so GetBrightnessDetection passes each set its own
+        /// copy of the image.
         /// </summary>
         void _GetBrightnessDetection(Image<Bgr, Byte> _ColorImage, int _Index)
         {
@@ -237,13 +237,13 @@ namespace NorreVo
 
             if (BrightnessDetectorSet.Count == 0) return null;
 
-            // The image is converted once and shared by all sets.
+            // The image is converted once; each set works on its own copy.
             Image<Bgr, Byte> mBgrImage = Source.ToImage<Bgr, Byte>();
 
             for (int i = 0; i < BrightnessDetectorSet.Count; i++)
             {
 
-                _GetBrightnessDetection(mBgrImage, i);
+                using (var mSetImage = mBgrImage.Clone()) _GetBrightnessDetection(mSetImage, i);
 
                 // GetOk compares the brightness percentage with ThMin..ThMax, so both thresholds
                 // are percentages from 0 to 100.
