@@ -415,6 +415,12 @@ namespace PxVision.Tests
             Assert.Equal(77 * 2500, C.Dark);
             Assert.Equal(92, C.GetContrast);
             Assert.True(C.GetOk);
+            // A set listed before it, masking the lit half with a polygon, leaves the contrast.
+            PxContrastDetectorSet MaskingC = Region(new PxContrastDetectorSet(), 0, 100);
+            MaskingC.Poly.Add(Quad(new Rectangle(150, 100, 50, 50)));
+            Core.MyPxContrastDetector.ContrastDetectorSet.Insert(0, MaskingC);
+            Assert.Equal(92, Core.MyPxContrastDetector.GetContrastDetection(HalfLit())[1].GetContrast);
+            Core.MyPxContrastDetector.ContrastDetectorSet.RemoveAt(0);
             Assert.False(Core.MyPxContrastDetector.GetContrastDetection(Gray(300, 250, 50))[0].GetOk);
         }
 

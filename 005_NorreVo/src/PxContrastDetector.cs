@@ -231,12 +231,12 @@ namespace NorreVo
         public PxContrastDetectorSet[] GetContrastDetection(Mat Source)
         {
             if (ContrastDetectorSet.Count == 0) return null;
-            // Converted once per call; the per-index masking and circle fills draw into this copy,
-            // not into Source.
+            // Converted once per call; each index draws its masking and circle fills into its own
+            // copy of this image, not into Source.
             var w = Source.ToImage<Bgr,byte>();
             for (int i = 0; i < ContrastDetectorSet.Count; i++)
             {
-                _GetContrastDetection(w, i);
+                using (var wi = w.Clone()) _GetContrastDetection(wi, i);
                 // GetOk is computed from the Bright and Dark values just stored.
                 if (ContrastDetectorSet[i].GetOk) ContrastDetectorSet[i].TotalAcqOk++;
                 else ContrastDetectorSet[i].TotalAcqErr++;
