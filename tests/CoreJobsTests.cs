@@ -422,6 +422,10 @@ namespace PxVision.Tests
             Assert.Equal(92, Core.MyPxContrastDetector.GetContrastDetection(HalfLit())[1].GetContrast);
             Core.MyPxContrastDetector.ContrastDetectorSet.RemoveAt(0);
             Assert.False(Core.MyPxContrastDetector.GetContrastDetection(Gray(300, 250, 50))[0].GetOk);
+            // A mid-gray region (127) weighs nothing on either side: contrast 0.
+            C = Core.MyPxContrastDetector.GetContrastDetection(Gray(300, 250, 127))[0];
+            Assert.Equal(0, C.GetContrast);
+            Assert.False(C.GetOk);
         }
 
         [Fact]

@@ -45,6 +45,7 @@ namespace NorreVo
                 // example, Bright 500 and Dark 2000 give 25.
                 if (Bright < Dark) w = (double)Bright / (double)Dark;
                 else w = (double)Dark / (double)Bright;
+                if (double.IsNaN(w)) w = 0;
                 // Caps the ratio at 1, so the percentage never exceeds 100.
                 if (w > 1) w = 1;
                 w = w * 100;
