@@ -363,6 +363,18 @@ namespace PxVision.Tests
             Assert.True(X.GetOk);
             Assert.InRange(X.CrossPointX, 199.5, 201);
             Assert.InRange(X.CrossPointY, 149.5, 150.5);
+            // Orientation 90 (dark corner up and left) in a region centred as far right as down:
+            // the Line1 grip is capped by the region's width.
+            Mat Corner90 = Gray(400, 400, 255);
+            V = new Emgu.CV.Util.VectorOfPoint();
+            V.Push(new[] { new Point(0, 0), new Point(195, 0), new Point(200, 200), new Point(0, 196) });
+            CvInvoke.FillConvexPoly(Corner90, V, new MCvScalar(0));
+            Core.MyPxCrossLines.CrossLinesSet.Clear();
+            Core.MyPxCrossLines.CrossLinesSet.Add(new PxCrossLinesSet { CenterX = 200, CenterY = 200, Width = 200, Height = 200, GrayValue = 100, Dark = true, CrossLinesAngle = 90 });
+            X = Core.MyPxCrossLines.GetCrossLines(ref Corner90)[0];
+            Assert.True(X.GetOk);
+            Assert.InRange(X.CrossPointX, 198.5, 201);
+            Assert.InRange(X.CrossPointY, 198.5, 201);
         }
         /// <summary>Gray 50 with a 150 right half in the region x 100..199, y 100..149.</summary>
         static Mat HalfLit()
@@ -550,6 +562,11 @@ namespace PxVision.Tests
             PxCrossLinesSet X = Core.MyPxCrossLines.GetCrossLines(ref Blank)[0];
             Assert.False(X.GetOk);
             Assert.Equal(double.MinValue, X.CrossPointX);
+            // The probe search finds no shape to start from.
+            X.ModeSearch = 2;
+            X = Core.MyPxCrossLines.GetCrossLines(ref Blank)[0];
+            Assert.False(X.GetOk);
+            Assert.Equal(2, X.TotalAcqErr);
         }
     }
 }

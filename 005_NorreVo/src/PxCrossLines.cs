@@ -174,10 +174,9 @@ namespace NorreVo
                     _StartY1 = _Ey2;
                     _EndX1 = _Ex2;
                     _EndY1 = _Ey1;
-                    // This subtracts a Y value from an X value, unlike the other cases, so at
-                    // orientation 90 _Width1 depends on where the region sits, not only on its
-                    // size.
-                    _Width1 = _Sx - _Ey2;
+                    // At orientation 90 the Line1 band moves along X, so _Width1 is the region's
+                    // extent in X.
+                    _Width1 = _Sx - _Ex2;
                     _StartX2 = _Sx;
                     _StartY2 = _Sy;
                     _EndX2 = _Ex2;
@@ -538,7 +537,7 @@ namespace NorreVo
                 }
 
                 if (_A2 >= 315)
-                    if (_A1 < 45 && _A1 >= 90)
+                    if (_A1 < 45 || _A1 >= 90)
                     {
                         _LinesC.RemoveAt(_I);
                         _I = -1;
@@ -1094,7 +1093,8 @@ namespace NorreVo
             CrossLinesSet[_CrossLinesIndex].MinAreaClean = 1;
             SourceOrg = _Clean(SourceOrg, _CrossLinesIndex, out var _IndexBest, out var _Contours, false);
             CrossLinesSet[_CrossLinesIndex].MinAreaClean = _OriginalMinAreaClean;
-            // This assumes a best contour was found. An index of -1 here makes the call fail.
+            // Without a best contour there is nothing to probe, and the run fails.
+            if (_IndexBest == -1) return;
             var _RotRect = MinAreaRect(_Contours[_IndexBest]);
             var _YStart = _RotRect.Center.Y;
             var _XStart = _RotRect.Center.X;
@@ -1447,9 +1447,9 @@ namespace NorreVo
                     case 0:
                     case 180:
                         _From = 90 - CrossLinesSet[_CrossLinesIndex].AngleMax;
-                        // _To is 90 plus _From, not 90 plus AngleMax. Example: with AngleMax 30,
-                        // _From is 60 and _To is 150.
-                        _To = 90 + _From;
+                        // _To is 90 plus AngleMax. Example: with AngleMax 30, _From is 60 and _To
+                        // is 120.
+                        _To = 90 + CrossLinesSet[_CrossLinesIndex].AngleMax;
                         if (CrossLinesSet[_CrossLinesIndex].CrossLinesAngle == 0)
                         {
                             _Fit.FitLineSet[0].StartY -= CrossLinesSet[_CrossLinesIndex].Step;
@@ -1550,7 +1550,7 @@ namespace NorreVo
                     case 90:
                     case 270:
                         _From = 90 - CrossLinesSet[_CrossLinesIndex].AngleMax;
-                        _To = 90 + _From;
+                        _To = 90 + CrossLinesSet[_CrossLinesIndex].AngleMax;
                         if (CrossLinesSet[_CrossLinesIndex].CrossLinesAngle == 90)
                         {
                             _Fit.FitLineSet[0].StartY -= CrossLinesSet[_CrossLinesIndex].Step;
