@@ -60,7 +60,7 @@ namespace NorreVo
         public PxCore.PxVisionError LoadConfig(XmlNode _All)
         {
             // A missing CrossSection node is not an error. The current list is kept as it is,
-            // which may leave it null if no configuration was loaded earlier.
+            // which is the empty default list if no configuration was loaded earlier.
             XmlNode _CrossNode = _All.SelectSingleNode("CrossSection");
             if (_CrossNode == null) return PxCore.PxVisionError.VisionNoError;
 
@@ -303,8 +303,7 @@ namespace NorreVo
         /// <returns>All measures or null if no measure configurated</returns>
         public PxCrossSectionSet[] GetCrossSection(Mat Source)
         {
-            // Returns null, not an empty array, when no sets are configured. It also throws if
-            // LoadConfig never created the list.
+            // Returns null, not an empty array, when no sets are configured.
             if (CrossSectionSet.Count == 0) return null;
             for (int i = 0; i < CrossSectionSet.Count; i++)
             {
