@@ -559,6 +559,10 @@ namespace PxVision.Tests
             Assert.False(Fl.GetOk);
             Assert.Equal(double.MinValue, Fl.FitLineStartX);
             Assert.False(Core.MyFitCircle.GetFitCircle(Blank)[0].GetOk);
+            Core.MyGapCrossSection.GapCrossSectionSet.Add(Line(new PxGapCrossSectionSet(), 50, 150, 350, 150, 60));
+            PxGapCrossSectionSet Gc = Core.MyGapCrossSection.GetGapCrossSection(Blank)[0];
+            Assert.False(Gc.GetOk);
+            Assert.Equal(1, Gc.TotalAcqErr);
             PxCrossLinesSet X = Core.MyPxCrossLines.GetCrossLines(ref Blank)[0];
             Assert.False(X.GetOk);
             Assert.Equal(double.MinValue, X.CrossPointX);

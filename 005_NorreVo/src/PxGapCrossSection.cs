@@ -235,8 +235,8 @@ namespace NorreVo
                 Count = EndPoints.Length;
 
             Image<Gray, byte> GrayImage = _Source.ToImage<Gray, byte>(false);                            // Convert the image so that FindMyPxProbe can be used
-            // The extremes are reset per section. If no pair passes, MaxValue and MinValue are
-            // stored as they are.
+            // The extremes are reset per section. If no pair passes, they stay MaxValue and
+            // MinValue, and GetOk false then marks both measures as missing.
             _MeasureMin = double.MaxValue;                                                      // Temporary variables to know what the smallest and the biggest measure was
             _MeasureMax = double.MinValue;
             for (int I = 0; I < Count; I++)                                                     // Do the number of acquisitions in the count
@@ -264,8 +264,7 @@ namespace NorreVo
 
                 _TestLen(_CrossSectionIndex, FoundPointA, FoundPointB);
             }
-            // This is called even when no sample was accepted, so GetOk is always true after an
-            // outside or inside measurement.
+            // This is called even when no sample was accepted. GetOk is then left false.
             _RegData(_CrossSectionIndex);
         }
 
@@ -278,12 +277,12 @@ namespace NorreVo
             GapCrossSectionSet[_CrossSectionIndex].MeasureMax = _MeasureMax;
             GapCrossSectionSet[_CrossSectionIndex].MeasureMin = _MeasureMin;
             // Copies the scratch points into the set. If nothing was accepted, these still hold
-            // points from an earlier section or an earlier image.
+            // points from an earlier section or an earlier image, and GetOk false clears them.
             GapCrossSectionSet[_CrossSectionIndex].MinBaseIntersectionPoint = new PointF(_MinBaseIntersectionPoint.X, _MinBaseIntersectionPoint.Y);
             GapCrossSectionSet[_CrossSectionIndex].MinOpeningIntersectionPoint = new PointF(_MinOpeningIntersectionPoint.X, _MinOpeningIntersectionPoint.Y);
             GapCrossSectionSet[_CrossSectionIndex].MaxBaseIntersectionPoint = new PointF(_MaxBaseIntersectionPoint.X, _MaxBaseIntersectionPoint.Y);
             GapCrossSectionSet[_CrossSectionIndex].MaxOpeningIntersectionPoint = new PointF(_MaxOpeningIntersectionPoint.X, _MaxOpeningIntersectionPoint.Y);
-            GapCrossSectionSet[_CrossSectionIndex].GetOk = true;
+            GapCrossSectionSet[_CrossSectionIndex].GetOk = (_MeasureMin <= _MeasureMax);
         }
 
         /// <summary>
