@@ -234,12 +234,17 @@ namespace NorreVo {
             var SourceC = Source.Clone();
             // When neither a Laplacian nor a Canny threshold is set in the filtering settings, an
             // aperture-5 Laplacian gives HoughLinesP an edge image.
-            if (MyPxCore.MyPxFiltering.Laplacian == 0 && MyPxCore.MyPxFiltering.CannyThreShold1 == 0) SourceC = MyPxCore.MyPxFiltering.GetLaplacianImage(SourceC, 5);
+            if (MyPxCore.MyPxFiltering.Laplacian == 0 && MyPxCore.MyPxFiltering.CannyThreShold1 == 0) {
+                var LapC = MyPxCore.MyPxFiltering.GetLaplacianImage(SourceC, 5);
+                if (!ReferenceEquals(LapC, SourceC)) SourceC.Dispose();
+                SourceC = LapC;
+            }
 
             List<PxGenericLines> LLines = new List<PxGenericLines>();
             // For example, LinesTheta 180 gives about 0.01745 radians per step.
             double ThetaR = Math.PI / LinesTheta;
             LineSegment2D[] Lines = CvInvoke.HoughLinesP(SourceC, LinesRho, ThetaR, LinesThreshold, LinesMinLength, LinesMaxGap);
+            SourceC.Dispose();
 
             int LengthHint = Lines.Length;
 
