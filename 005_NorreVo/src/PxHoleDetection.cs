@@ -75,8 +75,9 @@ namespace NorreVo
         public PxRect GetHole(Mat Source)
         {
             PxRect ResultHole = new PxRect();
-            VectorOfVectorOfPoint _Vector = new VectorOfVectorOfPoint();
-            Mat _MatTemp = new Mat();
+            using (VectorOfVectorOfPoint _Vector = new VectorOfVectorOfPoint())
+            using (Mat _MatTemp = new Mat())
+            {
             // Only outer contours are found, so a hole inside a larger part shape counts only if
             // the image makes it an outer edge.
             CvInvoke.FindContours(Source, _Vector, _MatTemp, Emgu.CV.CvEnum.RetrType.External, Emgu.CV.CvEnum.ChainApproxMethod.ChainApproxSimple);
@@ -129,6 +130,7 @@ namespace NorreVo
                             break;
                         }
                 }
+            }
             }
             return ResultHole;
         }
