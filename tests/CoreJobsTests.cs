@@ -175,6 +175,13 @@ namespace PxVision.Tests
             Mat Small = Bgr(30, 30, 7, 7, 7);
             Mk.ImageMask(Small);
             Assert.Equal(7, At(Small, 5, 5));
+            // With UseImageMaskLastFrame 1 each frame, as it came, is the next reference: the same
+            // frame twice gives no difference.
+            Mk.UseImageMaskLastFrame = 1;
+            Mk.ImageMask(Frame.Clone());
+            Part = Frame.Clone();
+            Mk.ImageMask(Part);
+            Assert.Equal(new byte[] { 0, 0 }, new[] { At(Part, 10, 20), At(Part, 50, 20) });
         }
 
         static Mat Pattern()

@@ -160,6 +160,7 @@ namespace NorreVo {
                 Mat _MaskForConvert = _GetMask(MaskImageMat, _Source);
                 _CheckCopy(_Source);
                 _MaskForConvert.CopyTo(Image);
+                return;
             }
             // Runs when masking is off as well, but it saves a frame only while ImageMaskEnable is
             // set.
