@@ -247,7 +247,9 @@ namespace NorreVo
         /// </summary>
         void _GetObjectsAreaDetection(Mat _Source, int _Index)
         {
-            if (ObjectsAreaDetectorSet[_Index].Region.Width != -1) _Source = GetRegion(_Source, ObjectsAreaDetectorSet[_Index].Region);
+            Mat _Region = null;
+
+            if (ObjectsAreaDetectorSet[_Index].Region.Width != -1) _Source = _Region = GetRegion(_Source, ObjectsAreaDetectorSet[_Index].Region);
 
             if (ObjectsAreaDetectorSet[_Index].Border.Left != -1) _Source = PxGeneral.GetBorderDimension(_Source, ObjectsAreaDetectorSet[_Index].Border, _Source.Width, _Source.Height, 0, 0);
 
@@ -257,6 +259,8 @@ namespace NorreVo
 
             // RetrType.List returns every outline, including inner ones, with no nesting.
             CvInvoke.FindContours(_Source, contours, hierarchy, RetrType.List, ChainApproxMethod.ChainApproxSimple);
+
+            _Region?.Dispose();
 
             // Matches are appended to AreaObjectsDetected. The caller clears that list before this
             // call, so each pass starts empty.
