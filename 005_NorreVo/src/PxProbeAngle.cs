@@ -205,7 +205,7 @@ namespace NorreVo
 		{
 			if (ProbeAngleSet.Count == 0) return null;
 
-			Image<Gray, byte> GrayImage = Source.ToImage<Gray, byte>(false);
+			using (Image<Gray, byte> GrayImage = Source.ToImage<Gray, byte>(false))
 
 			for (int i = 0; i < ProbeAngleSet.Count; i++)
 			{
