@@ -591,6 +591,7 @@ namespace PxVisionUtility
             // RegionPar[2]. ANDing it with the image keeps only the pixels inside the circle, and
             // BgrImage is replaced through ref.
             Emgu.CV.Mat SetRegionImage = new Emgu.CV.Mat(BgrImage.Rows, BgrImage.Cols, Emgu.CV.CvEnum.DepthType.Cv8U, BgrImage.NumberOfChannels);
+            SetRegionImage.SetTo(new MCvScalar(0, 0, 0));
             CvInvoke.Circle(SetRegionImage, new System.Drawing.Point((int)Set.RegionPar[0],
                             (int)Set.RegionPar[1]), (int)Set.RegionPar[2],
                             new MCvScalar(255, 255, 255), -1);
