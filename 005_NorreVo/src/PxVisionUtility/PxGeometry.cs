@@ -429,8 +429,8 @@ namespace PxVisionUtility
             double LineC = (CenterX * CenterX - CenterX1 * CenterX1) + (CenterY * CenterY - CenterY1 * CenterY1) - (Radius * Radius) + (Radius1 * Radius1);
             double _D;
             Px1 = Py1 = Px = Py = double.MinValue;
-            // When LineB is 0 the radical line is vertical and only the discriminant is computed;
-            // the points stay double.MinValue even on a true return.
+            // When LineB is 0 the radical line is vertical, x = -LineC / LineA, and Y is found
+            // from the first circle on either side of CenterY.
             if (LineB != 0)
             {
                 double _A = 1 + ((LineA * LineA) / (LineB * LineB));
@@ -445,7 +445,13 @@ namespace PxVisionUtility
                 Py1 = -LineA / LineB * Px1 - (LineC / LineB);
                 _D = (_B * _B - _A * _C);
             }
-            else _D = Radius * Radius - CenterX * CenterX - (LineC * LineC / (LineA * LineA)) - (2 * LineC / LineA) * CenterX;
+            else
+            {
+                _D = Radius * Radius - CenterX * CenterX - (LineC * LineC / (LineA * LineA)) - (2 * LineC / LineA) * CenterX;
+                Px = Px1 = -LineC / LineA;
+                Py = CenterY + Math.Sqrt(_D);
+                Py1 = CenterY - Math.Sqrt(_D);
+            }
             if (_D < 0) return false;
             else return true;
         }
