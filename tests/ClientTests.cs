@@ -436,6 +436,21 @@ namespace PxVision.Tests
             return Image;
         }
 
+        /// <summary>
+        /// Sends a get-results request with image flag 2 and reads the reply, then the image
+        /// message that follows it, empty: the next message is not the next call's reply.
+        /// </summary>
+        static void _EmptyImageFollows(byte Command)
+        {
+            GetClient.DataSend[0] = Command;
+            GetClient.DataSend[1] = 2;
+            GetClient.DataSend[2] = 2;
+            Assert.True(GetClient.SendEth(GetClient.DataSend, 3));
+            Assert.True(GetClient.ReadEth() > 4);
+            Assert.Equal(Command, GetClient.DataReceived[4]);
+            Assert.Equal(4, GetClient.ReadEth());
+        }
+
         [Fact]
         public void ImageFlagSendsTheFrameAfterTheReplyAndEmptyListsGiveNoObjectsConfigured()
         {
@@ -480,6 +495,11 @@ namespace PxVision.Tests
                 Assert.True(Masked.At<Cv.Vec3b>(60, 150).Item0 > 240);
                 Assert.True(Masked.At<Cv.Vec3b>(60, 50).Item0 < 15);
             }
+
+            // With the camera gone, a tool that still replies with its data sends the empty image
+            // after it for flag 2.
+            _Device.Stop();
+            _EmptyImageFollows(20);
         }
 
         [Fact]

@@ -94,7 +94,7 @@ namespace BarCode
 			}
 			MyVisionDirector.MyPxEthServer.MyCommandManager.Send(MyVisionDirector.MyPxEthServer.BufferPointer);
 			MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("BarCode Get Data");
-			if (ShowResult == (byte)PxCore.TypeShowImage.ShowModified)
+			if (ShowResult == (byte)PxCore.TypeShowImage.ShowModified && Image != null)
 			{
 				Emgu.CV.Image<Emgu.CV.Structure.Bgr, byte> Temp = Image.ToImage<Emgu.CV.Structure.Bgr, byte>();
 				ImageDraw.GenericDraw.DrawCameraRegion(ref Temp, MyVisionDirector.MyPxCore.MyPxBarCodeReader.CameraRegion, new Emgu.CV.Structure.Bgr(System.Drawing.Color.Yellow), 2);
