@@ -500,6 +500,7 @@ namespace PxVision.Tests
             // after it for flag 2.
             _Device.Stop();
             _EmptyImageFollows(20);
+            _EmptyImageFollows(21);
         }
 
         [Fact]

@@ -142,8 +142,9 @@ namespace Ocr
             if (MyVisionDirector.MyPxEthServer.CommandReceived != null)
                 MyVisionDirector.MyPxEthServer.CommandReceived("OCR Get Data");
 
-            // Marking needs Image non-null; after a failed acquisition ShowImage 2 throws here.
-            if(ShowImage == 2)
+            // Marking needs Image non-null; after a failed acquisition nothing is marked and the
+            // image sent is empty.
+            if(ShowImage == 2 && Image != null)
             {
                 Image<Bgr, byte> Frame = Image.ToImage<Bgr, byte>(false);
                 GenericDraw.DrawCameraRegion(
