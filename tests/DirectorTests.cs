@@ -170,6 +170,12 @@ namespace PxVision.Tests
                 GcodeExport.InvertAxisY = false;
             }
             Assert.False(DxfExport.DxfFileExport(_Dir + "/missing/a.dxf", cs));
+
+            // Acquire mode off and on again: the contours come from the next image, not the kept one.
+            d.MyFindContours.AcqImage = false;
+            d.MyFindContours.AcqImage = true;
+            Assert.Equal(E.VisionNoError, d.MyFindContours.GetContours(Drawn(200, 150, new Rectangle(20, 20, 50, 50)), out cs, out img));
+            Assert.Equal("20,20;20,69;69,69;69,20;20,20", string.Join(";", Assert.Single(cs).Points.Select(q => q.X + "," + q.Y)));
         }
 
         // ---------------------------------------------------------------- image mask

@@ -40,6 +40,7 @@ namespace PxContours
             {
                 _AcqImage = value;
                 if (value == true) RefreshContours = true;
+                else _SaveImage = null;
             }
         }
 
