@@ -141,6 +141,14 @@ namespace PxDetector
             PxCore.PxVisionError Error;
             Error = MyVisionDirector.MyBrightnessDetector.GetBrightnessDetector(out PxBrightnessDetectorSet[] BrightnessOut, out Mat Img);
 
+            if (Error != PxCore.PxVisionError.VisionNoError || BrightnessOut == null)
+            {
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
+                MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Brightness Detector Get Data Error");
+                return;
+            }
+
             MyVisionDirector.MyPxEthServer.SendMessage[4] = 16;
 
 
