@@ -142,6 +142,14 @@ namespace PxDetector
             PxCore.PxVisionError Error;
             Error = MyVisionDirector.MyContrastDetector.GetContrastDetector(out PxContrastDetectorSet[] ContrastOut, out Mat Img);
 
+            if (Error != PxCore.PxVisionError.VisionNoError || ContrastOut == null)
+            {
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
+                MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Contrast Detector Get Data Error");
+                return;
+            }
+
             MyVisionDirector.MyPxEthServer.SendMessage[4] = 15;
 
 
