@@ -70,6 +70,13 @@ namespace PxDetector
 			NorreVo.PxGrayDetectorSet[] Result = null;
 			Mat Image = null;
 			NorreVo.PxCore.PxVisionError Error = MyVisionDirector.MyGrayDetector.GetGrayDetector(out Result, out Image);
+			if (Error != NorreVo.PxCore.PxVisionError.VisionNoError)
+			{
+				MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCore.PxVisionError.VisionNoError;
+				MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
+				MyVisionDirector.MyPxEthServer.CommandReceived ?.Invoke("Gray Detector Get Error");
+				return;
+			}
 			MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)typeCommand.GrayDetector;
 			MyVisionDirector.MyPxEthServer.BufferPointer = 5;
 			MyVisionDirector.MyPxEthServer.MyCommandManager.SetByte((byte)Result.Length);
