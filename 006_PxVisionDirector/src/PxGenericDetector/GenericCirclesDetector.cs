@@ -116,9 +116,15 @@ namespace PxGenericDetector
         private void _Get()
         {
             var Show = MyVisionDirector.MyPxEthServer.ReceiveMessage[6];
-            // The error code is not checked. On a failed capture Circles stays null, so reading
-            // Length throws.
+            // A failed capture is answered with reply code 0.
             var Error = MyVisionDirector.MyGenericCirclesDetector.GetGenericCirclesDetector(out var Circles, out var Image);
+            if (Error != PxCore.PxVisionError.VisionNoError)
+            {
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
+                MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Generic Circles Get Data Error");
+                return;
+            }
 
             MyVisionDirector.MyPxEthServer.SendMessage[4] = (int)PxConstants.Protocolie.PxGenericCirclesDetector;
             // The payload starts at offset 5, after the header and the detector identifier in byte
