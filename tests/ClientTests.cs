@@ -501,6 +501,7 @@ namespace PxVision.Tests
             _Device.Stop();
             _EmptyImageFollows(20);
             _EmptyImageFollows(21);
+            _EmptyImageFollows(3);
         }
 
         [Fact]

@@ -198,7 +198,7 @@ namespace PxMarkerDetection
 
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Hole Get Data");
 
-            if (AnswerType == 2)
+            if (AnswerType == 2 && Image != null)
             {
                 Image<Bgr, byte> Source = Image.ToImage<Bgr, byte>();
 
