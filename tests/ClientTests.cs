@@ -502,6 +502,7 @@ namespace PxVision.Tests
             _EmptyImageFollows(20);
             _EmptyImageFollows(21);
             _EmptyImageFollows(3);
+            _EmptyImageFollows(2);
         }
 
         [Fact]

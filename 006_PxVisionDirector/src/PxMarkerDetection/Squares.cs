@@ -189,7 +189,7 @@ namespace PxMarkerDetection
             MyVisionDirector.MyPxEthServer.BufferPointer = 5;
             MyVisionDirector.MyPxEthServer.MyCommandManager.SetFrame(Frame, error, true, true);
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Square Get Data");
-            if (ShowResult == 2)
+            if (ShowResult == 2 && Image != null)
             {
                 Image<Bgr, byte> Cs = Image.ToImage<Bgr, byte>();
                 ImageDraw.GenericDraw.DrawLines(ref Cs, MyVisionDirector.MySquares.MyRect.Lines, new Bgr(System.Drawing.Color.Red), 2);
