@@ -130,6 +130,13 @@ namespace PxMeasures
             PxCrossLinesSet[] CrossLines;
             Mat _Image;
             _Error = MyVisionDirector.MyCrossLines.GetCrossLines(out CrossLines, out _Image);
+            if (_Error != PxVisionError.VisionNoError || CrossLines == null)
+            {
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
+                MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Cross Lines Get Data Error");
+                return;
+            }
             MyVisionDirector.MyPxEthServer.SendMessage[4] = 24; //Cross Lines Get Data
             MyVisionDirector.MyPxEthServer.BufferPointer = 5;
             MyVisionDirector.MyPxEthServer.MyCommandManager.SetByte((byte)CrossLines.Length);
