@@ -130,6 +130,13 @@ namespace PxMeasures
             byte Image = MyVisionDirector.MyPxEthServer.ReceiveMessage[6];
             Mat _Image;
             PxVisionError _Error = MyVisionDirector.MyCrossSection.GetCrossSection(out PxCrossSectionSet[] CrossSection, out _Image);
+            if (_Error != PxVisionError.VisionNoError || CrossSection == null)
+            {
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
+                MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Cross Section Get Data Error");
+                return;
+            }
             MyVisionDirector.MyPxEthServer.SendMessage[4] = 7; //Cross Section Get Data
             MyVisionDirector.MyPxEthServer.BufferPointer = 5;
             MyVisionDirector.MyPxEthServer.MyCommandManager.SetByte((byte)CrossSection.Length);
