@@ -85,6 +85,13 @@ namespace PxMeasures
             byte EchoFlag = MyVisionDirector.MyPxEthServer.ReceiveMessage[6];
 
             PxVisionError FramesError = MyVisionDirector.MyFitCircle.GetFitCircle(out PxFitCircleSet[] Measures, out Mat Image);
+            if (FramesError != PxVisionError.VisionNoError)
+            {
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
+                MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Fit Circle Get Data Error");
+                return;
+            }
             byte NumberOfMeas = (byte)Measures.Length;
 
             MyVisionDirector.MyPxEthServer.SendMessage[4] = 13;
