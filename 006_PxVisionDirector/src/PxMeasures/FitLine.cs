@@ -134,6 +134,13 @@ namespace PxMeasures
 
             PxCore.PxVisionError Error;
             Error = MyVisionDirector.MyFitLine.GetFitLine(out PxFitLineSet[] FitLineOut, out Mat Img);
+            if (Error != PxCore.PxVisionError.VisionNoError || FitLineOut == null)
+            {
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
+                MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Fit Line Get Data Error");
+                return;
+            }
 
 
             MyVisionDirector.MyPxEthServer.SendMessage[4] = 12;
