@@ -83,6 +83,15 @@ namespace PxMeasures
             byte EchoFlag = MyVisionDirector.MyPxEthServer.ReceiveMessage[6];
 
             PxVisionError FramesError = MyVisionDirector.MyGapCrossSection.GetGapCrossSection(out PxGapCrossSectionSet[] Measures, out Mat Image);
+
+            if (FramesError != PxVisionError.VisionNoError || Measures == null)
+            {
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
+                MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Gap Cross Section Get Data Error");
+                return;
+            }
+
             byte NumberOfMeas = (byte)Measures.Length;
 
             MyVisionDirector.MyPxEthServer.SendMessage[4] = 8;
