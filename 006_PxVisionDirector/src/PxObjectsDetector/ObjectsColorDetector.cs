@@ -184,6 +184,14 @@ namespace PxObjectsDetector
             Mat frame;
             Image<Gray, byte>[] Mydetection;
             var er = MyVisionDirector.MyObjectsColorDetector.GetObjectColorDetector(out ObjColorDetectorData, out Mydetection, out frame);
+            if (er != PxCore.PxVisionError.VisionNoError)
+            {
+                //Send error
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
+                if (MyVisionDirector.MyPxEthServer.CommandReceived != null) MyVisionDirector.MyPxEthServer.CommandReceived("Obj Color Detector Get Data Error");
+                return;
+            }
 
             //Send message
             MyVisionDirector.MyPxEthServer.SendMessage[4] = (int)PxVisionDirector.PxEthServer.PxProtocolCode.PxObjectColorDetector;
