@@ -126,9 +126,17 @@ namespace PxProbe
             Mat Image;
             PxCore.PxVisionError Error;
 
-            // Error is not checked; after a failed acquisition PData is null and PData.Length
-            // below throws.
+            // A failed acquisition is answered with command byte 0, as a refused set is.
             Error = MyVisionDirector.MyProbeSinglePoint.GetProbeSinglePoint(out PData, out Image);
+            if (Error != PxCore.PxVisionError.VisionNoError)
+            {
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
+
+                if (MyVisionDirector.MyPxEthServer.CommandReceived != null)
+                    MyVisionDirector.MyPxEthServer.CommandReceived("Probe Single Get Data Error");
+                return;
+            }
 
             MyVisionDirector.MyPxEthServer.SendMessage[4] = 9; //command
             // Reply payload starts at byte 5, after the header and the command byte at 4.
