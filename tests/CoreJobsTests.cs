@@ -427,6 +427,11 @@ namespace PxVision.Tests
             Assert.Equal(50, Rg[0].GetPixelDetectedPercentage());
             Assert.True(Rg[0].GetOk);
             Assert.False(Rg[1].GetOk);
+            // A set listed before it, whose excluded polygon covers the lit half, leaves the count.
+            PxGrayDetectorSet Masking = Region(new PxGrayDetectorSet { GrayMinLevel = 100, GrayMaxLevel = 250 }, 0, 100);
+            Masking.Poly.Add(Quad(new Rectangle(150, 100, 50, 50)));
+            Core.MyPxGrayDetector.GrayDetectorSet.Insert(0, Masking);
+            Assert.Equal(2500, Core.MyPxGrayDetector.GetGrayDetection(HalfLit())[1].PixelsDetected.Count);
 
             // Dark weight 127-50 = 77 and bright weight 200-129 = 71 per pixel: contrast 71/77 = 92 %.
             Core.MyPxContrastDetector.ContrastDetectorSet.Add(Region(new PxContrastDetectorSet(), 90, 100));

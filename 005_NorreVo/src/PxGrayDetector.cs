@@ -171,8 +171,8 @@ namespace NorreVo
             }
         }
         /// <summary>
-        /// Draws into the shared image, so the masks stay there for every later set in the same
-        /// GetGrayDetection pass.
+        /// Draws into the image passed in, so GetGrayDetection passes each set its own copy of
+        /// the image.
         /// </summary>
         private void _DisablePoly(ref Image<Bgr, byte> _BgrImage, int _Index)
         {
@@ -184,14 +184,14 @@ namespace NorreVo
         {
             // With no sets this returns null rather than an empty array.
             if (GrayDetectorSet.Count == 0) return null;
-            // Each set is drawn onto this one converted image, so the order of sets matters when
-            // masks or circles overlap.
+            // The image is converted once; each set draws on its own copy, so masks never reach
+            // a later set.
             Image<Bgr, byte> _ColorImage = Source.ToImage<Bgr, byte>(false);
             for (int t = 0; t < GrayDetectorSet.Count; t++)
             {
                 // A fresh list per call so the counts never carry over from an earlier image.
                 GrayDetectorSet[t].PixelsDetected = new List<Point>();
-                _GetGrayDetection(_ColorImage, t);
+                using (var _SetImage = _ColorImage.Clone()) _GetGrayDetection(_SetImage, t);
                 if (GrayDetectorSet[t].GetOk) GrayDetectorSet[t].TotalAcqOk++;
                 else GrayDetectorSet[t].TotalAcqErr++;
             }
