@@ -291,6 +291,7 @@ namespace NorreVo
         {
             get
             {
+                if (PixelDetected.Count == 0) return 0;
                 double BrightnessP = Brightness / PixelDetected.Count;
 
                 BrightnessP = BrightnessP * 100 / 255;
