@@ -215,7 +215,7 @@ namespace NorreVo
 		{
 			if (ProbeLineSet.Count == 0) return null;
 
-			Image<Gray, byte> GrayImage = Source.ToImage<Gray, byte>(false);
+			using (Image<Gray, byte> GrayImage = Source.ToImage<Gray, byte>(false))
 
 			for (int i = 0; i < ProbeLineSet.Count; i++)
 			{
