@@ -253,7 +253,7 @@ namespace NorreVo
         public PxFitLineSet[] GetFitLine(Mat Source)
         {
             if (FitLineSet.Count == 0) return null;
-            Image<Gray, byte> GrayImage = Source.ToImage<Gray, byte>(false);
+            using (Image<Gray, byte> GrayImage = Source.ToImage<Gray, byte>(false))
             for (int i = 0; i < FitLineSet.Count; i++)
             {
                 // Clearing GetOk first also resets the fit coordinates to double.MinValue, so a
