@@ -366,7 +366,7 @@ namespace NorreVo
             // handle both cases.
             if (FitCircleSet.Count == 0) return null;
             // The image is converted once per call and shared by all sets.
-            Image<Gray, byte> GrayImage = Source.ToImage<Gray, byte>(false);
+            using (Image<Gray, byte> GrayImage = Source.ToImage<Gray, byte>(false))
             for (int I = 0; I < FitCircleSet.Count; I++)
             {
                 // Clearing GetOk also sets the fit values to double.MinValue, so a failed set
