@@ -574,6 +574,7 @@ namespace SyleLix
             MyPage.CheckRed.IsChecked = false;
             MyPage.CheckBlue.IsChecked = false;
             MyPage.CheckGreen.IsChecked = false;
+            IndexPoly = -1;
             Utility.InvisibleVisible(MyPage.GridInvalidRegion, _Gr.Poly.Count, 5, _SaveColor, "BtnI_");
             if (_Gr.Poly.Count > 0) IndexPoly = 0;
             else IndexPoly = -1;
