@@ -517,9 +517,9 @@ namespace SyleLix
         }
 
         /// <summary>
-        /// The area is taken from the press point to the release point. A drag up or left gives a
-        /// negative size, and any exception is swallowed, so no range is reported. Emgu's byte Hsv
-        /// uses the OpenCV hue range of 0 to 180.
+        /// The area is taken between the press point and the release point, in any drag direction.
+        /// Any exception is swallowed, so no range is reported. Emgu's byte Hsv uses the OpenCV hue
+        /// range of 0 to 180.
         /// </summary>
         private static void _PerformGetHSVRGB()
         {
@@ -527,7 +527,7 @@ namespace SyleLix
             BtnGetHsvRgb = null;
             try
             {
-                Mat _SaveMat = new Mat(_SaveImage.Mat, new System.Drawing.Rectangle(_MouseDown[0], _MouseDown[1], _MouseUp[0] - _MouseDown[0], _MouseUp[1] - _MouseDown[1]));
+                Mat _SaveMat = new Mat(_SaveImage.Mat, new System.Drawing.Rectangle(Math.Min(_MouseDown[0], _MouseUp[0]), Math.Min(_MouseDown[1], _MouseUp[1]), Math.Abs(_MouseUp[0] - _MouseDown[0]), Math.Abs(_MouseUp[1] - _MouseDown[1])));
                 var _Image = _SaveMat.ToImage<Bgr, byte>(false);
                 var _ImageHsv = _Image.Convert<Hsv, Byte>();
                 if (GetHsv != null)
