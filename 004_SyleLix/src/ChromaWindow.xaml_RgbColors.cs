@@ -138,6 +138,7 @@ namespace SyleLix
             // 510-wide grid gives 50.
             var val = (256d / 256) * (e.GetPosition(GridB).X * 255) / GridB.ActualWidth;
             if (val > 255) val = 255;
+            if (_NoButtonPressed(e)) _BarBminMove = _BarBmaxMove = false;
             // A min bar is stopped at the current max and a max bar at the current min, so a drag
             // can never cross them. Both limits are read back from the text boxes.
             if (_BarBminMove)
@@ -161,6 +162,7 @@ namespace SyleLix
         {
             var val = (256d / 256) * (e.GetPosition(GridG).X * 255) / GridG.ActualWidth;
             if (val > 255) val = 255;
+            if (_NoButtonPressed(e)) _BarGminMove = _BarGmaxMove = false;
             if (_BarGminMove)
             {
                 if (val >= GmaxValue) val = GmaxValue;
@@ -177,6 +179,7 @@ namespace SyleLix
         {
             var val = (256d / 256) * (e.GetPosition(GridR).X * 255) / GridR.ActualWidth;
             if (val > 255) val = 255;
+            if (_NoButtonPressed(e)) _BarRminMove = _BarRmaxMove = false;
             if (_BarRminMove)
             {
                 if (val >= RmaxValue) val = RmaxValue;
@@ -192,6 +195,13 @@ namespace SyleLix
         private void GridR_MouseLeave(object sender, MouseEventArgs e)
         {
             _BarRminMove=_BarRmaxMove = false;
+        }
+
+        private static bool _NoButtonPressed(MouseEventArgs e)
+        {
+            return e.LeftButton == MouseButtonState.Released
+                && e.RightButton == MouseButtonState.Released
+                && e.MiddleButton == MouseButtonState.Released;
         }
 
         private void BtnSetR_Click(object sender, RoutedEventArgs e)
