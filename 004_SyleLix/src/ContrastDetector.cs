@@ -60,6 +60,7 @@ namespace SyleLix
                 _CancelPoly();
                 return;
             }
+            if (IndexContrastDetector == -1) return;
             MouseFunctions.GetPoly = _GetPoly;
             MouseFunctions.ImagePoly = _ImagePoly;
             MouseFunctions.GetPolyLine();
