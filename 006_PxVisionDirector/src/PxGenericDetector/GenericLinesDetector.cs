@@ -86,9 +86,15 @@ namespace PxGenericDetector
         private void _Get()
         {
             var Show = MyVisionDirector.MyPxEthServer.ReceiveMessage[6];
-            // The error code is not checked. On a failed capture Lines stays null, so reading
-            // Length throws.
+            // A failed capture is answered with reply code 0.
             var Error = MyVisionDirector.MyGenericLinesDetector.GetGenericLinesDetector(out var Lines, out var Image);
+            if (Error != PxCore.PxVisionError.VisionNoError)
+            {
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
+                MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Generic Lines Get Data Error");
+                return;
+            }
 
             MyVisionDirector.MyPxEthServer.SendMessage[4] = (int)PxConstants.Protocolie.PxGenericLinesDetector;
             MyVisionDirector.MyPxEthServer.BufferPointer = 5;
