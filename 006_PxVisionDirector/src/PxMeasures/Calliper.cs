@@ -130,6 +130,13 @@ namespace PxMeasures
             PxCalliperSet[] _Meas;
             Mat _Mat;
             PxCore.PxVisionError _Err = MyVisionDirector.MyCalliper.GetCalliper(out _Meas, out _Mat);
+            if (_Err != PxCore.PxVisionError.VisionNoError)
+            {
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
+                if (MyVisionDirector.MyPxEthServer.CommandReceived != null) MyVisionDirector.MyPxEthServer.CommandReceived("Calliper Get Data Error");
+                return;
+            }
             MyVisionDirector.MyPxEthServer.SendMessage[4] = 10;
             MyVisionDirector.MyPxEthServer.BufferPointer = 5;
             MyVisionDirector.MyPxEthServer.MyCommandManager.SetByte((byte)_Meas.Length);
