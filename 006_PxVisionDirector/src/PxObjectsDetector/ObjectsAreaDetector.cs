@@ -108,6 +108,13 @@ namespace PxObjectsDetector
             PxObjectsAreaDetectorSet[] Frame;
             Mat Image,Original;
             PxCore.PxVisionError error = MyVisionDirector.MyObjectsAreaDetector.GetObjectAreaDetector(out Frame, out Image, out Original);
+            if (error != PxCore.PxVisionError.VisionNoError)
+            {
+                MyVisionDirector.MyPxEthServer.SendMessage[(int)PxCommand.Command.ETHCOMMAND] = (byte)PxCommand.MainCommand.Error;
+                MyVisionDirector.MyPxEthServer.MyCommandManager.Send((int)PxCommand.Command.ETHPOSSUBCOMMAND);
+                MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Obj Area Detector Get Data Error");
+                return;
+            }
             MyVisionDirector.MyPxEthServer.SendMessage[(int)PxCommand.Command.ETHCOMMAND] = (byte)PxCommand.MainCommand.RetObjArDet;
             MyVisionDirector.MyPxEthServer.BufferPointer = 5;
             // The number of detector sets is sent as one byte, so more than 255 sets wrap around.
