@@ -503,6 +503,7 @@ namespace PxVision.Tests
             _EmptyImageFollows(21);
             _EmptyImageFollows(3);
             _EmptyImageFollows(2);
+            _EmptyImageFollows(4);
         }
 
         [Fact]

@@ -298,7 +298,7 @@ namespace PxMarkerDetection
             MyVisionDirector.MyPxEthServer.MyCommandManager.Send(MyVisionDirector.MyPxEthServer.BufferPointer);
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Find Match Get Data");
 
-            if (AnswerType == 2)
+            if (AnswerType == 2 && Image != null)
             {
                 Image<Bgr, byte> Source = Image.ToImage<Bgr, byte>();
 
@@ -327,7 +327,7 @@ namespace PxMarkerDetection
 
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Find Match Get Data");
 
-            if (AnswerType == 2)
+            if (AnswerType == 2 && Image != null)
             {
                 Image<Bgr, byte> Source = Image.ToImage<Bgr, byte>();
 
