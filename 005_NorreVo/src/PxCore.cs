@@ -197,9 +197,9 @@ namespace NorreVo
                 {
                     // This parses with the current culture, unlike GetTypeRegion. Only whole
                     // numbers are accepted.
-                    int Jalmefen = int.Parse(InputPoints[i]);
+                    int Px = int.Parse(InputPoints[i]);
                     int Py = int.Parse(InputPoints[i + 1]);
-                    OutputPoints[j++] = new Point(Jalmefen, Py);
+                    OutputPoints[j++] = new Point(Px, Py);
                 }
                 catch
                 {
@@ -265,12 +265,12 @@ namespace NorreVo
                 _PxBorder.Right = int.Parse(_BorderSString[1]);
                 _PxBorder.Top = int.Parse(_BorderSString[2]);
                 _PxBorder.Bottom = int.Parse(_BorderSString[3]);
-                int iAppo, iAppo1, iAppo2;
-                iAppo = int.Parse(_BorderSString[4]);
-                iAppo1 = int.Parse(_BorderSString[5]);
-                iAppo2 = int.Parse(_BorderSString[6]);
+                int Blue, Green, Red;
+                Blue = int.Parse(_BorderSString[4]);
+                Green = int.Parse(_BorderSString[5]);
+                Red = int.Parse(_BorderSString[6]);
                 // Bgr takes its components in blue, green, red order, matching the saved order.
-                _PxBorder.Color = new Bgr(iAppo, iAppo1, iAppo2);
+                _PxBorder.Color = new Bgr(Blue, Green, Red);
 
             }
             catch
