@@ -36,39 +36,39 @@ namespace NorreVo
             // A missing ObjectsColorDetector or ObjectsColorDetectorSet node throws a null
             // reference here, outside the try block, so it is not turned into CfgLoadError.
             XmlNode All = _All.SelectSingleNode("ObjectsColorDetector");
-            XmlNode TemMan = All.SelectSingleNode("ObjectsColorDetectorSet");
-            XmlNodeList SitNode = TemMan.SelectNodes("Set");
+            XmlNode DetectorSetNode = All.SelectSingleNode("ObjectsColorDetectorSet");
+            XmlNodeList SetNodes = DetectorSetNode.SelectNodes("Set");
             // The list is replaced before parsing starts. A load that fails part way therefore
             // leaves a partially filled list in place, not the previous configuration.
             ObjectsColorDetectorSet = new List<PxObjectsColorDetectorSet>();
-            int SitNodeCount = SitNode.Count;
+            int SetNodeCount = SetNodes.Count;
             // At most GetMaxCount (20) sets are loaded. Extra Set nodes in the file are ignored
             // without an error.
-            if (SitNodeCount > GetMaxCount)
-                SitNodeCount = GetMaxCount;
+            if (SetNodeCount > GetMaxCount)
+                SetNodeCount = GetMaxCount;
             try
             {
-                for (int i = 0; i < SitNodeCount; i++)
+                for (int i = 0; i < SetNodeCount; i++)
                 {
                     PxObjectsColorDetectorSet _ObjectsColorDetectorSet = new PxObjectsColorDetectorSet();
-                    _ObjectsColorDetectorSet.HminValue = PxGeneral.GetElementDset(SitNode[i], "HminValue");
-                    _ObjectsColorDetectorSet.HmaxValue = PxGeneral.GetElementDset(SitNode[i], "HmaxValue");
-                    _ObjectsColorDetectorSet.SminValue = PxGeneral.GetElementIset(SitNode[i], "SminValue");
-                    _ObjectsColorDetectorSet.SmaxValue = PxGeneral.GetElementIset(SitNode[i], "SmaxValue");
-                    _ObjectsColorDetectorSet.VminValue = PxGeneral.GetElementIset(SitNode[i], "VminValue");
-                    _ObjectsColorDetectorSet.VmaxValue = PxGeneral.GetElementIset(SitNode[i], "VmaxValue");
+                    _ObjectsColorDetectorSet.HminValue = PxGeneral.GetElementDset(SetNodes[i], "HminValue");
+                    _ObjectsColorDetectorSet.HmaxValue = PxGeneral.GetElementDset(SetNodes[i], "HmaxValue");
+                    _ObjectsColorDetectorSet.SminValue = PxGeneral.GetElementIset(SetNodes[i], "SminValue");
+                    _ObjectsColorDetectorSet.SmaxValue = PxGeneral.GetElementIset(SetNodes[i], "SmaxValue");
+                    _ObjectsColorDetectorSet.VminValue = PxGeneral.GetElementIset(SetNodes[i], "VminValue");
+                    _ObjectsColorDetectorSet.VmaxValue = PxGeneral.GetElementIset(SetNodes[i], "VmaxValue");
                     // The RGB fields and DetectionMode are optional as a group. If any one of them
                     // fails to read, all fall back together: HSV mode (0) with full 0..255 ranges,
                     // so RGB values are never half loaded.
                     try
                     {
-                        _ObjectsColorDetectorSet.DetectionMode = PxGeneral.GetElementIset(SitNode[i], "DetectionMode");
-                        _ObjectsColorDetectorSet.RminValue = PxGeneral.GetElementIset(SitNode[i], "RminValue");
-                        _ObjectsColorDetectorSet.RmaxValue = PxGeneral.GetElementIset(SitNode[i], "RmaxValue");
-                        _ObjectsColorDetectorSet.GminValue = PxGeneral.GetElementIset(SitNode[i], "GminValue");
-                        _ObjectsColorDetectorSet.GmaxValue = PxGeneral.GetElementIset(SitNode[i], "GmaxValue");
-                        _ObjectsColorDetectorSet.BminValue = PxGeneral.GetElementIset(SitNode[i], "BminValue");
-                        _ObjectsColorDetectorSet.BmaxValue = PxGeneral.GetElementIset(SitNode[i], "BmaxValue");
+                        _ObjectsColorDetectorSet.DetectionMode = PxGeneral.GetElementIset(SetNodes[i], "DetectionMode");
+                        _ObjectsColorDetectorSet.RminValue = PxGeneral.GetElementIset(SetNodes[i], "RminValue");
+                        _ObjectsColorDetectorSet.RmaxValue = PxGeneral.GetElementIset(SetNodes[i], "RmaxValue");
+                        _ObjectsColorDetectorSet.GminValue = PxGeneral.GetElementIset(SetNodes[i], "GminValue");
+                        _ObjectsColorDetectorSet.GmaxValue = PxGeneral.GetElementIset(SetNodes[i], "GmaxValue");
+                        _ObjectsColorDetectorSet.BminValue = PxGeneral.GetElementIset(SetNodes[i], "BminValue");
+                        _ObjectsColorDetectorSet.BmaxValue = PxGeneral.GetElementIset(SetNodes[i], "BmaxValue");
                     }
                     catch
                     {
@@ -80,19 +80,19 @@ namespace NorreVo
                         _ObjectsColorDetectorSet.BmaxValue = 255;
                         _ObjectsColorDetectorSet.BminValue = 0;
                     }
-                    _ObjectsColorDetectorSet.MinAreaDetected = PxGeneral.GetElementIset(SitNode[i], "MinAreaDetected");
-                    _ObjectsColorDetectorSet.MaxAreaDetected = PxGeneral.GetElementIset(SitNode[i], "MaxAreaDetected");
+                    _ObjectsColorDetectorSet.MinAreaDetected = PxGeneral.GetElementIset(SetNodes[i], "MinAreaDetected");
+                    _ObjectsColorDetectorSet.MaxAreaDetected = PxGeneral.GetElementIset(SetNodes[i], "MaxAreaDetected");
                     // The size and shape fields are also read as a group. A failure resets them to
                     // 0 and Free area. RectTolerance and the width/height tolerances have their
                     // own empty catches, so when they are absent they keep whatever the set's
                     // constructor gave them.
                     try
                     {
-                        _ObjectsColorDetectorSet.RectWidthDetected = PxGeneral.GetElementIset(SitNode[i], "RectWidthDetected");
-                        _ObjectsColorDetectorSet.RectHeightDetected = PxGeneral.GetElementIset(SitNode[i], "RectHeightDetected");
+                        _ObjectsColorDetectorSet.RectWidthDetected = PxGeneral.GetElementIset(SetNodes[i], "RectWidthDetected");
+                        _ObjectsColorDetectorSet.RectHeightDetected = PxGeneral.GetElementIset(SetNodes[i], "RectHeightDetected");
                         try
                         {
-                            _ObjectsColorDetectorSet.RectTolerance = PxGeneral.GetElementIset(SitNode[i], "RectTolerance");
+                            _ObjectsColorDetectorSet.RectTolerance = PxGeneral.GetElementIset(SetNodes[i], "RectTolerance");
                         }
                         catch
                         {
@@ -100,8 +100,8 @@ namespace NorreVo
                         }
                         try
                         {
-                            _ObjectsColorDetectorSet.RectWidthTolerance = PxGeneral.GetElementIset(SitNode[i], "RectWidthTolerance");
-                            _ObjectsColorDetectorSet.RectHeightTolerance = PxGeneral.GetElementIset(SitNode[i], "RectHeightTolerance");
+                            _ObjectsColorDetectorSet.RectWidthTolerance = PxGeneral.GetElementIset(SetNodes[i], "RectWidthTolerance");
+                            _ObjectsColorDetectorSet.RectHeightTolerance = PxGeneral.GetElementIset(SetNodes[i], "RectHeightTolerance");
                         }
                         catch
                         {
@@ -111,20 +111,20 @@ namespace NorreVo
                         // "CircleDiamaterDetected", the misspelled pair is read; otherwise the
                         // correct spelling is read. GetConfig always writes the correct spelling,
                         // so a file loaded and saved once switches to it.
-                        XmlNode _XmlNode = SitNode[i].Attributes.GetNamedItem("CircleDiamaterDetected");
+                        XmlNode _XmlNode = SetNodes[i].Attributes.GetNamedItem("CircleDiamaterDetected");
                         if (_XmlNode != null)
                         {
-                            _ObjectsColorDetectorSet.CircleDiameterDetected = PxGeneral.GetElementIset(SitNode[i], "CircleDiamaterDetected");
-                            _ObjectsColorDetectorSet.DiameterTolerance = PxGeneral.GetElementIset(SitNode[i], "DiamaterTolerance");
+                            _ObjectsColorDetectorSet.CircleDiameterDetected = PxGeneral.GetElementIset(SetNodes[i], "CircleDiamaterDetected");
+                            _ObjectsColorDetectorSet.DiameterTolerance = PxGeneral.GetElementIset(SetNodes[i], "DiamaterTolerance");
 
                         }
                         else
                         {
-                            _ObjectsColorDetectorSet.CircleDiameterDetected = PxGeneral.GetElementIset(SitNode[i], "CircleDiameterDetected");
-                            _ObjectsColorDetectorSet.DiameterTolerance = PxGeneral.GetElementIset(SitNode[i], "DiameterTolerance");
+                            _ObjectsColorDetectorSet.CircleDiameterDetected = PxGeneral.GetElementIset(SetNodes[i], "CircleDiameterDetected");
+                            _ObjectsColorDetectorSet.DiameterTolerance = PxGeneral.GetElementIset(SetNodes[i], "DiameterTolerance");
 
                         }
-                        _ObjectsColorDetectorSet.AreaType = (TypeArea)PxGeneral.GetElementIset(SitNode[i], "AreaType");
+                        _ObjectsColorDetectorSet.AreaType = (TypeArea)PxGeneral.GetElementIset(SetNodes[i], "AreaType");
                     }
                     catch
                     {
@@ -139,7 +139,7 @@ namespace NorreVo
                     // Region is required and must hold exactly four comma-separated integers
                     // (x,y,width,height). Any other shape aborts the whole load with CfgLoadError,
                     // and the list keeps only the sets read before it.
-                    string[] sRegion = PxGeneral.GetElementStringset(SitNode[i], "Region").Split(',');
+                    string[] sRegion = PxGeneral.GetElementStringset(SetNodes[i], "Region").Split(',');
                     if (sRegion.Length != 4)
                         return PxVisionError.CfgLoadError;
                     try
@@ -155,7 +155,7 @@ namespace NorreVo
                     {
                         return PxVisionError.CfgLoadError;
                     }
-                    _ObjectsColorDetectorSet.Border = PxGeneral.GetObjectSetBorder(SitNode[i]);
+                    _ObjectsColorDetectorSet.Border = PxGeneral.GetObjectSetBorder(SetNodes[i]);
                     ObjectsColorDetectorSet.Add(_ObjectsColorDetectorSet);
                 }
             }
@@ -169,7 +169,7 @@ namespace NorreVo
         public XmlElement GetConfig(XmlDocument _Doc)
         {
             XmlElement El = _Doc.CreateElement("ObjectsColorDetector");
-            XmlElement TemMan = _Doc.CreateElement("ObjectsColorDetectorSet");
+            XmlElement DetectorSetNode = _Doc.CreateElement("ObjectsColorDetectorSet");
             for (int i = 0; i < ObjectsColorDetectorSet.Count; i++)
             {
                 XmlElement Set = _Doc.CreateElement("Set");
@@ -214,10 +214,10 @@ namespace NorreVo
                                  ObjectsColorDetectorSet[i].Border.Color.Green.ToString() + "," +
                                  ObjectsColorDetectorSet[i].Border.Color.Red.ToString();
                 Set.SetAttribute("Border", sRegion);
-                TemMan.AppendChild(Set);
+                DetectorSetNode.AppendChild(Set);
             }
 
-            El.AppendChild(TemMan);
+            El.AppendChild(DetectorSetNode);
             return El;
         }
         public Image<Gray, Byte> GetRegion(Image<Gray, Byte> Source, Rectangle Region)
