@@ -52,25 +52,25 @@ namespace NorreVo
         {
             // Only the first GetMaxCount (20) Set nodes are read. The list is rebuilt, so earlier
             // results and counters are discarded.
-            var CalliperNode = _All.SelectSingleNode("ContrastDetector");
+            var ContrastDetectorNode = _All.SelectSingleNode("ContrastDetector");
 
             //获取对比度数据
-            var CalliperSetNode = CalliperNode.SelectSingleNode("ContrastDetectorSet");
-            var CalliperList = CalliperSetNode.SelectNodes("Set");
+            var ContrastDetectorSetNode = ContrastDetectorNode.SelectSingleNode("ContrastDetectorSet");
+            var ContrastDetectorList = ContrastDetectorSetNode.SelectNodes("Set");
             ContrastDetectorSet = new List<PxContrastDetectorSet>();
-            var wc = CalliperList.Count;
+            var wc = ContrastDetectorList.Count;
             if (wc > GetMaxCount) wc = GetMaxCount;
             try
             {
                 for (int i = 0; i < wc; i++)
                 {
                     var t = new PxContrastDetectorSet();
-                    t.ThMin = PxGeneral.GetElementIset(CalliperList[i], "ThMin");
-                    t.ThMax = PxGeneral.GetElementIset(CalliperList[i], "ThMax");
-                    t.RgbChannel = PxGeneral.GetElementIset(CalliperList[i], "RgbChannel");
+                    t.ThMin = PxGeneral.GetElementIset(ContrastDetectorList[i], "ThMin");
+                    t.ThMax = PxGeneral.GetElementIset(ContrastDetectorList[i], "ThMax");
+                    t.RgbChannel = PxGeneral.GetElementIset(ContrastDetectorList[i], "RgbChannel");
                     // TypeRegion is a comma-separated type followed by the region parameters. A
                     // parse failure aborts the whole load with CfgLoadError.
-                    var w1 = PxGeneral.GetElementStringset(CalliperList[i], "TypeRegion").Split(',');
+                    var w1 = PxGeneral.GetElementStringset(ContrastDetectorList[i], "TypeRegion").Split(',');
                     if (!MyPxCore.GetTypeRegion(w1, out int wt, out double[] wr))
                         return PxVisionError.CfgLoadError;
                     // Requires wr to fit in RegionPar from index 0; a longer array throws inside
@@ -78,7 +78,7 @@ namespace NorreVo
                     wr.CopyTo(t.RegionPar, 0);
                     t.TypeRegion = wt;
                     //poly
-                    var p = CalliperList[i].SelectNodes("Poly");
+                    var p = ContrastDetectorList[i].SelectNodes("Poly");
                     for (int j = 0; j < p.Count; j++)
                     {
                         var w = PxGeneral.GetElementStringset(p[j], "Value").Split(',');
