@@ -255,7 +255,7 @@ namespace PxPlusCamera
             int _Lenght = _ServerTcpIp.Receive(_ReceiveBuffer);
             if (_ReceiveBuffer[0] != OK)
                 return _DefaultCapRange();
-            List<String> miaLista = new List<string>();
+            List<String> _Ranges = new List<string>();
             try
             {
                 for (int i = 1; i < _Lenght; i += 16)
@@ -264,10 +264,10 @@ namespace PxPlusCamera
                     Int32 v2 = _GetInt(i + 4, _ReceiveBuffer);
                     Int32 v3 = _GetInt(i + 8, _ReceiveBuffer);
                     Int32 v4 = _GetInt(i + READCAMERAVERSION, _ReceiveBuffer);
-                    string appo = v1.ToString() + "," + v2.ToString() + "," + v3.ToString() + "," + v4.ToString();
-                    miaLista.Add(appo);
+                    string _Range = v1.ToString() + "," + v2.ToString() + "," + v3.ToString() + "," + v4.ToString();
+                    _Ranges.Add(_Range);
                 }
-                return miaLista.ToArray();
+                return _Ranges.ToArray();
             }
             catch
             {
@@ -299,27 +299,27 @@ namespace PxPlusCamera
             int _Lenght = _ServerTcpIp.Receive(_ReceiveBuffer);
             if (_ReceiveBuffer[0] != OK)
                 return null;
-            List<String> miaLista = new List<string>();
+            List<String> _Resolutions = new List<string>();
             try
             {
                 for (int i = 1; i < _Lenght; i += 8)
                 {
                     Int32 v1 = _GetInt(i, _ReceiveBuffer);
                     Int32 v2 = _GetInt(i + 4, _ReceiveBuffer);
-                    string appo = v1.ToString() + "," + v2.ToString();
-                    bool trovato = true;
-                    for (int j = 0; j < miaLista.Count; j++)
+                    string _Resolution = v1.ToString() + "," + v2.ToString();
+                    bool _IsNew = true;
+                    for (int j = 0; j < _Resolutions.Count; j++)
                     {
-                        if (miaLista[j] == appo)
+                        if (_Resolutions[j] == _Resolution)
                         {
-                            trovato = false;
+                            _IsNew = false;
                             break;
                         }
                     }
-                    if (trovato)
-                        miaLista.Add(appo);
+                    if (_IsNew)
+                        _Resolutions.Add(_Resolution);
                 }
-                return miaLista.ToArray();
+                return _Resolutions.ToArray();
             }
             catch
             {
