@@ -687,8 +687,8 @@ namespace SyleLix
             _MySave.FileName = "new.dxf";
             _MySave.Filter = "Dxf (*.dxf)|*.dxf";
             _MySave.Title = "Save Dxf File";
-            bool _IsCancel = (bool)_MySave.ShowDialog();
-            if (_IsCancel == false)
+            bool _Confirmed = (bool)_MySave.ShowDialog();
+            if (_Confirmed == false)
                 return;
             _TheFile = _MySave.FileName;
             PxFileExport.DxfExport.DxfFileExport(_TheFile, _Contours);
@@ -708,8 +708,8 @@ namespace SyleLix
             _MySave.Title = "Save Gcode File";
             // ShowDialog returns true when the user confirms, so a false value means the dialog
             // was cancelled.
-            bool _IsCancel = (bool)_MySave.ShowDialog();
-            if (_IsCancel == false)
+            bool _Confirmed = (bool)_MySave.ShowDialog();
+            if (_Confirmed == false)
                 return;
             _TheFile = _MySave.FileName;
             PutInGcode();
