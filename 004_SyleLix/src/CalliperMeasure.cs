@@ -623,12 +623,12 @@ namespace SyleLix
 
         private PxCore.PxVisionError GetDataCalliper(Mat InputImage, out PxCalliperSet[] Calliper, out Image<Bgr, byte> ImageOut)
         {
-            var _Px = MyWindow.MyVisionDirector.MyCalliper.GetCalliper(InputImage, out Calliper, out Mat _ImageOut);
+            var _Error = MyWindow.MyVisionDirector.MyCalliper.GetCalliper(InputImage, out Calliper, out Mat _ImageOut);
             ImageOut = _ImageOut.ToImage<Bgr, byte>(false);
             // A separate clone is kept as the window's original output, apart from the image that
             // gets drawn on.
             MyWindow.SaveOriginalImageOut = ImageOut.Clone();
-            return _Px;
+            return _Error;
         }
 
         private void _SetParamatersValues()

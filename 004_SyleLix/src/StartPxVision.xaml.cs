@@ -171,9 +171,9 @@ namespace SyleLix
                 }
             }
             string CfgOriginal = Environment.CurrentDirectory + "\\PxVision.cfg";
-            string CfgCLC = Environment.CurrentDirectory + "\\" + nName;
+            string CfgNew = Environment.CurrentDirectory + "\\" + nName;
             // Every new configuration starts as a copy of the main one.
-            File.Copy(CfgOriginal, CfgCLC, true);
+            File.Copy(CfgOriginal, CfgNew, true);
             ComboCfg.Items.Add(nName);
             ComboCfg.Text = nName;
         }
