@@ -23,14 +23,14 @@ namespace SyleLix
                 _BorderEnable = value;
                 var EnableVal = value;
 
-                TextBox BorderLeft = MyWindow.TxtBorderLeft, BorderR = MyWindow.TxtBorderB,
+                TextBox BorderLeft = MyWindow.TxtBorderLeft, BorderB = MyWindow.TxtBorderB,
                     BorderBottom = MyWindow.TxtBorderBottom, BorderG = MyWindow.TxtBorderG,
-                    BorderRight = MyWindow.TxtBorderR;
+                    BorderR = MyWindow.TxtBorderR;
 
                 MyWindow.TxtBorderRight.IsEnabled=
                     MyWindow.TxtBorderTop.IsEnabled=
-                    BorderRight.IsEnabled= BorderG.IsEnabled= BorderBottom.IsEnabled=
-                    BorderR.IsEnabled = BorderLeft.IsEnabled= value;
+                    BorderR.IsEnabled= BorderG.IsEnabled= BorderBottom.IsEnabled=
+                    BorderB.IsEnabled = BorderLeft.IsEnabled= value;
                 Button B1= MyWindow.BtnSetBorder;
                 MyWindow.BtnDisableBorder.IsEnabled = EnableVal = value;
                 B1.IsEnabled = EnableVal;
