@@ -239,17 +239,17 @@ namespace PxVisionUtility
         /// IN:      MMousePoint(334,267)   MDownPoint(492, 178)  <--no simmetric
         /// OUT:     MMousePoint(334,178)   MDownPoint(492, 267)
         /// </summary>
-        private static void _GetMinMax(int _InpValMin, int _InpValMax, out int _ValMin, out int _ValMax)
+        private static void _GetMinMax(int _A, int _B, out int _ValMin, out int _ValMax)
         {
-            if (_InpValMin < _InpValMax)
+            if (_A < _B)
             {
-                _ValMin = _InpValMin;
-                _ValMax = _InpValMax;
+                _ValMin = _A;
+                _ValMax = _B;
             }
             else
             {
-                _ValMin = _InpValMax;
-                _ValMax = _InpValMin;
+                _ValMin = _B;
+                _ValMax = _A;
             }
         }
 
