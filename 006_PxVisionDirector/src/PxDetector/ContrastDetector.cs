@@ -17,7 +17,7 @@ namespace PxDetector
 
 
         /// <summary> Inizitial the class </summary>
-        /// <param name="_MyVisionDirector">Handler to Px Visio Director</param>
+        /// <param name="_MyVisionDirector">Handler to PxVisionDirector</param>
         public ContrastDetector(PxVisionDirector.PxDirector _MyVisionDirector)
         {
             MyVisionDirector = _MyVisionDirector;

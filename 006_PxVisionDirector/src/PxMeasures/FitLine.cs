@@ -17,7 +17,7 @@ namespace PxMeasures
 
 
         /// <summary> Inizitial the class </summary>
-        /// <param name="_MyVisionDirector">Handler to Px Visio Director</param>
+        /// <param name="_MyVisionDirector">Handler to PxVisionDirector</param>
         public FitLine(PxVisionDirector.PxDirector _MyVisionDirector)
         {
             MyVisionDirector = _MyVisionDirector;
