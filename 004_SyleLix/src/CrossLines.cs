@@ -450,8 +450,8 @@ namespace SyleLix
             // (after the decrement) and _Angle[3] = 270.
             if (ElementManipulation.DrgHandleClick >= 100.0)
             {
-                int _Idx = (int)(ElementManipulation.DrgHandleClick / 100);
-                int _Drg = (int)(ElementManipulation.DrgHandleClick - (_Idx * 100));
+                int _Idx = ElementManipulation.DrgHandleClick / 100;
+                int _Drg = ElementManipulation.DrgHandleClick - (_Idx * 100);
                 _Idx--;
                 // The code is reset to -1 straight away, so one click is applied only once and a
                 // later _ShowDraw(true) starts clean.

@@ -656,7 +656,7 @@ namespace SyleLix
     {
       // The base factor fits the camera frame to the box width, and the menu choice scales that
       // factor. With a box 800 wide and a 1600-wide frame, z is 0.5, and choosing 150% gives 0.75.
-      double z = (double)PxVisionImage.Width / (double)MyVisionDirector.MyPxCamera.CurrentFrameWidth;
+      double z = (double)PxVisionImage.Width / MyVisionDirector.MyPxCamera.CurrentFrameWidth;
       // Tag 3 (100%) has no case, so it keeps the plain fit-to-width factor.
       switch (_Val)
       {

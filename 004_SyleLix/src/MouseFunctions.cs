@@ -822,7 +822,7 @@ namespace SyleLix
             int _Multi = 0;
             // Shift snapping uses steps of 15 degrees taken from this constant's value. The loop
             // rounds up to the next multiple, so 37 becomes 45 and 0 stays 0.
-            int _Seg = (int)MOVEBRIGHTNESSDETECTOR;
+            int _Seg = MOVEBRIGHTNESSDETECTOR;
             for (int _I = 0; _Ang > 0; _I++)
             {
                 _Ang -= _Seg;

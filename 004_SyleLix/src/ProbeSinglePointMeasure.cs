@@ -415,7 +415,7 @@ namespace SyleLix
 						double _DevMMY = Math.Round(_DevY * MyWindow.MyVisionDirector.MyPxCamera.ConversionFactorMM, 3);
 						int _DevPixelIX = (int)_DevX;
 						int _DevPixelIY = (int)_DevY;
-						Utility.GetTimes((int)_AcqOk, out _Time, out _FpsS);
+						Utility.GetTimes(_AcqOk, out _Time, out _FpsS);
 						// Labels are set through the dispatcher at background priority because
 						// this may run on the frame thread; values are captured before queuing.
 						MyPage.LblPixelProbeSingle.Dispatcher.BeginInvoke(new Action(() =>
