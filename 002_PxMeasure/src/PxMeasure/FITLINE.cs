@@ -220,7 +220,7 @@ namespace PxMeasure
 
                 // The angle uses scale 10, not 100 like the circle angles. A raw value of 455
                 // gives 45.5.
-                _Data[i].FitLineAngle = (double)GetClient.GetIntD(10);
+                _Data[i].FitLineAngle = GetClient.GetIntD(10);
                 _Data[i].FitLineLenght = GetClient.GetInt();
             }
 
