@@ -250,7 +250,7 @@ namespace PxMeasures
                     MyVisionDirector.MyPxEthServer.MyCommandManager.SetByte((byte)MyVisionDirector.MyPxCore.MyCalliper.CalliperSet[i].PixelPressureLow);
                     if (!MyVisionDirector.MyPxCore.MyCalliper.CalliperSet[i].ProbePar.Dark) MyVisionDirector.MyPxEthServer.MyCommandManager.SetByte(0);
                     else MyVisionDirector.MyPxEthServer.MyCommandManager.SetByte(1);
-                    MyVisionDirector.MyPxEthServer.MyCommandManager.SetByte((byte)MyVisionDirector.MyPxCore.MyCalliper.CalliperSet[i].ProbePar.GrayValue);
+                    MyVisionDirector.MyPxEthServer.MyCommandManager.SetByte(MyVisionDirector.MyPxCore.MyCalliper.CalliperSet[i].ProbePar.GrayValue);
                 }
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(MyVisionDirector.MyPxEthServer.BufferPointer);
                 if (MyVisionDirector.MyPxEthServer.CommandReceived != null) MyVisionDirector.MyPxEthServer.CommandReceived("Calliper Read Par");

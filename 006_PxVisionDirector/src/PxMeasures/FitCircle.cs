@@ -201,7 +201,7 @@ namespace PxMeasures
                     MyVisionDirector.MyPxEthServer.MyCommandManager.SetByte((byte)MyVisionDirector.MyPxCore.MyFitCircle.FitCircleSet[i].ProbePar.PixelPressure);
                     if (!MyVisionDirector.MyPxCore.MyFitCircle.FitCircleSet[i].ProbePar.Dark) MyVisionDirector.MyPxEthServer.MyCommandManager.SetByte(0);
                     else MyVisionDirector.MyPxEthServer.MyCommandManager.SetByte(1);
-                    MyVisionDirector.MyPxEthServer.MyCommandManager.SetByte((byte)MyVisionDirector.MyPxCore.MyFitCircle.FitCircleSet[i].ProbePar.GrayValue);
+                    MyVisionDirector.MyPxEthServer.MyCommandManager.SetByte(MyVisionDirector.MyPxCore.MyFitCircle.FitCircleSet[i].ProbePar.GrayValue);
                 }
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(MyVisionDirector.MyPxEthServer.BufferPointer);
                 MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Fit Circle Read Par");

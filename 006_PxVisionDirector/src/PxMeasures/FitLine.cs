@@ -255,7 +255,7 @@ namespace PxMeasures
                     MyVisionDirector.MyPxEthServer.MyCommandManager.SetInt((int)MyVisionDirector.MyPxCore.MyFitLine.FitLineSet[i].EndX);
                     MyVisionDirector.MyPxEthServer.MyCommandManager.SetInt((int)MyVisionDirector.MyPxCore.MyFitLine.FitLineSet[i].EndY);
                     MyVisionDirector.MyPxEthServer.MyCommandManager.SetInt((int)MyVisionDirector.MyPxCore.MyFitLine.FitLineSet[i].Width);
-                    MyVisionDirector.MyPxEthServer.MyCommandManager.SetInt((int)MyVisionDirector.MyPxCore.MyFitLine.FitLineSet[i].Step);
+                    MyVisionDirector.MyPxEthServer.MyCommandManager.SetInt(MyVisionDirector.MyPxCore.MyFitLine.FitLineSet[i].Step);
                     MyVisionDirector.MyPxEthServer.MyCommandManager.SetByte((byte)MyVisionDirector.MyPxCore.MyFitLine.FitLineSet[i].ProbePar.PixelNoise);
                     MyVisionDirector.MyPxEthServer.MyCommandManager.SetByte((byte)MyVisionDirector.MyPxCore.MyFitLine.FitLineSet[i].ProbePar.PixelPressure);
                     if (MyVisionDirector.MyPxCore.MyFitLine.FitLineSet[i].ProbePar.Dark == false)
