@@ -394,7 +394,7 @@ namespace NorreVo
             // This is a view over the region. Hough coordinates come back relative to the region
             // and are shifted back below.
             _Source = new Emgu.CV.Mat(_Source, _Region);
-            var _LineDef = (int)CrossLinesSet[_CrossLinesIndex].LineDefinition;
+            var _LineDef = CrossLinesSet[_CrossLinesIndex].LineDefinition;
             var _DistRes = .5;
             var _Angle = Math.PI / 180;
             var _ThreshHold = 40;

@@ -693,11 +693,11 @@ namespace NorreVo
             }
             catch
             {
-                ThreSholdBmin = ThreSholdGmin = ThreSholdRmin = (byte)0;
-                ThreSholdBmax = ThreSholdGmax = ThreSholdRmax = (byte)255;
-                ThreSholdHmin = ThreSholdSmin = ThreSholdVmin = (byte)0;
+                ThreSholdBmin = ThreSholdGmin = ThreSholdRmin = 0;
+                ThreSholdBmax = ThreSholdGmax = ThreSholdRmax = 255;
+                ThreSholdHmin = ThreSholdSmin = ThreSholdVmin = 0;
                 ThreSholdHmax = 44;
-                ThreSholdVmax = ThreSholdSmax = (byte)255;
+                ThreSholdVmax = ThreSholdSmax = 255;
             }
             XmlNode XmlCanny = XmlCfgFiltro.SelectSingleNode("Canny");
             CannyThreShold1 = double.Parse(XmlCanny.Attributes.GetNamedItem("CannyThreShold1").Value.ToString(), MyPxCore.NewProvider);

@@ -45,7 +45,7 @@ namespace NorreVo
         {
             MyPxCore = _MyPxCore;
             SetDefault();                                                            // Set all to Default
-            MyPxCore.TypesAcq.Add((CfgI)this);                                       // Add this Class reference to be used to load/save/get from Vision CFG
+            MyPxCore.TypesAcq.Add(this);                                             // Add this Class reference to be used to load/save/get from Vision CFG
         }
 
         /// <summary>

@@ -54,7 +54,7 @@ namespace NorreVo
         {
             MyPxCore = _MyPxCore;
             SetDefault();                                                                   // Set everything to default
-            MyPxCore.TypesAcq.Add((PxCore.CfgI)this);                                       // Add this Class reference to be used to load/save/get from Vision CFG
+            MyPxCore.TypesAcq.Add(this);                                                    // Add this Class reference to be used to load/save/get from Vision CFG
         }
 
 
