@@ -1088,7 +1088,7 @@ namespace PxCameraManager
             {
 
                 string StrVal;
-                StrVal = _Node.Attributes.GetNamedItem("EnableCameraCorrection").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("EnableCameraCorrection").Value;
                 int ValInt;
                 // Any non-zero value enables the correction.
                 ValInt = int.Parse(StrVal);
@@ -1097,34 +1097,34 @@ namespace PxCameraManager
                 else
                     EnableCameraCorrection = true;
 
-                StrVal = _Node.Attributes.GetNamedItem("CameraMatrixFx").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("CameraMatrixFx").Value;
                 MatrixPar[0] = Double.Parse(StrVal, NewProvider);
 
-                StrVal = _Node.Attributes.GetNamedItem("CameraMatrixFy").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("CameraMatrixFy").Value;
                 MatrixPar[1] = Double.Parse(StrVal, NewProvider);
 
-                StrVal = _Node.Attributes.GetNamedItem("CameraMatrixCx").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("CameraMatrixCx").Value;
                 MatrixPar[3] = Double.Parse(StrVal, NewProvider);
 
-                StrVal = _Node.Attributes.GetNamedItem("CameraMatrixCy").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("CameraMatrixCy").Value;
                 MatrixPar[4] = Double.Parse(StrVal, NewProvider);
 
-                StrVal = _Node.Attributes.GetNamedItem("CameraMatrixSkew").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("CameraMatrixSkew").Value;
                 MatrixPar[2] = Double.Parse(StrVal, NewProvider);
 
-                StrVal = _Node.Attributes.GetNamedItem("DistCoeffK1").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("DistCoeffK1").Value;
                 MatrixPar[5] = Double.Parse(StrVal, NewProvider);
 
-                StrVal = _Node.Attributes.GetNamedItem("DistCoeffK2").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("DistCoeffK2").Value;
                 MatrixPar[6] = Double.Parse(StrVal, NewProvider);
 
-                StrVal = _Node.Attributes.GetNamedItem("DistCoeffK3").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("DistCoeffK3").Value;
                 MatrixPar[9] = Double.Parse(StrVal, NewProvider);
 
-                StrVal = _Node.Attributes.GetNamedItem("DistCoeffP1").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("DistCoeffP1").Value;
                 MatrixPar[7] = Double.Parse(StrVal, NewProvider);
 
-                StrVal = _Node.Attributes.GetNamedItem("DistCoeffP2").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("DistCoeffP2").Value;
                 MatrixPar[8] = Double.Parse(StrVal, NewProvider);
 
                 return PxCore.PxVisionError.VisionNoError;
@@ -1187,8 +1187,8 @@ namespace PxCameraManager
             try
             {
                 var _Node = _All.SelectSingleNode("CameraSetting");
-                CameraName = _Node.Attributes.GetNamedItem("Name").Value.ToString();
-                var StrResolution = _Node.Attributes.GetNamedItem("Resolution").Value.ToString().Split(',');
+                CameraName = _Node.Attributes.GetNamedItem("Name").Value;
+                var StrResolution = _Node.Attributes.GetNamedItem("Resolution").Value.Split(',');
                 try
                 {
                     CurrentFrameWidth = (double)Double.Parse(StrResolution[0], NewProvider);
@@ -1208,7 +1208,7 @@ namespace PxCameraManager
                 }
 
                 string StrIpAddress;
-                StrIpAddress = _Node.Attributes.GetNamedItem("IpAddress").Value.ToString();
+                StrIpAddress = _Node.Attributes.GetNamedItem("IpAddress").Value;
                 // The format is "address:udpPort:tcpPort". The saved UDP port is ignored and
                 // recomputed from the address.
                 var Splitted = StrIpAddress.Split(':');
@@ -1226,8 +1226,8 @@ namespace PxCameraManager
 
                 TcpIpPort = int.Parse(Splitted[2]);
 
-                DllPath = _Node.Attributes.GetNamedItem("DllPath").Value.ToString();
-                DllNameSpace = _Node.Attributes.GetNamedItem("DllNameSpace").Value.ToString();
+                DllPath = _Node.Attributes.GetNamedItem("DllPath").Value;
+                DllNameSpace = _Node.Attributes.GetNamedItem("DllNameSpace").Value;
 
 
                 if (UseCamera == true)
@@ -1245,26 +1245,26 @@ namespace PxCameraManager
 
 
                 string StrVal;
-                StrVal = _Node.Attributes.GetNamedItem("BrighTness").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("BrighTness").Value;
                 BrighTness = Double.Parse(StrVal, NewProvider);
 
 
-                StrVal = _Node.Attributes.GetNamedItem("Saturation").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("Saturation").Value;
                 Saturation = Double.Parse(StrVal, NewProvider);
-                StrVal = _Node.Attributes.GetNamedItem("Contrast").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("Contrast").Value;
                 Contrast = Double.Parse(StrVal, NewProvider);
-                StrVal = _Node.Attributes.GetNamedItem("SharpNess").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("SharpNess").Value;
                 SharpNess = Double.Parse(StrVal, NewProvider);
-                StrVal = _Node.Attributes.GetNamedItem("Gamma").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("Gamma").Value;
                 Gamma = Double.Parse(StrVal, NewProvider);
-                StrVal = _Node.Attributes.GetNamedItem("BackLight").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("BackLight").Value;
                 BackLight = Double.Parse(StrVal, NewProvider);
 
                 try
                 {
                     // Read before Exposure, so that the Exposure setter knows whether auto mode
                     // should keep the value from being sent.
-                    StrVal = _Node.Attributes.GetNamedItem("AutoExposure").Value.ToString();
+                    StrVal = _Node.Attributes.GetNamedItem("AutoExposure").Value;
                     AutoExposure = Double.Parse(StrVal, NewProvider);
                 }
                 catch
@@ -1272,13 +1272,13 @@ namespace PxCameraManager
                     // Falls back to mode 1 when the attribute is missing or invalid.
                     AutoExposure = 1;
                 }
-                StrVal = _Node.Attributes.GetNamedItem("Exposure").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("Exposure").Value;
                 Exposure = Double.Parse(StrVal, NewProvider);
 
 
                 try
                 {
-                    StrVal = _Node.Attributes.GetNamedItem("PowerLed").Value.ToString();
+                    StrVal = _Node.Attributes.GetNamedItem("PowerLed").Value;
                     PowerLed = byte.Parse(StrVal);
                 }
                 catch
@@ -1292,20 +1292,20 @@ namespace PxCameraManager
                 // including values already read.
                 try
                 {
-                    StrVal = _Node.Attributes.GetNamedItem("Gain").Value.ToString();
+                    StrVal = _Node.Attributes.GetNamedItem("Gain").Value;
                     Gain = Double.Parse(StrVal, NewProvider);
-                    StrVal = _Node.Attributes.GetNamedItem("WhiteAuto").Value.ToString();
+                    StrVal = _Node.Attributes.GetNamedItem("WhiteAuto").Value;
                     WhiteAuto = Double.Parse(StrVal, NewProvider);
-                    StrVal = _Node.Attributes.GetNamedItem("WhiteBalance").Value.ToString();
+                    StrVal = _Node.Attributes.GetNamedItem("WhiteBalance").Value;
                     WhiteBalance = Double.Parse(StrVal, NewProvider);
 
-                    StrVal = _Node.Attributes.GetNamedItem("EnableColorCorrection").Value.ToString();
+                    StrVal = _Node.Attributes.GetNamedItem("EnableColorCorrection").Value;
                     EnableColorCorrection = int.Parse(StrVal);
-                    StrVal = _Node.Attributes.GetNamedItem("ColorRedCorrection").Value.ToString();
+                    StrVal = _Node.Attributes.GetNamedItem("ColorRedCorrection").Value;
                     ColorRedCorrection = byte.Parse(StrVal);
-                    StrVal = _Node.Attributes.GetNamedItem("ColorGreenCorrection").Value.ToString();
+                    StrVal = _Node.Attributes.GetNamedItem("ColorGreenCorrection").Value;
                     ColorGreenCorrection = byte.Parse(StrVal);
-                    StrVal = _Node.Attributes.GetNamedItem("ColorBlueCorrection").Value.ToString();
+                    StrVal = _Node.Attributes.GetNamedItem("ColorBlueCorrection").Value;
                     ColorBlueCorrection = byte.Parse(StrVal);
                 }
                 catch
@@ -1319,29 +1319,29 @@ namespace PxCameraManager
                     ColorBlueCorrection = 0;
                 }
 
-                StrVal = _Node.Attributes.GetNamedItem("Hue").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("Hue").Value;
                 Hue = Double.Parse(StrVal, NewProvider);
 
-                StrVal = _Node.Attributes.GetNamedItem("ConversionFactorMM").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("ConversionFactorMM").Value;
                 ConversionFactorMM = Double.Parse(StrVal, NewProvider);
 
-                StrVal = _Node.Attributes.GetNamedItem("CameraRotationAngle").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("CameraRotationAngle").Value;
                 CameraRotationAngle = Double.Parse(StrVal, NewProvider);
 
-                StrVal = _Node.Attributes.GetNamedItem("CameraRotationXcenter").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("CameraRotationXcenter").Value;
                 CameraRotationXcenter = Double.Parse(StrVal, NewProvider);
 
 
-                StrVal = _Node.Attributes.GetNamedItem("CameraRotationYcenter").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("CameraRotationYcenter").Value;
                 CameraRotationYcenter = Double.Parse(StrVal, NewProvider);
 
-                StrVal = _Node.Attributes.GetNamedItem("LedOn").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("LedOn").Value;
                 LedOn = byte.Parse(StrVal);
 
-                StrVal = _Node.Attributes.GetNamedItem("DelayLedOn").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("DelayLedOn").Value;
                 DelayLedOn = int.Parse(StrVal);
 
-                StrVal = _Node.Attributes.GetNamedItem("ImagesAdd").Value.ToString();
+                StrVal = _Node.Attributes.GetNamedItem("ImagesAdd").Value;
                 ImagesAdd = int.Parse(StrVal);
 
 
@@ -1349,7 +1349,7 @@ namespace PxCameraManager
                 {
                     // Read before ManualFocus, because the manual value is sent only when
                     // autofocus is off.
-                    StrVal = _Node.Attributes.GetNamedItem("AutoFocus").Value.ToString();
+                    StrVal = _Node.Attributes.GetNamedItem("AutoFocus").Value;
                     AutoFocus = Double.Parse(StrVal, NewProvider);
                 }
                 catch
@@ -1361,7 +1361,7 @@ namespace PxCameraManager
                 //Force to avoid problem same column
                 try
                 {
-                    StrVal = _Node.Attributes.GetNamedItem("ManualFocus").Value.ToString();
+                    StrVal = _Node.Attributes.GetNamedItem("ManualFocus").Value;
                     // With autofocus on, the camera's current focus is cached directly, which
                     // bypasses the setter and sends nothing.
                     if (AutoFocus == 1)
@@ -1376,7 +1376,7 @@ namespace PxCameraManager
 
                 try
                 {
-                    StrVal = _Node.Attributes.GetNamedItem("PowerLineFrequency").Value.ToString();
+                    StrVal = _Node.Attributes.GetNamedItem("PowerLineFrequency").Value;
                     PowerLineFrequency = Double.Parse(StrVal, NewProvider);
                 }
                 catch
