@@ -255,7 +255,7 @@ namespace NorreVo
             XmlNode _BorderSetNode = _BorderNode.SelectSingleNode("Border");
             // This throws if the Border node or its Value attribute is missing. The exception
             // propagates, because only parsing is inside the try block.
-            String[] _BorderSString = _BorderSetNode.Attributes.GetNamedItem("Value").Value.ToString().Split(',');
+            String[] _BorderSString = _BorderSetNode.Attributes.GetNamedItem("Value").Value.Split(',');
             // The layout is Left,Right,Top,Bottom,Blue,Green,Red, which matches what GetCfgBorder
             // writes.
             if (_BorderSString.Length != 7) return false;

@@ -649,9 +649,9 @@ namespace NorreVo
             {
                 EqualizeHist = PxVisionUtility.PxGeneral.GetElementI(XmlCfgFiltro, "EqualizeHist");
                 XmlNode XmlMorpho = XmlCfgFiltro.SelectSingleNode("Morphology");
-                Morphology = int.Parse(XmlMorpho.Attributes.GetNamedItem("Type").Value.ToString());
-                MorphologySize = int.Parse(XmlMorpho.Attributes.GetNamedItem("Size").Value.ToString());
-                MorphologyIterations = int.Parse(XmlMorpho.Attributes.GetNamedItem("Iterations").Value.ToString());
+                Morphology = int.Parse(XmlMorpho.Attributes.GetNamedItem("Type").Value);
+                MorphologySize = int.Parse(XmlMorpho.Attributes.GetNamedItem("Size").Value);
+                MorphologyIterations = int.Parse(XmlMorpho.Attributes.GetNamedItem("Iterations").Value);
             }
             catch
             {
@@ -663,14 +663,14 @@ namespace NorreVo
             Gamma = PxVisionUtility.PxGeneral.GetElementD(XmlCfgFiltro, "Gamma");
             GrayImage = PxVisionUtility.PxGeneral.GetElementI(XmlCfgFiltro, "GrayImage");
             XmlNode XmlThreSholds = XmlCfgFiltro.SelectSingleNode("ThresHold");
-            ThresholdPtr = int.Parse(XmlThreSholds.Attributes.GetNamedItem("Type").Value.ToString());
-            ThreSholdValue = double.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdValue").Value.ToString(), MyPxCore.NewProvider);
-            ThreSholdMaxValue = double.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdMaxValue").Value.ToString(), MyPxCore.NewProvider);
+            ThresholdPtr = int.Parse(XmlThreSholds.Attributes.GetNamedItem("Type").Value);
+            ThreSholdValue = double.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdValue").Value, MyPxCore.NewProvider);
+            ThreSholdMaxValue = double.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdMaxValue").Value, MyPxCore.NewProvider);
             //Estos siguientes son los cargar en version anterior,
             //puede que ahora ya no carge
             try
             {
-                AdaptiveParam1 = int.Parse(XmlThreSholds.Attributes.GetNamedItem("AdaptiveParam1").Value.ToString());
+                AdaptiveParam1 = int.Parse(XmlThreSholds.Attributes.GetNamedItem("AdaptiveParam1").Value);
             }
             catch
             {
@@ -678,18 +678,18 @@ namespace NorreVo
             }
             try
             {
-                ThreSholdRmin = byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdRmin").Value.ToString());
-                ThreSholdRmax = byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdRmax").Value.ToString());
-                ThreSholdGmin = byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdGmin").Value.ToString());
-                ThreSholdGmax = byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdGmax").Value.ToString());
-                ThreSholdBmin = byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdBmin").Value.ToString());
-                ThreSholdBmax = byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdBmax").Value.ToString());
-                ThreSholdHmin = int.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdHmin").Value.ToString());
-                ThreSholdHmax= int.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdHmax").Value.ToString());
-                ThreSholdSmin = byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdSmin").Value.ToString());
-                ThreSholdSmax= byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdSmax").Value.ToString());
-                ThreSholdVmin = byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdVmin").Value.ToString());
-                ThreSholdVmax = byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdVmax").Value.ToString());
+                ThreSholdRmin = byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdRmin").Value);
+                ThreSholdRmax = byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdRmax").Value);
+                ThreSholdGmin = byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdGmin").Value);
+                ThreSholdGmax = byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdGmax").Value);
+                ThreSholdBmin = byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdBmin").Value);
+                ThreSholdBmax = byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdBmax").Value);
+                ThreSholdHmin = int.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdHmin").Value);
+                ThreSholdHmax= int.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdHmax").Value);
+                ThreSholdSmin = byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdSmin").Value);
+                ThreSholdSmax= byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdSmax").Value);
+                ThreSholdVmin = byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdVmin").Value);
+                ThreSholdVmax = byte.Parse(XmlThreSholds.Attributes.GetNamedItem("ThreSholdVmax").Value);
             }
             catch
             {
@@ -700,11 +700,11 @@ namespace NorreVo
                 ThreSholdVmax = ThreSholdSmax = 255;
             }
             XmlNode XmlCanny = XmlCfgFiltro.SelectSingleNode("Canny");
-            CannyThreShold1 = double.Parse(XmlCanny.Attributes.GetNamedItem("CannyThreShold1").Value.ToString(), MyPxCore.NewProvider);
-            CannyThreShold2 = double.Parse(XmlCanny.Attributes.GetNamedItem("CannyThreShold2").Value.ToString(), MyPxCore.NewProvider);
+            CannyThreShold1 = double.Parse(XmlCanny.Attributes.GetNamedItem("CannyThreShold1").Value, MyPxCore.NewProvider);
+            CannyThreShold2 = double.Parse(XmlCanny.Attributes.GetNamedItem("CannyThreShold2").Value, MyPxCore.NewProvider);
             XmlNode XmlAlphaBeta = XmlCfgFiltro.SelectSingleNode("ImageContrast");
-            Alpha = double.Parse(XmlAlphaBeta.Attributes.GetNamedItem("Alpha").Value.ToString(), MyPxCore.NewProvider);
-            Beta = int.Parse(XmlAlphaBeta.Attributes.GetNamedItem("Beta").Value.ToString());
+            Alpha = double.Parse(XmlAlphaBeta.Attributes.GetNamedItem("Alpha").Value, MyPxCore.NewProvider);
+            Beta = int.Parse(XmlAlphaBeta.Attributes.GetNamedItem("Beta").Value);
             try
             {
                 XmlNode XmlPuntFilters = XmlCfgFiltro.SelectSingleNode("FilterPosition");

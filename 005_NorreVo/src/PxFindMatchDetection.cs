@@ -161,7 +161,7 @@ namespace NorreVo
             XmlNode _NodeFile = _Node.SelectSingleNode("ModelImage");
             try 
             {
-                ModelImage = _NodeFile.Attributes.GetNamedItem("Value").Value.ToString();
+                ModelImage = _NodeFile.Attributes.GetNamedItem("Value").Value;
             }
             catch
             {

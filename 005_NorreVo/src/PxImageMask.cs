@@ -89,7 +89,7 @@ namespace NorreVo {
                 var m = Node.SelectSingleNode("MaskImage");
                 // A missing MaskImage node or Value attribute throws; the catch turns it into
                 // CfgLoadError.
-                MaskImage = m.Attributes.GetNamedItem("Value").Value.ToString();
+                MaskImage = m.Attributes.GetNamedItem("Value").Value;
                 if (!PxGeneral.LoadRegion(Node, out Rectangle Rect)) return PxCore.PxVisionError.CfgLoadError;
                 CameraRegion = Rect;
 

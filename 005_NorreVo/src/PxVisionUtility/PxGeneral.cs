@@ -166,7 +166,7 @@ namespace PxVisionUtility
             XmlNode Node = _Element.SelectSingleNode(_Name);
             // Throws if the child node or its Value attribute is missing, because the lookups are
             // not null-checked.
-            return Node.Attributes.GetNamedItem("Value").Value.ToString();
+            return Node.Attributes.GetNamedItem("Value").Value;
         }
 
         /// <summary>
@@ -175,30 +175,30 @@ namespace PxVisionUtility
         /// </summary>
         public static int GetElementIset(XmlNode _Element, String _Name)
         {
-            string Val = _Element.Attributes.GetNamedItem(_Name).Value.ToString();
+            string Val = _Element.Attributes.GetNamedItem(_Name).Value;
             return int.Parse(Val);
         }
 
         public static byte GetElementBset(XmlNode _Element, String _Name)
         {
-            string Val = _Element.Attributes.GetNamedItem(_Name).Value.ToString();
+            string Val = _Element.Attributes.GetNamedItem(_Name).Value;
             return byte.Parse(Val);
         }
 
         public static String GetElementStringset(XmlNode _Element, String _Name)
         {
-            return _Element.Attributes.GetNamedItem(_Name).Value.ToString();
+            return _Element.Attributes.GetNamedItem(_Name).Value;
         }
 
         public static Boolean GetElementBoolset(XmlNode _Element, String _Name)
         {
-            string Val = _Element.Attributes.GetNamedItem(_Name).Value.ToString();
+            string Val = _Element.Attributes.GetNamedItem(_Name).Value;
             return Boolean.Parse(Val);
         }
 
         public static double GetElementDset(XmlNode _Element, String _Name)
         {
-            string Val = _Element.Attributes.GetNamedItem(_Name).Value.ToString();
+            string Val = _Element.Attributes.GetNamedItem(_Name).Value;
             return double.Parse(Val, MyPxCore.NewProvider);
         }
 
@@ -278,7 +278,7 @@ namespace PxVisionUtility
         {
             _Region = new Rectangle();
             XmlNode Node = _RegionNode.SelectSingleNode("CameraRegion");
-            string NodeAsText = Node.Attributes.GetNamedItem("Value").Value.ToString();
+            string NodeAsText = Node.Attributes.GetNamedItem("Value").Value;
             string[] Values = NodeAsText.Split(',');
             // The value must be exactly "X,Y,W,H"; any other count, or any part that is not an
             // integer, returns false with _Region left empty.
