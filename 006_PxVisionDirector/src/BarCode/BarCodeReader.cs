@@ -41,7 +41,6 @@ namespace BarCode
 			}
 			else
 			{
-				_Temp = new Mat();
 				_Temp = InputImage;
 			}
 			_FilterFrames();

@@ -68,9 +68,7 @@ namespace Ocr
             }
             else
             {
-                // The new Mat is replaced at once, so the caller's image itself is filtered and
-                // returned.
-                _Temp = new Mat();
+                // _Temp is not a copy, so the caller's image itself is filtered and returned.
                 _Temp = InputImage;
             }
 

@@ -80,7 +80,6 @@ namespace PxContours
             }
             else
             {
-                _Temp = new Emgu.CV.Mat();
                 _Temp = InputImage;
             }
 

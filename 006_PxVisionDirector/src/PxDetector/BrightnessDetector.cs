@@ -96,7 +96,6 @@ namespace PxDetector
             }
             else
             {
-                _Temp = new Mat();
                 _Temp = InputImage;
             }
 

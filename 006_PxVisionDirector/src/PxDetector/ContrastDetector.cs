@@ -97,7 +97,6 @@ namespace PxDetector
             }
             else
             {
-                _Temp = new Mat();
                 _Temp = InputImage;
             }
 

@@ -35,7 +35,6 @@ namespace PxDetector
 			}
 			else
 			{
-				_Temp = new Mat();
 				_Temp = InputImage;
 			}
 			GrayDetectorData = _FilterFrames();

@@ -48,9 +48,8 @@ namespace PxGenericDetector
             }
             else
             {
-                // The new Mat is replaced on the next line, so the caller's image itself becomes
-                // the working frame and the filtering that follows starts from it.
-                _Temp = new Emgu.CV.Mat();
+                // _Temp is not a copy, so the caller's image itself becomes the working frame and
+                // the filtering that follows starts from it.
                 _Temp = InputImage;
             }
 

@@ -45,9 +45,7 @@ namespace PxGenericDetector
             }
             else
             {
-                // The new Mat is replaced on the next line, so the caller's image itself becomes
-                // the working frame.
-                _Temp = new Emgu.CV.Mat();
+                // _Temp is not a copy, so the caller's image itself becomes the working frame.
                 _Temp = InputImage;
             }
 

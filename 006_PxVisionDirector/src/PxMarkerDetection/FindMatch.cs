@@ -96,7 +96,6 @@ namespace PxMarkerDetection
             }
             else
             {
-                _Temp = new Mat();
                 _Temp = InputImage;
             }
 
@@ -201,7 +200,6 @@ namespace PxMarkerDetection
             }
             else
             {
-                _Temp = new Mat();
                 _Temp = InputImage;
             }
 

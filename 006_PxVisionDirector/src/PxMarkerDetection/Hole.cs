@@ -105,7 +105,6 @@ namespace PxMarkerDetection
             }
             else
             {
-                _Temp = new Mat();
                 _Temp = InputImage;
             }
 

@@ -134,7 +134,6 @@ namespace PxMarkerDetection
             }
             else
             {
-                _Temp = new Mat();
                 _Temp = InputImage;
             }
             // Filtering must run before Image is set, because it replaces _Temp with the filtered

@@ -115,7 +115,6 @@ namespace PxMarkerDetection
             }
             else
             {
-                _Temp = new Mat();
                 _Temp = InputImage;
             }
             // Filtering replaces _Temp with the filtered frame, so Image below is the filtered

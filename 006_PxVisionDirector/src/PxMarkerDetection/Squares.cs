@@ -95,10 +95,8 @@ namespace PxMarkerDetection
             }
             else
             {
-                // The new Mat is overwritten right away by the reference assignment, so _Temp
-                // becomes the caller's own Mat, and the filtering below works on that object
-                // rather than on a copy.
-                _Temp = new Mat();
+                // The reference assignment makes _Temp the caller's own Mat, so the filtering below
+                // works on that object rather than on a copy.
                 _Temp = InputImage;
             }
             _FilterFrames();

@@ -87,7 +87,6 @@ namespace PxMeasures
             }
             else
             {
-                _Temp = new Mat();
                 _Temp = InputImage;
             }
 

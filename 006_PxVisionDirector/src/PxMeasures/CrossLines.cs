@@ -89,7 +89,6 @@ namespace PxMeasures
             }
             else
             {
-                _Temp = new Mat();
                 _Temp = InputImage;
             }
 

@@ -50,7 +50,6 @@ namespace PxMeasures
             }
             else
             {
-                _Temp = new Mat();
                 _Temp = InputImage;
             }
 

@@ -91,7 +91,6 @@ namespace PxMeasures
             }
             else
             {
-                _Temp = new Mat();
                 _Temp = InputImage;
             }
 

@@ -49,7 +49,6 @@ namespace PxMeasures
             }
             else
             {
-                _Temp = new Mat();
                 _Temp = InputImage;
             }
 

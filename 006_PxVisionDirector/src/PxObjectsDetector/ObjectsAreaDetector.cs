@@ -69,7 +69,6 @@ namespace PxObjectsDetector
             }
             else
             {
-                _Temp = new Mat();
                 _Temp = InputImage;
             }
             // The original is cloned before filtering, because the filtering below replaces _Temp

@@ -75,9 +75,7 @@ namespace PxProbe
             }
             else
             {
-                // The new Mat is discarded at once; _Temp ends up referencing the caller's Mat,
-                // not a copy.
-                _Temp = new Mat();
+                // _Temp ends up referencing the caller's Mat, not a copy.
                 _Temp = InputImage;
             }
 

@@ -73,8 +73,7 @@ namespace PxProbe
             }
             else
             {
-                // The new Mat is discarded; _Temp references the caller's Mat, not a copy.
-                _Temp = new Mat();
+                // _Temp references the caller's Mat, not a copy.
                 _Temp = InputImage;
             }
 

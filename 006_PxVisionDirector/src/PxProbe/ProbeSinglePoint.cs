@@ -80,9 +80,8 @@ namespace PxProbe
             }
             else
             {
-                // The new Mat is replaced by InputImage on the next line, so the caller's image
-                // itself is what gets filtered and returned.
-                _Temp = new Mat();
+                // _Temp takes InputImage itself, not a copy, so the caller's image is what gets
+                // filtered and returned.
                 _Temp = InputImage;
             }
 
