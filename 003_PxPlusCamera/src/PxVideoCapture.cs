@@ -174,8 +174,7 @@ namespace PxPlusCamera
                 if (AddImages > 1)
                 {
                     CvInvoke.Imdecode(_Data, ImreadModes.Unchanged, _GrabMat);
-                    Mat _ResultMat = new Mat();
-                    _ResultMat = _GrabMat.Clone();
+                    Mat _ResultMat = _GrabMat.Clone();
                     AddImages--;
                     for (int i = 0; i < AddImages; i++)
                     {
