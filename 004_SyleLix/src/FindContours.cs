@@ -408,7 +408,6 @@ namespace SyleLix
         void _SaveScreen()
         {
             Mat _Mt = new Mat(_SaveImageOut.Mat, _RectSaveScreen);
-            _SaveScreenROI = new Mat();
             _SaveScreenROI = _Mt.Clone();
         }
 

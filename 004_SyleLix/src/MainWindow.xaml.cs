@@ -884,8 +884,7 @@ namespace SyleLix
           // of 100 becomes 255.
           if (Count > 1)
           {
-            Mat Dummy = new Mat();
-            Dummy = FrameCapture.Clone();
+            Mat Dummy = FrameCapture.Clone();
             // The clone already holds one copy, so only Count-1 more additions are needed.
             Count--;
             for (int t = 0; t < Count; t++)
