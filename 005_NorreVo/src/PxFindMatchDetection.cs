@@ -118,7 +118,6 @@ namespace NorreVo
             {
                 try
                 {
-                    ModelImageMat = new Mat();
                     ModelImageMat = CvInvoke.Imread(ModelImage, ImreadModes.AnyColor);
                 }
                 catch
