@@ -884,14 +884,14 @@ namespace SyleLix
           // of 100 becomes 255.
           if (Count > 1)
           {
-            Mat Dummy = FrameCapture.Clone();
+            Mat Sum = FrameCapture.Clone();
             // The clone already holds one copy, so only Count-1 more additions are needed.
             Count--;
             for (int t = 0; t < Count; t++)
             {
-              CvInvoke.Add(Dummy, FrameCapture, Dummy);
+              CvInvoke.Add(Sum, FrameCapture, Sum);
             }
-            FrameCapture = Dummy.Clone();
+            FrameCapture = Sum.Clone();
           }
           CaptureVideoFrame();
           return; 
