@@ -87,7 +87,7 @@ namespace PxCameraManager
         /// Here are saved the parameters to apply the camera correction
         /// </summary>
         public double[] MatrixPar = new double[10];
-        private bool StopThread = false;
+        private bool CaptureRunning = false;
         private NumberFormatInfo NewProvider = new NumberFormatInfo();
         private Mat _AddImages = new Mat();
 
@@ -839,12 +839,12 @@ namespace PxCameraManager
 
 
         /// <summary>
-        /// Runs until StopThread becomes false. Each pass grabs ImagesAdd images and raises
+        /// Runs until CaptureRunning becomes false. Each pass grabs ImagesAdd images and raises
         /// ImageGrabbed on this worker thread, not on the UI thread.
         /// </summary>
         private void CaptureImage()
         {
-            while (StopThread)
+            while (CaptureRunning)
             {
                 CaptureVideo.Grab(ImagesAdd);
                 ImageGrabbed?.Invoke(this, new EventArgs());
@@ -855,7 +855,7 @@ namespace PxCameraManager
         {
             // Clearing the flag lets the capture loop end after its current pass, which is waited
             // for before the driver is released.
-            StopThread = false;
+            CaptureRunning = false;
             if (CaptureThread.IsAlive && Thread.CurrentThread != CaptureThread)
                 CaptureThread.Join();
             CaptureVideo.Dispose();
@@ -973,7 +973,7 @@ namespace PxCameraManager
             // again, so the same thread keeps running.
             if (CaptureThread.ThreadState == ThreadState.Running)
                 StopCapture();
-            StopThread = true;
+            CaptureRunning = true;
             if (CaptureThread.ThreadState == ThreadState.Stopped)
                 CaptureThread = new System.Threading.Thread(CaptureImage);
             try
@@ -990,7 +990,7 @@ namespace PxCameraManager
         public void StopCapture()
         {
             DecativateLed();
-            StopThread = false;
+            CaptureRunning = false;
         }
 
         /// <summary>
@@ -1601,7 +1601,7 @@ namespace PxCameraManager
         {
             // A single grab stops continuous capture first, so the two do not compete for the
             // driver.
-            if (StopThread) StopCapture();
+            if (CaptureRunning) StopCapture();
             if (CaptureThread.IsAlive && Thread.CurrentThread != CaptureThread)
                 CaptureThread.Join();
             ActivateLed();
