@@ -779,9 +779,9 @@ namespace NorreVo
                         // Region perimeter, e.g. 640x480 gives 2240. If the first contour's length
                         // is within 2 percent of it, that contour is taken to be the region border
                         // itself and skipped.
-                        double _Taxedarea = CameraRegion.Width * 2 + CameraRegion.Height * 2;
-                        double _diffarea = (_Taxedarea * 100.0 / _CurrentLen) - 100.0;
-                    if (Math.Abs(_diffarea) <= 2) continue;
+                        double _RegionPerimeter = CameraRegion.Width * 2 + CameraRegion.Height * 2;
+                        double _PerimeterDiffPercent = (_RegionPerimeter * 100.0 / _CurrentLen) - 100.0;
+                    if (Math.Abs(_PerimeterDiffPercent) <= 2) continue;
                 }
                 //test to know if it's greater or smaller than a certain len
                 if (_TestMinMaxLen(_CurrentLen,i)) continue;
