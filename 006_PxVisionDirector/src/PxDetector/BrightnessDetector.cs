@@ -142,7 +142,7 @@ namespace PxDetector
 
             if (Error != PxCore.PxVisionError.VisionNoError || BrightnessOut == null)
             {
-                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                 MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Brightness Detector Get Data Error");
                 return;
@@ -189,7 +189,7 @@ namespace PxDetector
             byte BrightnessDetectorNumber = MyVisionDirector.MyPxEthServer.MyCommandManager.GetByte();
             if (BrightnessDetectorNumber == 0)
             {
-                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                 MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Brightness Detector Set Par Error");
                 return;

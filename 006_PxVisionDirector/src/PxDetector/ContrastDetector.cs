@@ -143,7 +143,7 @@ namespace PxDetector
 
             if (Error != PxCore.PxVisionError.VisionNoError || ContrastOut == null)
             {
-                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                 MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Contrast Detector Get Data Error");
                 return;
@@ -190,7 +190,7 @@ namespace PxDetector
             byte ContrastDetectorNumber = MyVisionDirector.MyPxEthServer.MyCommandManager.GetByte();
             if (ContrastDetectorNumber == 0)
             {
-                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                 MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Contrast Detector Set Par Error");
                 return;

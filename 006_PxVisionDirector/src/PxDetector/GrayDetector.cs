@@ -71,7 +71,7 @@ namespace PxDetector
 			NorreVo.PxCore.PxVisionError Error = MyVisionDirector.MyGrayDetector.GetGrayDetector(out Result, out Image);
 			if (Error != NorreVo.PxCore.PxVisionError.VisionNoError)
 			{
-				MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCore.PxVisionError.VisionNoError;
+				MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
 				MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
 				MyVisionDirector.MyPxEthServer.CommandReceived ?.Invoke("Gray Detector Get Error");
 				return;
@@ -100,7 +100,7 @@ namespace PxDetector
 			byte Lenght = MyVisionDirector.MyPxEthServer.MyCommandManager.GetByte();
 			if (Lenght == 0)
 			{
-				MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCore.PxVisionError.VisionNoError;
+				MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
 				MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
 				MyVisionDirector.MyPxEthServer.CommandReceived ?.Invoke("Gray Detector Set Par Error");
 				return;

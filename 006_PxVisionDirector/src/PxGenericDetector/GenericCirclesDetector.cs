@@ -119,7 +119,7 @@ namespace PxGenericDetector
             var Error = MyVisionDirector.MyGenericCirclesDetector.GetGenericCirclesDetector(out var Circles, out var Image);
             if (Error != PxCore.PxVisionError.VisionNoError)
             {
-                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                 MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Generic Circles Get Data Error");
                 return;

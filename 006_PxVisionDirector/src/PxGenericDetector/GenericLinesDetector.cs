@@ -88,7 +88,7 @@ namespace PxGenericDetector
             var Error = MyVisionDirector.MyGenericLinesDetector.GetGenericLinesDetector(out var Lines, out var Image);
             if (Error != PxCore.PxVisionError.VisionNoError)
             {
-                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                 MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Generic Lines Get Data Error");
                 return;

@@ -131,7 +131,7 @@ namespace PxMeasures
             PxCore.PxVisionError _Err = MyVisionDirector.MyCalliper.GetCalliper(out _Meas, out _Mat);
             if (_Err != PxCore.PxVisionError.VisionNoError)
             {
-                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                 if (MyVisionDirector.MyPxEthServer.CommandReceived != null) MyVisionDirector.MyPxEthServer.CommandReceived("Calliper Get Data Error");
                 return;

@@ -131,7 +131,7 @@ namespace PxMeasures
             _Error = MyVisionDirector.MyCrossLines.GetCrossLines(out CrossLines, out _Image);
             if (_Error != PxVisionError.VisionNoError || CrossLines == null)
             {
-                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                 MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Cross Lines Get Data Error");
                 return;

@@ -131,7 +131,7 @@ namespace PxMeasures
             PxVisionError _Error = MyVisionDirector.MyCrossSection.GetCrossSection(out PxCrossSectionSet[] CrossSection, out _Image);
             if (_Error != PxVisionError.VisionNoError || CrossSection == null)
             {
-                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                 MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Cross Section Get Data Error");
                 return;
@@ -178,7 +178,7 @@ namespace PxMeasures
             byte param = MyVisionDirector.MyPxEthServer.MyCommandManager.GetByte();
             if (param == 0)
             {
-                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                 MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Cross Section Set Par Error");
                 return;

@@ -86,7 +86,7 @@ namespace PxMeasures
             PxVisionError FramesError = MyVisionDirector.MyFitCircle.GetFitCircle(out PxFitCircleSet[] Measures, out Mat Image);
             if (FramesError != PxVisionError.VisionNoError)
             {
-                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                 MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Fit Circle Get Data Error");
                 return;

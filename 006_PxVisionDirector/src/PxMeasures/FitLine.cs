@@ -135,7 +135,7 @@ namespace PxMeasures
             Error = MyVisionDirector.MyFitLine.GetFitLine(out PxFitLineSet[] FitLineOut, out Mat Img);
             if (Error != PxCore.PxVisionError.VisionNoError || FitLineOut == null)
             {
-                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                 MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Fit Line Get Data Error");
                 return;

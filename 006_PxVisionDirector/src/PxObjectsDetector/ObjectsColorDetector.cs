@@ -187,7 +187,7 @@ namespace PxObjectsDetector
             if (er != PxCore.PxVisionError.VisionNoError)
             {
                 //Send error
-                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                 if (MyVisionDirector.MyPxEthServer.CommandReceived != null) MyVisionDirector.MyPxEthServer.CommandReceived("Obj Color Detector Get Data Error");
                 return;
@@ -278,7 +278,7 @@ namespace PxObjectsDetector
             if (ObjectColorDetectorNumber == 0)
             {
                 //Send error
-                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                 if (MyVisionDirector.MyPxEthServer.CommandReceived != null) MyVisionDirector.MyPxEthServer.CommandReceived("Obj Color Detector Set Par Error");
                 return;

@@ -129,7 +129,7 @@ namespace PxProbe
             Error = MyVisionDirector.MyProbeSinglePoint.GetProbeSinglePoint(out PData, out Image);
             if (Error != PxCore.PxVisionError.VisionNoError)
             {
-                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
 
                 if (MyVisionDirector.MyPxEthServer.CommandReceived != null)
@@ -196,7 +196,7 @@ namespace PxProbe
             // A count of zero is refused with command byte 0 and the stored settings are kept.
             if(CountData == 0)
             {
-                MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
                 MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
 
                 if (MyVisionDirector.MyPxEthServer.CommandReceived != null)

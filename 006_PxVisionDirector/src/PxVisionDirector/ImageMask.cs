@@ -265,7 +265,7 @@ namespace PxVisionDirector
                 if (maskPath == null || !_IsInModelImagesPath(maskPath))
                 {
                     //Send error
-                    MyVisionDirector.MyPxEthServer.SendMessage[4] = 0;
+                    MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
                     MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
                     if (MyVisionDirector.MyPxEthServer.CommandReceived != null) MyVisionDirector.MyPxEthServer.CommandReceived("Image Mask Set Par Error");
                     return;

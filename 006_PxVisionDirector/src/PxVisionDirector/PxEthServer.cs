@@ -254,7 +254,7 @@ namespace PxVisionDirector
                 CommandReceived?.Invoke("Command " + ReceiveMessage[4] + " Error: " + ex.Message);
             }
             if (_Replied) return;
-            SendMessage[4] = 0;
+            SendMessage[4] = (byte)PxCommand.MainCommand.Error;
             MyCommandManager.Send(5);
         }
 
