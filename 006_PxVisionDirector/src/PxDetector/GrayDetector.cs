@@ -55,11 +55,11 @@ namespace PxDetector
 		internal void Server()
 		{
 			//ReadPar
-			if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 0) _ReadPar();
+			if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.ReadParameter) _ReadPar();
 			//SetPar
-			if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 1) _SetPar();
+			if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.SetParameter) _SetPar();
 			//Get
-			if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 2) _Get();
+			if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.GetData) _Get();
 		}
 
 

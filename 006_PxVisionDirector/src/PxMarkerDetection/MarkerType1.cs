@@ -157,9 +157,9 @@ namespace PxMarkerDetection
         {
             // Byte 5 of the request selects the action: 0 reads the parameters, 1 sets them, 2
             // runs a detection.
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 0) _ReadPar();
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 1) _SetPar();
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 2) _Get();
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.ReadParameter) _ReadPar();
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.SetParameter) _SetPar();
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.GetData) _Get();
         }
 
         /// <summary>

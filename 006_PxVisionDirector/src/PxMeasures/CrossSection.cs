@@ -115,11 +115,11 @@ namespace PxMeasures
 
         internal void Server()
         {
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 0)
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.ReadParameter)
                 _ReadPar();
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 1)
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.SetParameter)
                 _SetPar();
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 2)
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.GetData)
                 _Get();
 
         }

@@ -72,9 +72,9 @@ namespace PxMeasures
 
         internal void Server()
         {
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 0) _ReadPar();
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 1) _SetPar();
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 2) _Get();
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.ReadParameter) _ReadPar();
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.SetParameter) _SetPar();
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.GetData) _Get();
         }
 
         private void _Get()

@@ -157,15 +157,15 @@ namespace PxObjectsDetector
         internal void Server()
         {
             //Read
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 0)
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.ReadParameter)
                 _ReadPar();
 
             //Set
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 1)
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.SetParameter)
                 _SetPar();
 
             //Get
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 2)
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.GetData)
                 _Get();
         }
 

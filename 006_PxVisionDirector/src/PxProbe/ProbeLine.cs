@@ -104,9 +104,9 @@ namespace PxProbe
         /// </summary>
         internal void Server()
         {
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 0) _ReadPar();
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 1) _SetPar();
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 2) _Get();
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)NorreVo.PxCommand.ParameterMode.ReadParameter) _ReadPar();
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)NorreVo.PxCommand.ParameterMode.SetParameter) _SetPar();
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)NorreVo.PxCommand.ParameterMode.GetData) _Get();
         }
 
         /// <summary>

@@ -110,9 +110,9 @@ namespace PxProbe
         {
             // Byte 5 of the received message picks the sub-command: 0 reads settings, 1 sets them,
             // 2 runs the probes; any other value sends no reply.
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 0) _ReadPar();
-            if(MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 1) _SetPar();
-            if(MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 2) _Get();            
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.ReadParameter) _ReadPar();
+            if(MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.SetParameter) _SetPar();
+            if(MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.GetData) _Get();            
         }
 
         private void _Get()

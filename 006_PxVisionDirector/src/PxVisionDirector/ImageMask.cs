@@ -229,10 +229,10 @@ namespace PxVisionDirector
         internal void Server()
         {
             //Read
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 0)
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.ReadParameter)
                 _ReadPar();
             //Set
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 1)
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.SetParameter)
                 _SetPar();
         }
 

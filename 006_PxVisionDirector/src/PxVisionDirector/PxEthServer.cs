@@ -270,7 +270,7 @@ namespace PxVisionDirector
                 _Filter.GetErodeImage, _Filter.GetDilateImage, _Filter.GetThresholdImage, _Filter.GetCannyImage, _Filter.GetLaplacianImage, _Filter.GetMorphology };
             PxCommandManager _Manager = MyCommandManager;
             SendMessage[4] = 1;
-            if (ReceiveMessage[5] == 1)
+            if (ReceiveMessage[5] == (byte)PxCommand.ParameterMode.SetParameter)
             {
                 _Filter.GaussianBlur = _Manager.GetInt(); _Filter.Blur = _Manager.GetInt(); _Filter.MedianBlur = _Manager.GetInt(); _Filter.Laplacian = _Manager.GetInt();
                 _Filter.Erode = _Manager.GetInt(); _Filter.Dilate = _Manager.GetInt(); _Filter.Gamma = _Manager.GetIntD(10); _Filter.GrayImage = _Manager.GetInt();
@@ -291,7 +291,7 @@ namespace PxVisionDirector
                 CommandReceived?.Invoke("Filtering Set Par");
                 return;
             }
-            if (ReceiveMessage[5] != 0) return;
+            if (ReceiveMessage[5] != (byte)PxCommand.ParameterMode.ReadParameter) return;
             BufferPointer = 5;
             _Manager.SetInt(_Filter.GaussianBlur); _Manager.SetInt(_Filter.Blur); _Manager.SetInt(_Filter.MedianBlur); _Manager.SetInt(_Filter.Laplacian);
             _Manager.SetInt(_Filter.Erode); _Manager.SetInt(_Filter.Dilate); _Manager.SetIntD(_Filter.Gamma, 10); _Manager.SetInt(_Filter.GrayImage);

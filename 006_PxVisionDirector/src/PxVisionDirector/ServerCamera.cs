@@ -15,9 +15,9 @@ namespace PxVisionDirector
         {
             // Byte 5 of the received message picks the operation: 0 reads parameters, 1 sets them,
             // 2 grabs a frame.
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 0) _ReadPar();
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 1) _SetPar();
-            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == 2) Get();
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.ReadParameter) _ReadPar();
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.SetParameter) _SetPar();
+            if (MyVisionDirector.MyPxEthServer.ReceiveMessage[5] == (byte)PxCommand.ParameterMode.GetData) Get();
         }
         //--------------------------------------------------
         internal void Get()
