@@ -99,7 +99,7 @@ namespace BarCode
 				ImageDraw.GenericDraw.DrawCameraRegion(ref Temp, MyVisionDirector.MyPxCore.MyPxBarCodeReader.CameraRegion, new Emgu.CV.Structure.Bgr(System.Drawing.Color.Yellow), 2);
 				Image = Temp.Mat;
 			}
-			if (ShowResult > 0) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
+			if (ShowResult > (byte)DirectionImage.WithoutVisualization) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
 		}
 
 		private void _SetPar()

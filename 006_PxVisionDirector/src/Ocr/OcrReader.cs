@@ -142,7 +142,7 @@ namespace Ocr
 
             // Marking needs Image non-null; after a failed acquisition nothing is marked and the
             // image sent is empty.
-            if(ShowImage == 2 && Image != null)
+            if(ShowImage == (byte)PxCore.TypeShowImage.ShowModified && Image != null)
             {
                 Image<Bgr, byte> Frame = Image.ToImage<Bgr, byte>(false);
                 GenericDraw.DrawCameraRegion(
@@ -153,7 +153,7 @@ namespace Ocr
                 Image = Frame.Mat;
             }
 
-            if(ShowImage > 0) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
+            if(ShowImage > (byte)DirectionImage.WithoutVisualization) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
 
 
         }

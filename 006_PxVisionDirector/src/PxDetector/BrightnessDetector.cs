@@ -168,7 +168,7 @@ namespace PxDetector
 
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Brightness Detector Get Data");
 
-            if (Action == 2)
+            if (Action == (byte)PxCore.TypeShowImage.ShowModified)
             {
                 Image<Bgr, byte> TempImage = Img.ToImage<Bgr, byte>();
                 for (int i = 0; i < BrightnessOut.Length; i++)
@@ -179,7 +179,7 @@ namespace PxDetector
             }
 
 
-            if (Action > 0)
+            if (Action > (byte)DirectionImage.WithoutVisualization)
                 MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Img);
         }
 

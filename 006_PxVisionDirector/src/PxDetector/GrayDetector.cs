@@ -91,7 +91,7 @@ namespace PxDetector
 				for (int cnt = 0; cnt < Result.Length; cnt++) ImageDraw.DetectorDraw.DrawGrayDetector(Temp, Result[cnt], cnt, true, false);
 				Image = Temp.Mat;
 			}
-			if (ShowResult > 0) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
+			if (ShowResult > (byte)DirectionImage.WithoutVisualization) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
 		}
 
 		private void _SetPar()

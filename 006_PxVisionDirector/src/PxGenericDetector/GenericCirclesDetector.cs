@@ -150,7 +150,7 @@ namespace PxGenericDetector
             MyVisionDirector.MyPxEthServer.MyCommandManager.Send(MyVisionDirector.MyPxEthServer.BufferPointer);
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Generic Circles Get Data");
 
-            if (Show == 2)
+            if (Show == (byte)PxCore.TypeShowImage.ShowModified)
             {
                 var TempImage = Image.ToImage<Bgr, byte>(false);
                 ImageDraw.DetectorDraw.DrawGenericRegionAndBorder(TempImage, MyVisionDirector.MyGenericCirclesDetector.GenericCirclesDetectorCs.CameraRegion, MyVisionDirector.MyGenericCirclesDetector.GenericCirclesDetectorCs.Border);
@@ -158,7 +158,7 @@ namespace PxGenericDetector
                 Image = TempImage.Mat;
             }
 
-            if (Show > 0) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
+            if (Show > (byte)DirectionImage.WithoutVisualization) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
         }
 
         /// <summary>

@@ -119,7 +119,7 @@ namespace PxGenericDetector
             MyVisionDirector.MyPxEthServer.MyCommandManager.Send(MyVisionDirector.MyPxEthServer.BufferPointer);
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Generic Lines Get Data");
 
-            if (Show == 2)
+            if (Show == (byte)PxCore.TypeShowImage.ShowModified)
             {
                 var TempImage = Image.ToImage<Bgr, byte>(false);
                 ImageDraw.DetectorDraw.DrawGenericRegionAndBorder(TempImage, MyVisionDirector.MyGenericLinesDetector.GenericLinesDetectorCs.CameraRegion, MyVisionDirector.MyGenericLinesDetector.GenericLinesDetectorCs.Border);
@@ -127,7 +127,7 @@ namespace PxGenericDetector
                 Image = TempImage.Mat;
             }
 
-            if (Show > 0) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
+            if (Show > (byte)DirectionImage.WithoutVisualization) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
         }
 
         /// <summary>

@@ -296,7 +296,7 @@ namespace PxMarkerDetection
             MyVisionDirector.MyPxEthServer.MyCommandManager.Send(MyVisionDirector.MyPxEthServer.BufferPointer);
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Find Match Get Data");
 
-            if (AnswerType == 2 && Image != null)
+            if (AnswerType == (byte)PxCore.TypeShowImage.ShowModified && Image != null)
             {
                 Image<Bgr, byte> Source = Image.ToImage<Bgr, byte>();
 
@@ -308,7 +308,7 @@ namespace PxMarkerDetection
                 Image = Source.Mat;
             }
 
-            if (AnswerType > 0)
+            if (AnswerType > (byte)DirectionImage.WithoutVisualization)
                 MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
         }
 
@@ -325,7 +325,7 @@ namespace PxMarkerDetection
 
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Find Match Get Data");
 
-            if (AnswerType == 2 && Image != null)
+            if (AnswerType == (byte)PxCore.TypeShowImage.ShowModified && Image != null)
             {
                 Image<Bgr, byte> Source = Image.ToImage<Bgr, byte>();
 
@@ -336,7 +336,7 @@ namespace PxMarkerDetection
                 Image = Source.Mat;
             }
 
-            if (AnswerType > 0)
+            if (AnswerType > (byte)DirectionImage.WithoutVisualization)
                 MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
         }
 

@@ -197,7 +197,7 @@ namespace PxMarkerDetection
 
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Hole Get Data");
 
-            if (AnswerType == 2 && Image != null)
+            if (AnswerType == (byte)PxCore.TypeShowImage.ShowModified && Image != null)
             {
                 Image<Bgr, byte> Source = Image.ToImage<Bgr, byte>();
 
@@ -206,7 +206,7 @@ namespace PxMarkerDetection
 
                 Image = Source.Mat;
             }
-            if (AnswerType > 0)
+            if (AnswerType > (byte)DirectionImage.WithoutVisualization)
                 MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
         }
 

@@ -247,7 +247,7 @@ namespace PxMarkerDetection
             MyVisionDirector.MyPxEthServer.MyCommandManager.SetFrame(Frame, error, false, true);
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Marker Circle Get Data");
             // Drawing needs a colour image, so the Mat is converted to Bgr first.
-            if (startInsert == 2 && Image != null)
+            if (startInsert == (byte)PxCore.TypeShowImage.ShowModified && Image != null)
             {
                 var outputImage = Image.ToImage<Emgu.CV.Structure.Bgr, byte>();
                 ImageDraw.MarkerDraw.DrawMarkerCircle(ref outputImage, Frame);
@@ -258,7 +258,7 @@ namespace PxMarkerDetection
             }
             // Any non-zero mode sends an image; with mode 1 it is the frame without drawings, and
             // it may be null after a camera error.
-            if (startInsert > 0) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
+            if (startInsert > (byte)DirectionImage.WithoutVisualization) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
         }
 
         /// <summary>

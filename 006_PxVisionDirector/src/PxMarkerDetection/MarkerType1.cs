@@ -178,7 +178,7 @@ namespace PxMarkerDetection
             // The frame is sent even on failure, along with the error code.
             MyVisionDirector.MyPxEthServer.MyCommandManager.SetFrame(Frame, error, false, true);
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("MarkerType1 Get Data");
-            if (startInsert == 2 && Image != null)
+            if (startInsert == (byte)PxCore.TypeShowImage.ShowModified && Image != null)
             {
                 var outputImage = Image.ToImage<Emgu.CV.Structure.Bgr, byte>();
                 ImageDraw.MarkerDraw.DrawMarkerType1(ref outputImage, Frame);
@@ -188,7 +188,7 @@ namespace PxMarkerDetection
                 Image = outputImage.Mat;
             }
             // Any non-zero mode sends an image, which may be null after a camera error.
-            if (startInsert > 0) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
+            if (startInsert > (byte)DirectionImage.WithoutVisualization) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
         }
 
         /// <summary>

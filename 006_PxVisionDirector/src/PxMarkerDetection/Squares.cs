@@ -187,7 +187,7 @@ namespace PxMarkerDetection
             MyVisionDirector.MyPxEthServer.BufferPointer = 5;
             MyVisionDirector.MyPxEthServer.MyCommandManager.SetFrame(Frame, error, true, true);
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Square Get Data");
-            if (ShowResult == 2 && Image != null)
+            if (ShowResult == (byte)PxCore.TypeShowImage.ShowModified && Image != null)
             {
                 Image<Bgr, byte> Cs = Image.ToImage<Bgr, byte>();
                 ImageDraw.GenericDraw.DrawLines(ref Cs, MyVisionDirector.MySquares.MyRect.Lines, new Bgr(System.Drawing.Color.Red), 2);
@@ -196,7 +196,7 @@ namespace PxMarkerDetection
                 // rather than to the processed frame.
                 Image = Cs.Mat;
             }
-            if (ShowResult > 0) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
+            if (ShowResult > (byte)DirectionImage.WithoutVisualization) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
         }
         /// <summary>
         /// Fields are read in a fixed order starting at request offset 6. This order must match

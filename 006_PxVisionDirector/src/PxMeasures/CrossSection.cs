@@ -154,7 +154,7 @@ namespace PxMeasures
             }
             MyVisionDirector.MyPxEthServer.MyCommandManager.Send(MyVisionDirector.MyPxEthServer.BufferPointer);
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Cross Section Get Data");
-            if (Image == 2) //Disegna immagine
+            if (Image == (byte)PxCore.TypeShowImage.ShowModified) //Disegna immagine
             {
                 Image<Bgr, byte> lm = _Image.ToImage<Bgr, byte>();
                 for (int i = 0; i < CrossSection.Length; i++)
@@ -168,7 +168,7 @@ namespace PxMeasures
                 }
                 _Image = lm.Mat;
             }
-            if (Image > 0)
+            if (Image > (byte)DirectionImage.WithoutVisualization)
                 MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(_Image);
         }
 

@@ -114,14 +114,14 @@ namespace PxMeasures
             MyVisionDirector.MyPxEthServer.MyCommandManager.Send(MyVisionDirector.MyPxEthServer.BufferPointer);
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Fit Circle Get Data");
 
-            if (EchoFlag == 2)
+            if (EchoFlag == (byte)PxCore.TypeShowImage.ShowModified)
             {
                 Emgu.CV.Image<Emgu.CV.Structure.Bgr, byte> ImageToDraw = Image.ToImage<Emgu.CV.Structure.Bgr, byte>();
                 for (int i = 0; i < Measures.Length; i++) ImageDraw.MeasureDraw.DrawFitCircle(ImageToDraw, Measures[i], i, true, false);
                 Image = ImageToDraw.Mat;
             }
 
-            if (EchoFlag > 0)
+            if (EchoFlag > (byte)DirectionImage.WithoutVisualization)
                 MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
         }
 

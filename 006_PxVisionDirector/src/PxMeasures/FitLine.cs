@@ -170,7 +170,7 @@ namespace PxMeasures
 
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Fit Line Get Data");
 
-            if (Action == 2)
+            if (Action == (byte)PxCore.TypeShowImage.ShowModified)
             {
                 Image<Bgr, byte> TempImage = Img.ToImage<Bgr, byte>();
 
@@ -181,7 +181,7 @@ namespace PxMeasures
 
             }
 
-            if (Action > 0)
+            if (Action > (byte)DirectionImage.WithoutVisualization)
                 MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Img);
         }
 

@@ -160,7 +160,7 @@ namespace PxObjectsDetector
             // numbers first.
             MyVisionDirector.MyPxEthServer.MyCommandManager.Send(MyVisionDirector.MyPxEthServer.BufferPointer);
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Obj Area Detector Get Data");
-            if (ShowResult == 2)
+            if (ShowResult == (byte)PxCore.TypeShowImage.ShowModified)
             {
                 Image<Bgr, byte> Cs = Image.ToImage<Bgr, byte>();
                 for (int ObjCount = 0; ObjCount < Frame.Length; ObjCount++)
@@ -170,7 +170,7 @@ namespace PxObjectsDetector
                 }
                 Image = Cs.Mat;
             }
-            if (ShowResult > 0) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
+            if (ShowResult > (byte)DirectionImage.WithoutVisualization) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
 
         }
         /// <summary>

@@ -248,7 +248,7 @@ namespace PxObjectsDetector
             if (MyVisionDirector.MyPxEthServer.CommandReceived != null) MyVisionDirector.MyPxEthServer.CommandReceived("Obj Color Detector Get Data");
             // Mode 2 draws the region, border and detections on a Bgr image and sends that. Mode 1
             // sends the raw frame. Mode 0 sends data only.
-            if (mode == 2)
+            if (mode == (byte)PxCore.TypeShowImage.ShowModified)
             {
                 //Drow Detection
                 Image<Bgr, byte> test = frame.ToImage<Bgr, byte>();
@@ -259,7 +259,7 @@ namespace PxObjectsDetector
                 }
                 frame = test.Mat;
             }
-            if (mode > 0)
+            if (mode > (byte)DirectionImage.WithoutVisualization)
                 MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(frame);
         }
         /// <summary>

@@ -166,7 +166,7 @@ namespace PxProbe
 
             // Annotation is drawn only after the numeric reply has gone, so drawing time does not
             // delay it.
-            if (ImageOption == 2)
+            if (ImageOption == (byte)NorreVo.PxCore.TypeShowImage.ShowModified)
             {
                 Emgu.CV.Image<Emgu.CV.Structure.Bgr, byte> ImageB = Image.ToImage<Emgu.CV.Structure.Bgr, byte>(false);
                 for (int i = 0; i < ProbeAngleMeasures.Length; i++)
@@ -175,7 +175,7 @@ namespace PxProbe
             }
 
             // Image goes out as a separate transfer after the data reply.
-            if (ImageOption > 0)
+            if (ImageOption > (byte)NorreVo.DirectionImage.WithoutVisualization)
                 MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
         }
 

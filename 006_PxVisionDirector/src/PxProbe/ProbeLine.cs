@@ -152,7 +152,7 @@ namespace PxProbe
             MyVisionDirector.MyPxEthServer.MyCommandManager.Send(MyVisionDirector.MyPxEthServer.BufferPointer);
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Probe Line Get Data");
 
-            if (ImageOption == 2)
+            if (ImageOption == (byte)NorreVo.PxCore.TypeShowImage.ShowModified)
             {
                 Emgu.CV.Image<Emgu.CV.Structure.Bgr, byte> ImageB = Image.ToImage<Emgu.CV.Structure.Bgr, byte>(false);
                 for (int i = 0; i < ProbeLineMeasures.Length; i++)
@@ -167,7 +167,7 @@ namespace PxProbe
             }
 
             // Image goes out as a separate transfer after the data reply.
-            if (ImageOption > 0)
+            if (ImageOption > (byte)NorreVo.DirectionImage.WithoutVisualization)
                 MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
         }
 

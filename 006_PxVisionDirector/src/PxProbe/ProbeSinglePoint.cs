@@ -166,7 +166,7 @@ namespace PxProbe
 
             // ShowImage 2 sends a marked-up image, 1 the plain filtered frame, 0 no image; the
             // image goes after the data reply.
-            if(ShowImage == 2)
+            if(ShowImage == (byte)PxCore.TypeShowImage.ShowModified)
             {
                 Image<Bgr, byte> Frame = Image.ToImage<Bgr, byte>(false);
 
@@ -180,7 +180,7 @@ namespace PxProbe
                 Image = Frame.Mat;
             }
 
-            if(ShowImage > 0)
+            if(ShowImage > (byte)DirectionImage.WithoutVisualization)
                 MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Image);
         }
 

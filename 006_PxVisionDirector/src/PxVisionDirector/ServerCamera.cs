@@ -34,7 +34,7 @@ namespace PxVisionDirector
             MyVisionDirector.MyPxEthServer.SendMessage[4] = 22;
             MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke($"Test Camera");
-            if (WithImage > 0) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(m);
+            if (WithImage > (byte)DirectionImage.WithoutVisualization) MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(m);
         }
         //--------------------------------------------------
         private void _SetPar()
