@@ -221,7 +221,7 @@ namespace PxVisionDirector
                 switch (ReceiveMessage[4])
                 {
                     case 1: _Filtering(); break;
-                    case 2: _Director.MySquares.Server(); break;
+                    case (byte)PxCommand.MainCommand.RetAsquare: _Director.MySquares.Server(); break;
                     case 3: _Director.MyHole.Server(); break;
                     case 4: _Director.MyFindMatch.Server(); break;
                     case 5: _Director.MyMarkerType1.Server(); break;
@@ -233,20 +233,20 @@ namespace PxVisionDirector
                     case 11: _Director.MyProbeLine.Server(); break;
                     case 12: _Director.MyFitLine.Server(); break;
                     case 13: _Director.MyFitCircle.Server(); break;
-                    case 14: _Director.MyGrayDetector.Server(); break;
+                    case (byte)typeCommand.GrayDetector: _Director.MyGrayDetector.Server(); break;
                     case 15: _Director.MyContrastDetector.Server(); break;
                     case 16: _Director.MyBrightnessDetector.Server(); break;
-                    case 17: _Director.MyObjectsAreaDetector.Server(); break;
-                    case 18: _Director.MyObjectsColorDetector.Server(); break;
-                    case 19: _Director.MyImageMask.Server(); break;
-                    case 20: _Director.MyBarCodeReader.Server(); break;
+                    case (byte)PxCommand.MainCommand.RetObjArDet: _Director.MyObjectsAreaDetector.Server(); break;
+                    case (byte)PxProtocolCode.PxObjectColorDetector: _Director.MyObjectsColorDetector.Server(); break;
+                    case (byte)PxProtocolCode.PxMask: _Director.MyImageMask.Server(); break;
+                    case (byte)typeCommand.BarCodeReader: _Director.MyBarCodeReader.Server(); break;
                     case 21: _Director.MyOcrReader.Server(); break;
                     case 22: _Director.MyServerCamera.Server(); break;
                     case 23: _Director.MyPxVisionJobs.Server(); break;
                     case 24: _Director.MyCrossLines.Server(); break;
                     case 25: _Director.MyProbeAngle.Server(); break;
-                    case 26: _Director.MyGenericLinesDetector.Server(); break;
-                    case 27: _Director.MyGenericCirclesDetector.Server(); break;
+                    case (byte)PxConstants.Protocolie.PxGenericLinesDetector: _Director.MyGenericLinesDetector.Server(); break;
+                    case (byte)PxConstants.Protocolie.PxGenericCirclesDetector: _Director.MyGenericCirclesDetector.Server(); break;
                 }
             }
             catch (Exception ex)
