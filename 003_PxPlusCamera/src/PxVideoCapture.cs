@@ -68,7 +68,7 @@ namespace PxPlusCamera
         //
         private int _PuntRxData = 0;                  //32-Hz
         private int _ImgNumber;
-        private int _Grabbed = 0;                     //24/02/23
+        private int _Grabbed = GRAB_START;                     //24/02/23
         private int _CountGrabError;              //24/02/22
         private byte[] _Total = new byte[MAX_TOTAL_BYTES];  //2024.07.18
         private int _RealLen = 0;     //32-Hz  
@@ -234,7 +234,7 @@ namespace PxPlusCamera
             }
             if (_Grabbed == GRAB_ERROR)   //24/02/23
                 return 0;
-            return 1;
+            return GRAB_OK;
         }
     
         private void _AbortGrab()
