@@ -34,7 +34,7 @@ namespace SyleLix
                 MouseFunctions.CircleFunction(null, null);
                 return;
             }
-            if (MouseFunctions.MouseFunctionActivated != 0 || MyWindow.CaptureIsStart) return;
+            if (MouseFunctions.MouseFunctionActivated != MouseFunctions.None || MyWindow.CaptureIsStart) return;
             BtnGetByMouse.Content = "Get";
             MouseFunctions.CircleFunction(_GetCircle, MouseFunctions.GetCircleMouseMove);
             MyWindow.RestoreOriginal();

@@ -432,7 +432,7 @@ namespace SyleLix
         MouseFunctions.LineFunction(null, null);
         return;
       } 
-      if (MouseFunctions.MouseFunctionActivated != 0) return;
+      if (MouseFunctions.MouseFunctionActivated != MouseFunctions.None) return;
       // A conversion pick by mouse is refused while capture runs, or while another mouse function
       // is active.
       if (CaptureIsStart) return;

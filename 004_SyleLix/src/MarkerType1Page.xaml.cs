@@ -43,7 +43,7 @@ namespace SyleLix
                 {
                 // Nothing starts if another mouse function is active or capture is running. The
                 // original image is restored so the pick is made on it.
-                if (MouseFunctions.MouseFunctionActivated != 0 || MyWindow.CaptureIsStart) return;
+                if (MouseFunctions.MouseFunctionActivated != MouseFunctions.None || MyWindow.CaptureIsStart) return;
                 BtnGetByMouse.Content = "Get";
                 MouseFunctions.CircleFunction(_GetCircle, MouseFunctions.GetCircleMouseMove);
                 MyWindow.RestoreOriginal();

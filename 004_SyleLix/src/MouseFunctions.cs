@@ -94,7 +94,7 @@ namespace SyleLix
         /// 4 = measurement get circle is activated
         /// 5 = ## user dependent ##, MouseMove
         /// </summary>
-        public static int MouseFunctionActivated { get; set; } = 0;
+        public static int MouseFunctionActivated { get; set; } = None;
 
         /// <summary>
         /// Returns every mouse mode to idle: no active function, no callbacks, full pan and zoom,
@@ -102,7 +102,7 @@ namespace SyleLix
         /// </summary>
         internal static void DisableFunction()
         {
-            MouseFunctionActivated = 0;
+            MouseFunctionActivated = None;
             GetRectangle = null;
             MouseMove = null;
             MyWindow.PxVisionImage.FunctionalMode = Emgu.CV.UI.ImageBox.FunctionalModeOption.Everything;
@@ -121,7 +121,7 @@ namespace SyleLix
             }
             else
             {
-                if (MouseFunctionActivated != 0 || MyWindow.CaptureIsStart) return;
+                if (MouseFunctionActivated != None || MyWindow.CaptureIsStart) return;
                 RectangleFunction(GetRectangleMouseMove, GetRectangleMouseMove);
                 MyWindow.RestoreOriginal();
             }
@@ -146,7 +146,7 @@ namespace SyleLix
             }
             else
             {
-                if (MouseFunctionActivated != 0 || MyWindow.CaptureIsStart) return;
+                if (MouseFunctionActivated != None || MyWindow.CaptureIsStart) return;
                 LineFunction(GetLineMouseMove, GetLineMouseMove);
                 MyWindow.RestoreOriginal();
             }
@@ -164,7 +164,7 @@ namespace SyleLix
             }
             else
             {
-                if (MouseFunctionActivated != 0 || MyWindow.CaptureIsStart) return;
+                if (MouseFunctionActivated != None || MyWindow.CaptureIsStart) return;
                 PolyLineList = new List<LineSegment2D>();
                 PolyFunction(GetPolyMouseUp, GetLineMouseMove);
                 MyWindow.RestoreOriginal();
@@ -221,7 +221,7 @@ namespace SyleLix
             }
             else
             {
-                if (MouseFunctionActivated != 0 || MyWindow.CaptureIsStart) return;
+                if (MouseFunctionActivated != None || MyWindow.CaptureIsStart) return;
                 CircleFunction(GetCircleMouseMove, GetCircleMouseMove);
                 MyWindow.RestoreOriginal();
             }
@@ -393,7 +393,7 @@ namespace SyleLix
         internal static void GetMouseDown(System.Drawing.Point _P)
         {
             // With no function active, the click belongs to the external handler only.
-            if (MouseFunctionActivated == 0)
+            if (MouseFunctionActivated == None)
             {
                 ExternalMouseDown?.Invoke(_P);
                 return;
@@ -443,7 +443,7 @@ namespace SyleLix
                 return;
             }
 
-            if (MouseFunctionActivated == 0)
+            if (MouseFunctionActivated == None)
                 return;
 
             ConvertPoint(_P, out _MouseUp[0], out _MouseUp[1]);
@@ -497,7 +497,7 @@ namespace SyleLix
                     {
                         // A drag ends by going back to idle. It skips DisableFunction, so the
                         // cursor and pan mode are left as they are.
-                        MouseFunctionActivated = 0;
+                        MouseFunctionActivated = None;
                         return;
                     }
 
@@ -651,7 +651,7 @@ namespace SyleLix
         {
             _Xout = _X;
             _Yout = _Y;
-            if (MouseFunctionActivated == 0)
+            if (MouseFunctionActivated == None)
                 return;
             if (MouseFunctionActivated > 100)
                 return;

@@ -42,7 +42,7 @@ namespace SyleLix
             }
 
             // Another mouse function or a running capture blocks the pick.
-            if (MouseFunctions.MouseFunctionActivated != 0) return;
+            if (MouseFunctions.MouseFunctionActivated != MouseFunctions.None) return;
             if (MyWindow.CaptureIsStart) return;
             MyWindow.BtnGetByMouse.Content = "Get";
             MouseFunctions.RectangleFunction(_GetRectangle, MouseFunctions.GetRectangleMouseMove);

@@ -104,7 +104,7 @@ namespace SyleLix
                 _MouseFunction(Mode, null, null);
                 return;
             }
-            if (MouseFunctions.MouseFunctionActivated != 0 || MyWindow.CaptureIsStart) return;
+            if (MouseFunctions.MouseFunctionActivated != MouseFunctions.None || MyWindow.CaptureIsStart) return;
             _SaveBtnContent = Btn.Content?.ToString();
             Btn.Content = "Get";
             switch (Mode)
