@@ -34,7 +34,7 @@ namespace SyleLix
          
             // Mode 104 means the circle pick is already active, so a second click cancels it and
             // clears the callbacks.
-            if (MouseFunctions.MouseFunctionActivated == 104)
+            if (MouseFunctions.MouseFunctionActivated == MouseFunctions.Circle)
                 {
                 BtnGetByMouse.Content = "By Mouse";
                 MouseFunctions.CircleFunction(null, null);
