@@ -466,7 +466,7 @@ namespace SyleLix
 
         private void _SetText()
         {
-            if (GetBrightnessDetectorSet[IndexBrightnessDetector].TypeRegion == 0)
+            if (GetBrightnessDetectorSet[IndexBrightnessDetector].TypeRegion == PxDetectorSet.PxTypeRoiRegion.Rect)
             {
                 MyPage.LblPar1.Content = "X";
                 MyPage.LblPar2.Content = "Y";

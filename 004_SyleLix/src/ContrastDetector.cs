@@ -468,7 +468,7 @@ namespace SyleLix
 
         void _SetText()
         {
-            if (GetContrastDetectorSet[IndexContrastDetector].TypeRegion == 0)
+            if (GetContrastDetectorSet[IndexContrastDetector].TypeRegion == PxDetectorSet.PxTypeRoiRegion.Rect)
             {
                 MyPage.LblPar1.Content = "X";
                 MyPage.LblPar2.Content = "Y";

@@ -479,7 +479,7 @@ namespace SyleLix
         /// </summary>
         private void _SetText()
         {
-            if (GetGrayDetectorSet[IndexGrayDetector].TypeRegion == 0)
+            if (GetGrayDetectorSet[IndexGrayDetector].TypeRegion == PxDetectorSet.PxTypeRoiRegion.Rect)
             {
                 MyPage.LblPar1.Content = "X";
                 MyPage.LblPar2.Content = "Y";
