@@ -31,7 +31,7 @@ namespace NorreVo
             // Both thresholds are clamped to 0..100 by their setters.
             ThMin = 80;
             ThMax = 100;
-            TypeRegion = 0;
+            TypeRegion = PxTypeRoiRegion.Rect;
             RegionPar = new double[4];
             // RegionPar[0] and [1] are the reference point used to shift invalid areas in
             // SetNewRegion. [2] and [3] are the sizes used by GetAreaRegionOk.
@@ -139,7 +139,7 @@ namespace NorreVo
             double Area;
             // Type 0 is a rectangle, width times height. Otherwise [2] is a radius, for example
             // r=50 gives about 7854.
-            if (TypeRegion == 0)
+            if (TypeRegion == PxTypeRoiRegion.Rect)
                 Area = RegionPar[2] * RegionPar[3];
             else
                 Area = RegionPar[2] * RegionPar[2] * Math.PI;
