@@ -79,7 +79,7 @@ namespace PxBarCodeReader
             }
             // Byte 4 of the reply must echo command group 20. Any other value is reported as a
             // command error, and the payload is not parsed.
-            if (GetClient.DataReceived[4] != 20)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 20)
             {
                 // command error
                 return PxEthClientResult.CommandError;
@@ -104,7 +104,7 @@ namespace PxBarCodeReader
             {
                 return PxEthClientResult.ReceiveError;
             }
-            if (GetClient.DataReceived[4] != 20)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 20)
             {
                 // command error
                 return PxEthClientResult.CommandError;
@@ -160,7 +160,7 @@ namespace PxBarCodeReader
             {
                 return PxEthClientResult.ReceiveError;
             }
-            if (GetClient.DataReceived[4] != 20)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 20)
             {
                 // command error
                 return PxEthClientResult.CommandError;

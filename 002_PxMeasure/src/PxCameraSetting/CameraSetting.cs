@@ -57,7 +57,7 @@ namespace PxCameraSetting
             int Result = DataClient.GetClient.ReadEth();
             if (Result == -1)
                 return PxEthClient.PxEthClientResult.ReceiveError;
-            if (DataClient.GetClient.DataReceived[4] != 22)
+            if (DataClient.GetClient.DataReceived[(int)DataClient.GetClient.EthDataPosition.Command] != 22)
                 return PxEthClient.PxEthClientResult.CommandError;
             return PxEthClient.PxEthClientResult.CommandOk;
         }
@@ -79,7 +79,7 @@ namespace PxCameraSetting
             int Result = DataClient.GetClient.ReadEth();
             if (Result == -1)
                 return PxEthClient.PxEthClientResult.ReceiveError;
-            if (DataClient.GetClient.DataReceived[4] != 22)
+            if (DataClient.GetClient.DataReceived[(int)DataClient.GetClient.EthDataPosition.Command] != 22)
                 return PxEthClient.PxEthClientResult.CommandError;
             // Values start after the echoed group byte and use the same scales as SetPar.
             DataClient.GetClient.DataPointer = 5;
@@ -127,7 +127,7 @@ namespace PxCameraSetting
             int Result = DataClient.GetClient.ReadEth();
             if (Result == -1)
                 return PxEthClient.PxEthClientResult.ReceiveError;
-            if (DataClient.GetClient.DataReceived[4] != 22)
+            if (DataClient.GetClient.DataReceived[(int)DataClient.GetClient.EthDataPosition.Command] != 22)
                 return PxEthClient.PxEthClientResult.CommandError;
             // The image starts right at offset 5, with no numeric fields before it.
             DataClient.GetClient.DataPointer = 5;

@@ -58,7 +58,7 @@ namespace PxDetector
             if (_retn == -1) return PxEthClient.PxEthClientResult.ReceiveError;
             // Byte 4 of the reply is the echoed command code. Any other value means the reply does
             // not belong to this detector.
-            if (GetClient.DataReceived[4] != 16)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 16)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             return PxEthClient.PxEthClientResult.CommandOk;
@@ -81,7 +81,7 @@ namespace PxDetector
 
             int _retn = GetClient.ReadEth();
             if (_retn == -1) return PxEthClient.PxEthClientResult.ReceiveError;
-            if (GetClient.DataReceived[4] != 16)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 16)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             // The reply payload starts at offset 5, with a count byte followed by the records.
@@ -148,7 +148,7 @@ namespace PxDetector
 
             int _retn = GetClient.ReadEth();
             if (_retn == -1) return PxEthClient.PxEthClientResult.ReceiveError;
-            if (GetClient.DataReceived[4] != 16)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 16)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             GetClient.DataPointer = 5;

@@ -52,7 +52,7 @@ namespace PxDetector
             int _retn = GetClient.ReadEth();
             if (_retn == -1) return PxEthClient.PxEthClientResult.ReceiveError;
             // Any echoed code other than 15 means the reply does not belong to this detector.
-            if (GetClient.DataReceived[4] != 15)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 15)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             return PxEthClient.PxEthClientResult.CommandOk;
@@ -74,7 +74,7 @@ namespace PxDetector
 
             int _retn = GetClient.ReadEth();
             if (_retn == -1) return PxEthClient.PxEthClientResult.ReceiveError;
-            if (GetClient.DataReceived[4] != 15)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 15)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             // The payload begins at offset 5 with the count byte.
@@ -140,7 +140,7 @@ namespace PxDetector
 
             int _retn = GetClient.ReadEth();
             if (_retn == -1) return PxEthClient.PxEthClientResult.ReceiveError;
-            if (GetClient.DataReceived[4] != 15)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 15)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             GetClient.DataPointer = 5;

@@ -53,7 +53,7 @@ namespace PxDetector
             int _retn = GetClient.ReadEth();
             if (_retn == -1) return PxEthClient.PxEthClientResult.ReceiveError;
             // Any echoed code other than 14 means the reply does not belong to this detector.
-            if (GetClient.DataReceived[4] != 14)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 14)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             return PxEthClient.PxEthClientResult.CommandOk;
@@ -75,7 +75,7 @@ namespace PxDetector
 
             int _retn = GetClient.ReadEth();
             if (_retn == -1) return PxEthClient.PxEthClientResult.ReceiveError;
-            if (GetClient.DataReceived[4] != 14)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 14)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             // The payload starts at offset 5 with the count byte.
@@ -143,7 +143,7 @@ namespace PxDetector
 
             int _retn = GetClient.ReadEth();
             if (_retn == -1) return PxEthClient.PxEthClientResult.ReceiveError;
-            if (GetClient.DataReceived[4] != 14)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 14)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             GetClient.DataPointer = 5;

@@ -88,7 +88,7 @@ namespace PxDetector
             if (Err == -1)
                 return PxEthClientResult.ReceiveError;
             // Only the echoed command byte at offset 4 is checked.
-            if (GetClient.DataReceived[4] != (byte)PXLCOMMANDS.CMD_OBJECTS_COLOR_DETECTOR)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != (byte)PXLCOMMANDS.CMD_OBJECTS_COLOR_DETECTOR)
                 return PxEthClientResult.CommandError;
             return PxEthClientResult.CommandOk;
         }
@@ -110,7 +110,7 @@ namespace PxDetector
             int Err = GetClient.ReadEth();
             if (Err == -1)
                 return PxEthClientResult.ReceiveError;
-            if (GetClient.DataReceived[4] != (byte)PXLCOMMANDS.CMD_OBJECTS_COLOR_DETECTOR)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != (byte)PXLCOMMANDS.CMD_OBJECTS_COLOR_DETECTOR)
                 return PxEthClientResult.CommandError;
             // Reply data starts at offset 5.
             GetClient.DataPointer = 5;
@@ -217,7 +217,7 @@ namespace PxDetector
             int Err = GetClient.ReadEth();
             if (Err == -1)
                 return PxEthClientResult.ReceiveError;
-            if (GetClient.DataReceived[4] != (byte)PXLCOMMANDS.CMD_OBJECTS_COLOR_DETECTOR)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != (byte)PXLCOMMANDS.CMD_OBJECTS_COLOR_DETECTOR)
                 return PxEthClientResult.CommandError;
             // Reply data starts at offset 5.
             GetClient.DataPointer = 5;

@@ -78,7 +78,7 @@ namespace PxDetector
                 return PxEthClientResult.ReceiveError;
             // The echoed command code sits at offset 4 of the reply. Only that byte is checked;
             // the rest of the reply is ignored.
-            if (GetClient.DataReceived[4] != (byte)PXLCOMMANDS.CMD_OBJECTS_AREA_DETECTOR)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != (byte)PXLCOMMANDS.CMD_OBJECTS_AREA_DETECTOR)
                 return PxEthClientResult.CommandError;
             return PxEthClientResult.CommandOk;
         }
@@ -101,7 +101,7 @@ namespace PxDetector
             int Err = GetClient.ReadEth();
             if (Err == -1)
                 return PxEthClientResult.ReceiveError;
-            if (GetClient.DataReceived[4] != (byte)PXLCOMMANDS.CMD_OBJECTS_AREA_DETECTOR)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != (byte)PXLCOMMANDS.CMD_OBJECTS_AREA_DETECTOR)
                 return PxEthClientResult.CommandError;
             // Reply data starts at offset 5, after the byte that echoes the command.
             GetClient.DataPointer = 5;
@@ -195,7 +195,7 @@ namespace PxDetector
             int Err = GetClient.ReadEth();
             if (Err == -1)
                 return PxEthClientResult.ReceiveError;
-            if (GetClient.DataReceived[4] != (byte)PXLCOMMANDS.CMD_OBJECTS_AREA_DETECTOR)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != (byte)PXLCOMMANDS.CMD_OBJECTS_AREA_DETECTOR)
                 return PxEthClientResult.CommandError;
             GetClient.DataPointer = 5;
             byte Config = GetClient.GetByte();

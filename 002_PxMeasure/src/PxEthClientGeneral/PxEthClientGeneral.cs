@@ -74,7 +74,7 @@ namespace PxEthClientGeneral
 
             if (TL == -1) return PxEthClient.PxEthClientResult.ReceiveError;
             // A reply that does not echo command 1 at byte 4 is reported as CommandError.
-            if (DataClient.GetClient.DataReceived[4] != 1) return PxEthClient.PxEthClientResult.CommandError;
+            if (DataClient.GetClient.DataReceived[(int)DataClient.GetClient.EthDataPosition.Command] != 1) return PxEthClient.PxEthClientResult.CommandError;
 
             return PxEthClient.PxEthClientResult.CommandOk;
         }
@@ -90,7 +90,7 @@ namespace PxEthClientGeneral
             int TL = DataClient.GetClient.ReadEth();
 
             if (TL == -1) return PxEthClient.PxEthClientResult.ReceiveError;
-            if (DataClient.GetClient.DataReceived[4] != 1) return PxEthClient.PxEthClientResult.CommandError;
+            if (DataClient.GetClient.DataReceived[(int)DataClient.GetClient.EthDataPosition.Command] != 1) return PxEthClient.PxEthClientResult.CommandError;
 
             // Fields must be read in the same order SetPar writes them, because the reply has no
             // field tags.

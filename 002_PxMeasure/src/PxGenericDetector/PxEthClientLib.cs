@@ -52,7 +52,7 @@ namespace PxGenericDetector
             if (TL == -1) return PxEthClient.PxEthClientResult.ReceiveError;
             // Byte 4 of the reply must echo command 27; any other value means the device answered
             // a different request, and nothing else in the buffer is trusted.
-            if (DataClient.GetClient.DataReceived[4] != 27) return PxEthClient.PxEthClientResult.CommandError;
+            if (DataClient.GetClient.DataReceived[(int)DataClient.GetClient.EthDataPosition.Command] != 27) return PxEthClient.PxEthClientResult.CommandError;
 
             return PxEthClient.PxEthClientResult.CommandOk;
         }
@@ -70,7 +70,7 @@ namespace PxGenericDetector
             int TL = DataClient.GetClient.ReadEth();
 
             if (TL == -1) return PxEthClient.PxEthClientResult.ReceiveError;
-            if (DataClient.GetClient.DataReceived[4] != 27) return PxEthClient.PxEthClientResult.CommandError;
+            if (DataClient.GetClient.DataReceived[(int)DataClient.GetClient.EthDataPosition.Command] != 27) return PxEthClient.PxEthClientResult.CommandError;
 
             // Reply fields begin at offset 5, after the echoed command byte, and must be read in
             // exactly the order SetPar writes them, since the fields carry no tags.
@@ -133,7 +133,7 @@ namespace PxGenericDetector
             int TL = DataClient.GetClient.ReadEth();
 
             if (TL == -1) return PxEthClient.PxEthClientResult.ReceiveError;
-            if (DataClient.GetClient.DataReceived[4] != 27) return PxEthClient.PxEthClientResult.CommandError;
+            if (DataClient.GetClient.DataReceived[(int)DataClient.GetClient.EthDataPosition.Command] != 27) return PxEthClient.PxEthClientResult.CommandError;
 
             DataClient.GetClient.DataPointer = 5;
             // The scale factor is sent as an integer scaled by 100000000; a received 2500000
@@ -281,7 +281,7 @@ namespace PxGenericDetector
 
             if (TL == -1) return PxEthClient.PxEthClientResult.ReceiveError;
             // The reply must echo command 26 at byte 4 before any of the buffer is used.
-            if (DataClient.GetClient.DataReceived[4] != 26) return PxEthClient.PxEthClientResult.CommandError;
+            if (DataClient.GetClient.DataReceived[(int)DataClient.GetClient.EthDataPosition.Command] != 26) return PxEthClient.PxEthClientResult.CommandError;
 
             return PxEthClient.PxEthClientResult.CommandOk;
         }
@@ -297,7 +297,7 @@ namespace PxGenericDetector
             int TL = DataClient.GetClient.ReadEth();
 
             if (TL == -1) return PxEthClient.PxEthClientResult.ReceiveError;
-            if (DataClient.GetClient.DataReceived[4] != 26) return PxEthClient.PxEthClientResult.CommandError;
+            if (DataClient.GetClient.DataReceived[(int)DataClient.GetClient.EthDataPosition.Command] != 26) return PxEthClient.PxEthClientResult.CommandError;
 
             // Fields are read in the same order SetLinesPar writes them, starting after the echoed
             // command byte at offset 5.
@@ -356,7 +356,7 @@ namespace PxGenericDetector
             int TL = DataClient.GetClient.ReadEth();
 
             if (TL == -1) return PxEthClient.PxEthClientResult.ReceiveError;
-            if (DataClient.GetClient.DataReceived[4] != 26) return PxEthClient.PxEthClientResult.CommandError;
+            if (DataClient.GetClient.DataReceived[(int)DataClient.GetClient.EthDataPosition.Command] != 26) return PxEthClient.PxEthClientResult.CommandError;
 
             DataClient.GetClient.DataPointer = 5;
             double ScaleFactor = DataClient.GetClient.GetIntD(100000000);

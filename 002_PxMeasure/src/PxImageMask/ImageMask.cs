@@ -35,7 +35,7 @@ namespace PxImageMask
             int RXcount = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (RXcount == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
 
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 19) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 19) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
             return PxEthClientLib.PxEthClient.PxEthClientResult.CommandOk;
         }
 
@@ -54,7 +54,7 @@ namespace PxImageMask
             int RXcount = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (RXcount == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
 
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 19) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 19) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
 
             PxEthClientLib.DataClient.GetClient.DataPointer = 5;
 

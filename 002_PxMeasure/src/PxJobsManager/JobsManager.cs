@@ -38,7 +38,7 @@ namespace PxJobsManager
             int RXcount = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (RXcount == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
 
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 23) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 23) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
             return PxEthClientLib.PxEthClient.PxEthClientResult.CommandOk;
         }
 
@@ -59,7 +59,7 @@ namespace PxJobsManager
             int RXcount = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (RXcount == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
 
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 23) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 23) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
 
             PxEthClientLib.DataClient.GetClient.DataPointer = 5;
             // The job count is an int, unlike the byte counts in the other commands.
@@ -110,7 +110,7 @@ namespace PxJobsManager
             int RXcount = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (RXcount == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
 
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 23) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 23) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
             return PxEthClientLib.PxEthClient.PxEthClientResult.CommandOk;
         }
         #endregion

@@ -64,7 +64,7 @@ namespace PxMarkerDetection
 
             // The reply echoes the command byte at offset 4. Any other value means the camera did
             // not accept this command.
-            if (GetClient.DataReceived[4] != 6)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 6)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             // The reply holds only the status check, and nothing else from it is read.
@@ -91,7 +91,7 @@ namespace PxMarkerDetection
             if (GetClient.ReadEth() == -1)
                 return PxEthClient.PxEthClientResult.ReceiveError;
 
-            if (GetClient.DataReceived[4] != 6)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 6)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             // Reply fields start at offset 5, after the echoed command byte. They are read in the
@@ -174,7 +174,7 @@ namespace PxMarkerDetection
             if (GetClient.ReadEth() == -1)
                 return PxEthClient.PxEthClientResult.ReceiveError;
 
-            if (GetClient.DataReceived[4] != 6)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 6)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             GetClient.DataPointer = 5;

@@ -49,7 +49,7 @@ namespace PxMarkerDetection
             if (GetClient.ReadEth() == -1)
                 return PxEthClient.PxEthClientResult.ReceiveError;
 
-            if (GetClient.DataReceived[4] != 4)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 4)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             return PxEthClient.PxEthClientResult.CommandOk;
@@ -72,7 +72,7 @@ namespace PxMarkerDetection
             if (GetClient.ReadEth() == -1)
                 return PxEthClient.PxEthClientResult.ReceiveError;
 
-            if (GetClient.DataReceived[4] != 4)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 4)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             GetClient.DataPointer = 5;
@@ -174,7 +174,7 @@ namespace PxMarkerDetection
             if (GetClient.ReadEth() == -1)
                 return PxEthClient.PxEthClientResult.ReceiveError;
 
-            if (GetClient.DataReceived[4] != 4)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 4)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             GetClient.DataPointer = 5;
@@ -230,7 +230,7 @@ namespace PxMarkerDetection
             if (GetClient.ReadEth() == -1)
                 return PxEthClient.PxEthClientResult.ReceiveError;
 
-            if (GetClient.DataReceived[4] != 4)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 4)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             GetClient.DataPointer = 5;

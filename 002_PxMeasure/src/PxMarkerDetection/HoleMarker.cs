@@ -51,7 +51,7 @@ namespace PxMarkerDetection
                 return PxEthClient.PxEthClientResult.ReceiveError;
 
             // The reply must echo command byte 3 at offset 4.
-            if (GetClient.DataReceived[4] != 3)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 3)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             return PxEthClient.PxEthClientResult.CommandOk;
@@ -74,7 +74,7 @@ namespace PxMarkerDetection
             if (GetClient.ReadEth() == -1)
                 return PxEthClient.PxEthClientResult.ReceiveError;
 
-            if (GetClient.DataReceived[4] != 3)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 3)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             // Fields are read from offset 5 in the same order SetPar writes them.
@@ -144,7 +144,7 @@ namespace PxMarkerDetection
             if (GetClient.ReadEth() == -1)
                 return PxEthClient.PxEthClientResult.ReceiveError;
 
-            if (GetClient.DataReceived[4] != 3)
+            if (GetClient.DataReceived[(int)GetClient.EthDataPosition.Command] != 3)
                 return PxEthClient.PxEthClientResult.CommandError;
 
             GetClient.DataPointer = 5;

@@ -65,7 +65,7 @@ namespace PxMarkerDetection
                 return PxEthClient.PxEthClientResult.ReceiveError;
             // Offset 4 of the reply holds the echoed function group; any other value means the
             // machine did not accept this command.
-            if (DataClient.GetClient.DataReceived[4] != 2)
+            if (DataClient.GetClient.DataReceived[(int)DataClient.GetClient.EthDataPosition.Command] != 2)
                 return PxEthClient.PxEthClientResult.CommandError;
             return PxEthClient.PxEthClientResult.CommandOk;
         }
@@ -88,7 +88,7 @@ namespace PxMarkerDetection
             int Result = DataClient.GetClient.ReadEth();
             if (Result == -1)
                 return PxEthClient.PxEthClientResult.ReceiveError;
-            if (DataClient.GetClient.DataReceived[4] != 2)
+            if (DataClient.GetClient.DataReceived[(int)DataClient.GetClient.EthDataPosition.Command] != 2)
                 return PxEthClient.PxEthClientResult.CommandError;
             // Reply data starts at offset 5, after the echoed group byte at offset 4.
             DataClient.GetClient.DataPointer = 5;
@@ -156,7 +156,7 @@ namespace PxMarkerDetection
             int Result = DataClient.GetClient.ReadEth();
             if (Result == -1)
                 return PxEthClient.PxEthClientResult.ReceiveError;
-            if (DataClient.GetClient.DataReceived[4] != 2)
+            if (DataClient.GetClient.DataReceived[(int)DataClient.GetClient.EthDataPosition.Command] != 2)
                 return PxEthClient.PxEthClientResult.CommandError;
             DataClient.GetClient.DataPointer = 5;
             // Any non-zero byte counts as a successful acquisition.

@@ -61,7 +61,7 @@ namespace PxMarkerDetection
             int Result = DataClient.GetClient.ReadEth();
             if (Result == -1)
                 return PxEthClient.PxEthClientResult.ReceiveError;
-            if (DataClient.GetClient.DataReceived[4] != 5)
+            if (DataClient.GetClient.DataReceived[(int)DataClient.GetClient.EthDataPosition.Command] != 5)
                 return PxEthClient.PxEthClientResult.CommandError;
             return PxEthClient.PxEthClientResult.CommandOk;
         }
@@ -83,7 +83,7 @@ namespace PxMarkerDetection
             int Result = DataClient.GetClient.ReadEth();
             if (Result == -1)
                 return PxEthClient.PxEthClientResult.ReceiveError;
-            if (DataClient.GetClient.DataReceived[4] != 5)
+            if (DataClient.GetClient.DataReceived[(int)DataClient.GetClient.EthDataPosition.Command] != 5)
                 return PxEthClient.PxEthClientResult.CommandError;
             // Reply data starts after the echoed group byte at offset 4.
             DataClient.GetClient.DataPointer = 5;
@@ -148,7 +148,7 @@ namespace PxMarkerDetection
             int Result = DataClient.GetClient.ReadEth();
             if (Result == -1)
                 return PxEthClient.PxEthClientResult.ReceiveError;
-            if (DataClient.GetClient.DataReceived[4] != 5)
+            if (DataClient.GetClient.DataReceived[(int)DataClient.GetClient.EthDataPosition.Command] != 5)
                 return PxEthClient.PxEthClientResult.CommandError;
             DataClient.GetClient.DataPointer = 5;
             byte NByte = DataClient.GetClient.GetByte();

@@ -57,7 +57,7 @@ namespace PxMeasure
             int res = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (res == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
             // Any other value at offset 4 means the controller did not answer this tool's command.
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 10) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 10) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
             return PxEthClientLib.PxEthClient.PxEthClientResult.CommandOk;
         }
 
@@ -75,7 +75,7 @@ namespace PxMeasure
             if (!PxEthClientLib.DataClient.GetClient.SendEth(PxEthClientLib.DataClient.GetClient.DataSend, 2)) return PxEthClientLib.PxEthClient.PxEthClientResult.SendError;
             int res = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (res == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 10) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 10) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
             // Replies carry their payload from offset 5, straight after the echoed tool code at
             // offset 4.
             PxEthClientLib.DataClient.GetClient.DataPointer = 5;
@@ -155,7 +155,7 @@ namespace PxMeasure
             if (!PxEthClientLib.DataClient.GetClient.SendEth(PxEthClientLib.DataClient.GetClient.DataSend, 3)) return PxEthClientLib.PxEthClient.PxEthClientResult.SendError;
             int res = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (res == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 10) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 10) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
             PxEthClientLib.DataClient.GetClient.DataPointer = 5;
             byte l = PxEthClientLib.DataClient.GetClient.GetByte();
             // With no objects configured, the method returns before the scale factor; a requested

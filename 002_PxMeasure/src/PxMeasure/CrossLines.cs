@@ -61,7 +61,7 @@ namespace PxMeasure
                 PxEthClientLib.DataClient.GetClient.DataPointer)) return PxEthClientLib.PxEthClient.PxEthClientResult.SendError;
             int res = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (res == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 24) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 24) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
             return PxEthClientLib.PxEthClient.PxEthClientResult.CommandOk;
         }
 
@@ -78,7 +78,7 @@ namespace PxMeasure
             if (!PxEthClientLib.DataClient.GetClient.SendEth(PxEthClientLib.DataClient.GetClient.DataSend, 2)) return PxEthClientLib.PxEthClient.PxEthClientResult.SendError;
             int res = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (res == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 24) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 24) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
             // The payload starts at offset 5, after the echoed tool code.
             PxEthClientLib.DataClient.GetClient.DataPointer = 5;
             byte l = PxEthClientLib.DataClient.GetClient.GetByte();
@@ -155,7 +155,7 @@ namespace PxMeasure
             if (!PxEthClientLib.DataClient.GetClient.SendEth(PxEthClientLib.DataClient.GetClient.DataSend, 3)) return PxEthClientLib.PxEthClient.PxEthClientResult.SendError;
             int res = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (res == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 24) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 24) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
             PxEthClientLib.DataClient.GetClient.DataPointer = 5;
             byte l = PxEthClientLib.DataClient.GetClient.GetByte();
             if (l == 0) { if (_GetImage > 0) _ImageOut = PxEthClientLib.DataClient.GetClient.GetImage(); return PxEthClientLib.PxEthClient.PxEthClientResult.NoObjectsConfigured; }

@@ -45,7 +45,7 @@ namespace PxMeasure
                 PxEthClientLib.DataClient.GetClient.DataPointer)) return PxEthClientLib.PxEthClient.PxEthClientResult.SendError;
             int res = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (res == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 7) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 7) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
             return PxEthClientLib.PxEthClient.PxEthClientResult.CommandOk;
         }
 
@@ -63,7 +63,7 @@ namespace PxMeasure
             int res = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (res == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
             // Any echo other than 7 means the reply is not for this command.
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 7) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 7) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
             PxEthClientLib.DataClient.GetClient.DataPointer = 5;
             byte l = PxEthClientLib.DataClient.GetClient.GetByte();
             // A count of 0 leaves Par null.
@@ -127,7 +127,7 @@ namespace PxMeasure
             if (!PxEthClientLib.DataClient.GetClient.SendEth(PxEthClientLib.DataClient.GetClient.DataSend, 3)) return PxEthClientLib.PxEthClient.PxEthClientResult.SendError;
             int res = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (res == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 7) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 7) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
             PxEthClientLib.DataClient.GetClient.DataPointer = 5;
             byte l = PxEthClientLib.DataClient.GetClient.GetByte();
             if (l == 0) { if (_GetImage > 0) _ImageOut = PxEthClientLib.DataClient.GetClient.GetImage(); return PxEthClientLib.PxEthClient.PxEthClientResult.NoObjectsConfigured; }

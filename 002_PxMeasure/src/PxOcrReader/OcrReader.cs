@@ -53,7 +53,7 @@ namespace PxOcrReader
             int RXcount = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (RXcount == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
 
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 21) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 21) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
             return PxEthClientLib.PxEthClient.PxEthClientResult.CommandOk;
         }
 
@@ -73,7 +73,7 @@ namespace PxOcrReader
             int RXcount = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (RXcount == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
 
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 21) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 21) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
 
             PxEthClientLib.DataClient.GetClient.DataPointer = 5;
 
@@ -135,7 +135,7 @@ namespace PxOcrReader
 
             int RXcount = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (RXcount == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 21) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 21) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
 
             PxEthClientLib.DataClient.GetClient.DataPointer = 5;
             // The acquisition flag and the score are read before the string because the reply

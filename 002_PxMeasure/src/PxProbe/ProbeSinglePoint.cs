@@ -60,7 +60,7 @@ namespace PxProbe
 
             // The reply echoes the command number at offset 4. Any other value there counts as a
             // failed command, even though data was received.
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 9) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 9) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
             return PxEthClientLib.PxEthClient.PxEthClientResult.CommandOk;
         }
 
@@ -80,7 +80,7 @@ namespace PxProbe
             int RXcount = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (RXcount == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
 
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 9) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 9) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
 
             // The payload begins after the 5-byte reply header, so reads start at offset 5.
             PxEthClientLib.DataClient.GetClient.DataPointer = 5;
@@ -154,7 +154,7 @@ namespace PxProbe
 
             int RXcount = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (RXcount == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
-            if (PxEthClientLib.DataClient.GetClient.DataReceived[4] != 9) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
+            if (PxEthClientLib.DataClient.GetClient.DataReceived[(int)PxEthClientLib.DataClient.GetClient.EthDataPosition.Command] != 9) return PxEthClientLib.PxEthClient.PxEthClientResult.CommandError;
 
             PxEthClientLib.DataClient.GetClient.DataPointer = 5;
             byte Count = PxEthClientLib.DataClient.GetClient.GetByte();
