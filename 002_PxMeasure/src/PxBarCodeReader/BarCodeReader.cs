@@ -52,7 +52,7 @@ namespace PxBarCodeReader
         public static PxEthClientResult SetPar(BarCodeReaderPar Par)
         {
             GetClient.DataSend[0] = 20; // command group
-            GetClient.DataSend[1] = 1; // command
+            GetClient.DataSend[1] = (byte)PxEthClientLib.ClientCommandsParms.SET; // command
             GetClient.DataPointer = 2;
             // Field order is the wire layout. It must match the GetInt/GetByte order in ReadPar.
             GetClient.SetInt(Par.CameraRegionX);
@@ -94,7 +94,7 @@ namespace PxBarCodeReader
             // values even when SendError, ReceiveError or CommandError is returned.
             Par= new BarCodeReaderPar();
             GetClient.DataSend[0] = 20; // command group
-            GetClient.DataSend[1] = 0; // command
+            GetClient.DataSend[1] = (byte)PxEthClientLib.ClientCommandsParms.GET; // command
             // sending all data
             if (GetClient.SendEth(GetClient.DataSend, 2)==false) 
                 return PxEthClientResult.SendError;
@@ -147,7 +147,7 @@ namespace PxBarCodeReader
         {
             _Data = new BarCodeReaderDataGet();
             GetClient.DataSend[0] = 20; // command group
-            GetClient.DataSend[1] = 2; // command
+            GetClient.DataSend[1] = (byte)PxEthClientLib.ClientCommandsParms.ACQ; // command
             // The device uses this byte to decide which image, if any, to append after the barcode
             // data.
             GetClient.DataSend[2] = (byte)_GetImage; // image format to  send back

@@ -22,7 +22,7 @@ namespace PxCameraSetting
         {
             // Group 22 selects camera settings; the reply must echo 22 at offset 4.
             DataClient.GetClient.DataSend[0] = 22;     //PixelMaster, CameraSettings
-            DataClient.GetClient.DataSend[1] = 1;      //Parameter setzen
+            DataClient.GetClient.DataSend[1] = (byte)ClientCommandsParms.SET;      //Parameter setzen
             DataClient.GetClient.DataPointer = 2;
             // The factor is scaled by 100000000, so the default 0.00917432 is sent as 917432.
             DataClient.GetClient.SetIntD(Par.ConversionFactorMM, 100000000);
@@ -73,7 +73,7 @@ namespace PxCameraSetting
             // defaults.
             Par = new CameraSettingPar();
             DataClient.GetClient.DataSend[0] = 22;     //PixelMaster, CameraSettings
-            DataClient.GetClient.DataSend[1] =  0;      //Parameter lesen
+            DataClient.GetClient.DataSend[1] =  (byte)ClientCommandsParms.GET;      //Parameter lesen
             if (!DataClient.GetClient.SendEth(DataClient.GetClient.DataSend, 2))
                 return PxEthClient.PxEthClientResult.SendError;
             int Result = DataClient.GetClient.ReadEth();
@@ -119,7 +119,7 @@ namespace PxCameraSetting
             // Stays null on any error, unlike the marker Get calls, which use a shared field.
             CameraImage = null;
             DataClient.GetClient.DataSend[0] = 22;     //PixelMaster, CameraSettings
-            DataClient.GetClient.DataSend[1] = 2;      //Bild holen
+            DataClient.GetClient.DataSend[1] = (byte)ClientCommandsParms.ACQ;      //Bild holen
             // Byte 2 set to 1 requests that the image be included in the reply.
             DataClient.GetClient.DataSend[2] = 1;      //Bild senden Ja
             if (!DataClient.GetClient.SendEth(DataClient.GetClient.DataSend, 3))

@@ -26,7 +26,7 @@ namespace PxDetector
             if (Par.Length == 0) return PxEthClient.PxEthClientResult.NoObjectsConfigured;
 
             GetClient.DataSend[0] = 16;
-            GetClient.DataSend[1] = 1;
+            GetClient.DataSend[1] = (byte)ClientCommandsParms.SET;
             // The entry count travels as a single byte ahead of the records.
             GetClient.DataSend[2] = (byte)(Par.Length);
             // The records begin at offset 3, right after the command, sub-operation and count
@@ -73,7 +73,7 @@ namespace PxDetector
             Par = null;
 
             GetClient.DataSend[0] = 16;
-            GetClient.DataSend[1] = 0;
+            GetClient.DataSend[1] = (byte)ClientCommandsParms.GET;
 
             // The read request is just the two header bytes.
             if (!GetClient.SendEth(GetClient.DataSend, 2))
@@ -139,7 +139,7 @@ namespace PxDetector
             _Data = null;
 
             GetClient.DataSend[0] = 16;
-            GetClient.DataSend[1] = 2;
+            GetClient.DataSend[1] = (byte)ClientCommandsParms.ACQ;
             // This third byte is the image flag: 0 means no image, and 1 or 2 means image wanted.
             GetClient.DataSend[2] = (byte)_GetImage;
 

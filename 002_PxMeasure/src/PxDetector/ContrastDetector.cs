@@ -25,7 +25,7 @@ namespace PxDetector
             if (Par.Length == 0) return PxEthClient.PxEthClientResult.NoObjectsConfigured;
 
             GetClient.DataSend[0] = 15;
-            GetClient.DataSend[1] = 1;
+            GetClient.DataSend[1] = (byte)ClientCommandsParms.SET;
             // The entry count is sent as a single byte, and the records follow from offset 3.
             GetClient.DataSend[2] = (byte)(Par.Length);
             GetClient.DataPointer=3;
@@ -67,7 +67,7 @@ namespace PxDetector
             Par = null;
 
             GetClient.DataSend[0] = 15;
-            GetClient.DataSend[1] = 0;
+            GetClient.DataSend[1] = (byte)ClientCommandsParms.GET;
 
             if (!GetClient.SendEth(GetClient.DataSend, 2))
                 return PxEthClient.PxEthClientResult.SendError;
@@ -131,7 +131,7 @@ namespace PxDetector
             _Data = null;
 
             GetClient.DataSend[0] = 15;
-            GetClient.DataSend[1] = 2;
+            GetClient.DataSend[1] = (byte)ClientCommandsParms.ACQ;
             // The image flag byte: 0 means no image, and a nonzero value means an image is wanted.
             GetClient.DataSend[2] = (byte)_GetImage;
 

@@ -24,7 +24,7 @@ namespace PxDetector
             if (Par.Length == 0) return PxEthClient.PxEthClientResult.NoObjectsConfigured;
 
             GetClient.DataSend[0] = 14;
-            GetClient.DataSend[1] = 1;
+            GetClient.DataSend[1] = (byte)ClientCommandsParms.SET;
             // The entry count is one byte, and the records start at offset 3.
             GetClient.DataSend[2] = (byte)(Par.Length);
             GetClient.DataPointer=3;
@@ -68,7 +68,7 @@ namespace PxDetector
             Par = null;
 
             GetClient.DataSend[0] = 14;
-            GetClient.DataSend[1] = 0;
+            GetClient.DataSend[1] = (byte)ClientCommandsParms.GET;
 
             if (!GetClient.SendEth(GetClient.DataSend, 2))
                 return PxEthClient.PxEthClientResult.SendError;
@@ -134,7 +134,7 @@ namespace PxDetector
             _Data = null;
 
             GetClient.DataSend[0] = 14;
-            GetClient.DataSend[1] = 2;
+            GetClient.DataSend[1] = (byte)ClientCommandsParms.ACQ;
             // The image flag: 0 means none, and a nonzero value means an image is wanted.
             GetClient.DataSend[2] = (byte)_GetImage;
 

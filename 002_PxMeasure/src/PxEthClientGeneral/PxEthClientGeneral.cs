@@ -17,7 +17,7 @@ namespace PxEthClientGeneral
             // Command 1 selects the image filter settings; sub-command 1 writes them and
             // sub-command 0 reads them.
             DataClient.GetClient.DataSend[0] = 1;
-            DataClient.GetClient.DataSend[1] = 1;
+            DataClient.GetClient.DataSend[1] = (byte)ClientCommandsParms.SET;
 
             DataClient.GetClient.DataPointer = 2;
 
@@ -84,7 +84,7 @@ namespace PxEthClientGeneral
             Par = new FilterPar();
 
             DataClient.GetClient.DataSend[0] = 1;
-            DataClient.GetClient.DataSend[1] = 0;
+            DataClient.GetClient.DataSend[1] = (byte)ClientCommandsParms.GET;
 
             if (!DataClient.GetClient.SendEth(DataClient.GetClient.DataSend, 2)) return PxEthClient.PxEthClientResult.SendError;
             int TL = DataClient.GetClient.ReadEth();

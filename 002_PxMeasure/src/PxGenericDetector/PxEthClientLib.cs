@@ -18,7 +18,7 @@ namespace PxGenericDetector
             // parameters) at byte 1; the fields follow from offset 2 in a fixed order that ReadPar
             // mirrors.
             DataClient.GetClient.DataSend[0] = 27;
-            DataClient.GetClient.DataSend[1] = 1;
+            DataClient.GetClient.DataSend[1] = (byte)ClientCommandsParms.SET;
 
             // SetInt, SetIntD and SetByte append at DataPointer and advance it, so after the last
             // field DataPointer holds the total length passed to SendEth.
@@ -64,7 +64,7 @@ namespace PxGenericDetector
             Par = new GenericCirclesPar();
 
             DataClient.GetClient.DataSend[0] = 27;
-            DataClient.GetClient.DataSend[1] = 0;
+            DataClient.GetClient.DataSend[1] = (byte)ClientCommandsParms.GET;
 
             if (!DataClient.GetClient.SendEth(DataClient.GetClient.DataSend, 2)) return PxEthClient.PxEthClientResult.SendError;
             int TL = DataClient.GetClient.ReadEth();
@@ -125,7 +125,7 @@ namespace PxGenericDetector
             _Data = null;
 
             DataClient.GetClient.DataSend[0] = 27;
-            DataClient.GetClient.DataSend[1] = 2;
+            DataClient.GetClient.DataSend[1] = (byte)ClientCommandsParms.ACQ;
             // Byte 2 carries the image mode (0, 1 or 2), so this request is three bytes long.
             DataClient.GetClient.DataSend[2] = (byte)_GetImage;
 
@@ -248,7 +248,7 @@ namespace PxGenericDetector
             // Command 26 selects line detection; the layout matches the circles command except
             // that the detector fields differ.
             DataClient.GetClient.DataSend[0] = 26;
-            DataClient.GetClient.DataSend[1] = 1;
+            DataClient.GetClient.DataSend[1] = (byte)ClientCommandsParms.SET;
 
             DataClient.GetClient.DataPointer = 2;
 
@@ -291,7 +291,7 @@ namespace PxGenericDetector
             Par = new GenericLinesPar();
 
             DataClient.GetClient.DataSend[0] = 26;
-            DataClient.GetClient.DataSend[1] = 0;
+            DataClient.GetClient.DataSend[1] = (byte)ClientCommandsParms.GET;
 
             if (!DataClient.GetClient.SendEth(DataClient.GetClient.DataSend, 2)) return PxEthClient.PxEthClientResult.SendError;
             int TL = DataClient.GetClient.ReadEth();
@@ -349,7 +349,7 @@ namespace PxGenericDetector
             _Data = null;
 
             DataClient.GetClient.DataSend[0] = 26;
-            DataClient.GetClient.DataSend[1] = 2;
+            DataClient.GetClient.DataSend[1] = (byte)ClientCommandsParms.ACQ;
             DataClient.GetClient.DataSend[2] = (byte)_GetImage;
 
             if (!DataClient.GetClient.SendEth(DataClient.GetClient.DataSend, 3)) return PxEthClient.PxEthClientResult.SendError;

@@ -18,7 +18,7 @@ namespace PxImageMask
         public static PxEthClientLib.PxEthClient.PxEthClientResult SetPar(ImageMaskPar Par) //sets up the configurations
         {
             PxEthClientLib.DataClient.GetClient.DataSend[0] = 19;       //Command sequence
-            PxEthClientLib.DataClient.GetClient.DataSend[1] = 1;        //Set, not Get parameters
+            PxEthClientLib.DataClient.GetClient.DataSend[1] = (byte)PxEthClientLib.ClientCommandsParms.SET;        //Set, not Get parameters
             PxEthClientLib.DataClient.GetClient.DataPointer = 2;        //next byte to be sent
 
             PxEthClientLib.DataClient.GetClient.SetInt(Par.CameraRegionX);
@@ -47,7 +47,7 @@ namespace PxImageMask
             Par = new ImageMaskPar();
 
             PxEthClientLib.DataClient.GetClient.DataSend[0] = 19;        //Command sequence
-            PxEthClientLib.DataClient.GetClient.DataSend[1] = 0;        //Get, not Set parameters
+            PxEthClientLib.DataClient.GetClient.DataSend[1] = (byte)PxEthClientLib.ClientCommandsParms.GET;        //Get, not Set parameters
 
             if (!PxEthClientLib.DataClient.GetClient.SendEth(PxEthClientLib.DataClient.GetClient.DataSend, 2)) return PxEthClientLib.PxEthClient.PxEthClientResult.SendError;
 

@@ -27,7 +27,7 @@ namespace PxMarkerDetection
             // Byte 0 selects the marker type and byte 1 the operation. Here 6 is the circle marker
             // and 1 means set parameters.
             GetClient.DataSend[0] = 6;
-            GetClient.DataSend[1] = 1;
+            GetClient.DataSend[1] = (byte)ClientCommandsParms.SET;
 
             // The payload starts right after the two header bytes. Each SetInt or SetByte moves
             // DataPointer forward, so the field order must match what ReadPar reads back.
@@ -84,7 +84,7 @@ namespace PxMarkerDetection
 
             // Operation 0 reads the parameters and needs only the two header bytes.
             GetClient.DataSend[0] = 6;
-            GetClient.DataSend[1] = 0;
+            GetClient.DataSend[1] = (byte)ClientCommandsParms.GET;
             if (!(GetClient.SendEth(GetClient.DataSend, 2)))
                 return PxEthClient.PxEthClientResult.SendError;
 
@@ -166,7 +166,7 @@ namespace PxMarkerDetection
             _Data = new MarkerDataGet();
 
             GetClient.DataSend[0] = 6;
-            GetClient.DataSend[1] = 2;
+            GetClient.DataSend[1] = (byte)ClientCommandsParms.ACQ;
             GetClient.DataSend[2] = (byte)_GetImage;
             if (!(GetClient.SendEth(GetClient.DataSend, 3)))
                 return PxEthClient.PxEthClientResult.SendError;

@@ -25,7 +25,7 @@ namespace PxMarkerDetection
         public static PxEthClient.PxEthClientResult SetPar(FindMatchPar Par)
         {
             GetClient.DataSend[0] = 4;
-            GetClient.DataSend[1] = 1;
+            GetClient.DataSend[1] = (byte)ClientCommandsParms.SET;
 
             GetClient.DataPointer = 2;
             GetClient.SetInt(Par.CameraRegionX);
@@ -65,7 +65,7 @@ namespace PxMarkerDetection
             Par = new FindMatchPar();
 
             GetClient.DataSend[0] = 4;
-            GetClient.DataSend[1] = 0;
+            GetClient.DataSend[1] = (byte)ClientCommandsParms.GET;
             if (!(GetClient.SendEth(GetClient.DataSend, 2)))
                 return PxEthClient.PxEthClientResult.SendError;
 
@@ -222,7 +222,7 @@ namespace PxMarkerDetection
             _Data = new MarkerDataGet();
 
             GetClient.DataSend[0] = 4;
-            GetClient.DataSend[1] = 2;
+            GetClient.DataSend[1] = (byte)ClientCommandsParms.ACQ;
             GetClient.DataSend[2] = (byte)_GetImage;
             if (!(GetClient.SendEth(GetClient.DataSend, 3)))
                 return PxEthClient.PxEthClientResult.SendError;

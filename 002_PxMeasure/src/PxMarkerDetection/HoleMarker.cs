@@ -26,7 +26,7 @@ namespace PxMarkerDetection
         {
             // Header byte 3 selects the hole marker, and byte 1 value 1 means set parameters.
             GetClient.DataSend[0] = 3;
-            GetClient.DataSend[1] = 1;
+            GetClient.DataSend[1] = (byte)ClientCommandsParms.SET;
 
             // The fields are written in the order ReadPar reads them back, ending with Tolerance.
             GetClient.DataPointer = 2;
@@ -67,7 +67,7 @@ namespace PxMarkerDetection
             Par = new HolePar();
 
             GetClient.DataSend[0] = 3;
-            GetClient.DataSend[1] = 0;
+            GetClient.DataSend[1] = (byte)ClientCommandsParms.GET;
             if (!(GetClient.SendEth(GetClient.DataSend, 2)))
                 return PxEthClient.PxEthClientResult.SendError;
 
@@ -136,7 +136,7 @@ namespace PxMarkerDetection
             _Data = new MarkerDataGet();
 
             GetClient.DataSend[0] = 3;
-            GetClient.DataSend[1] = 2;
+            GetClient.DataSend[1] = (byte)ClientCommandsParms.ACQ;
             GetClient.DataSend[2] = (byte)_GetImage;
             if (!(GetClient.SendEth(GetClient.DataSend, 3)))
                 return PxEthClient.PxEthClientResult.SendError;

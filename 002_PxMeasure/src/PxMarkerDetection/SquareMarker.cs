@@ -29,7 +29,7 @@ namespace PxMarkerDetection
             // Byte 0 selects the square marker function group and byte 1 the sub-command; the
             // reply must echo the group value 2 at offset 4.
             DataClient.GetClient.DataSend[0] = 2;     //Marker detection
-            DataClient.GetClient.DataSend[1] = 1;     //Parameter setzen
+            DataClient.GetClient.DataSend[1] = (byte)ClientCommandsParms.SET;     //Parameter setzen
             // Parameters are written from offset 2 onward, so the two header bytes stay intact;
             // DataPointer then ends at the total length to send.
             DataClient.GetClient.DataPointer = 2;
@@ -81,7 +81,7 @@ namespace PxMarkerDetection
             // result is returned; it then holds only constructor defaults.
             Par = new SquarePar();
             DataClient.GetClient.DataSend[0] = 2;     //Marker detection
-            DataClient.GetClient.DataSend[1] = 0;     //Parameter lesen
+            DataClient.GetClient.DataSend[1] = (byte)ClientCommandsParms.GET;     //Parameter lesen
             // A read request is just the two header bytes.
             if (!DataClient.GetClient.SendEth(DataClient.GetClient.DataSend, 2))
                 return PxEthClient.PxEthClientResult.SendError;
@@ -149,7 +149,7 @@ namespace PxMarkerDetection
             _Data = new MarkerDataGet();
             DataClient.GetClient.DataSend[0] = 2;     //Marker detection
             // Sub-command 2 requests a detection run rather than a parameter read or write.
-            DataClient.GetClient.DataSend[1] = 2;     //Square marker
+            DataClient.GetClient.DataSend[1] = (byte)ClientCommandsParms.ACQ;     //Square marker
             DataClient.GetClient.DataSend[2] = (byte)_GetImage;
             if (!DataClient.GetClient.SendEth(DataClient.GetClient.DataSend, 3))
                 return PxEthClient.PxEthClientResult.SendError;

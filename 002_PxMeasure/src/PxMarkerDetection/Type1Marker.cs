@@ -27,7 +27,7 @@ namespace PxMarkerDetection
         {
             // Group 5 selects Type1 marker functions; the reply must echo 5 at offset 4.
             DataClient.GetClient.DataSend[0] = 5;     //Marker detection
-            DataClient.GetClient.DataSend[1] = 1;     //Parameter setzen
+            DataClient.GetClient.DataSend[1] = (byte)ClientCommandsParms.SET;     //Parameter setzen
             // Writing starts after the two header bytes; this order is the wire layout and must
             // match ReadPar.
             DataClient.GetClient.DataPointer = 2;
@@ -77,7 +77,7 @@ namespace PxMarkerDetection
             // defaults.
             Par = new MarkerPar();
             DataClient.GetClient.DataSend[0] = 5;     //Marker detection
-            DataClient.GetClient.DataSend[1] = 0;     //Parameter lesen
+            DataClient.GetClient.DataSend[1] = (byte)ClientCommandsParms.GET;     //Parameter lesen
             if (!DataClient.GetClient.SendEth(DataClient.GetClient.DataSend, 2))
                 return PxEthClient.PxEthClientResult.SendError;
             int Result = DataClient.GetClient.ReadEth();
@@ -141,7 +141,7 @@ namespace PxMarkerDetection
             _Data = new MarkerDataGet();
             DataClient.GetClient.DataSend[0] = 5;     //Marker detection
             // Sub-command 2 requests a detection run.
-            DataClient.GetClient.DataSend[1] = 2;     //Type1 marker
+            DataClient.GetClient.DataSend[1] = (byte)ClientCommandsParms.ACQ;     //Type1 marker
             DataClient.GetClient.DataSend[2] = (byte)_GetImage;
             if (!DataClient.GetClient.SendEth(DataClient.GetClient.DataSend, 3))
                 return PxEthClient.PxEthClientResult.SendError;

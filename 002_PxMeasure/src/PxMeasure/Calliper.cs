@@ -26,7 +26,7 @@ namespace PxMeasure
             // Byte 0 selects the tool and byte 1 the operation; the reply must echo the tool code
             // at DataReceived[4].
             PxEthClientLib.DataClient.GetClient.DataSend[0] = 10;       // Caliper
-            PxEthClientLib.DataClient.GetClient.DataSend[1] = 1;        // Write
+            PxEthClientLib.DataClient.GetClient.DataSend[1] = (byte)PxEthClientLib.ClientCommandsParms.SET;        // Write
             // The object count travels in one byte, so more than 255 objects wraps around; 256
             // objects would be sent as 0.
             PxEthClientLib.DataClient.GetClient.DataSend[2] = (byte)Par.Length;
@@ -70,7 +70,7 @@ namespace PxMeasure
         {
             Par = null;
             PxEthClientLib.DataClient.GetClient.DataSend[0] = 10;       // Caliper
-            PxEthClientLib.DataClient.GetClient.DataSend[1] = 0;        // Read
+            PxEthClientLib.DataClient.GetClient.DataSend[1] = (byte)PxEthClientLib.ClientCommandsParms.GET;        // Read
             // A read request is only the two header bytes; no count or payload follows.
             if (!PxEthClientLib.DataClient.GetClient.SendEth(PxEthClientLib.DataClient.GetClient.DataSend, 2)) return PxEthClientLib.PxEthClient.PxEthClientResult.SendError;
             int res = PxEthClientLib.DataClient.GetClient.ReadEth();
@@ -148,7 +148,7 @@ namespace PxMeasure
             _Data = null;
             _ScaleFactor = 0;
             PxEthClientLib.DataClient.GetClient.DataSend[0] = 10;       // Caliper
-            PxEthClientLib.DataClient.GetClient.DataSend[1] = 2;        // Get
+            PxEthClientLib.DataClient.GetClient.DataSend[1] = (byte)PxEthClientLib.ClientCommandsParms.ACQ;        // Get
             // The image mode goes in the request itself, so the controller decides what follows
             // the records in the reply.
             PxEthClientLib.DataClient.GetClient.DataSend[2] = (byte)_GetImage;

@@ -21,7 +21,7 @@ namespace PxMeasure
             if (Par.Length == 0) return PxEthClientLib.PxEthClient.PxEthClientResult.NoObjectsConfigured;
             // The reply must echo code 7 at DataReceived[4].
             PxEthClientLib.DataClient.GetClient.DataSend[0] = 7;        // CrossSection
-            PxEthClientLib.DataClient.GetClient.DataSend[1] = 1;        // Write
+            PxEthClientLib.DataClient.GetClient.DataSend[1] = (byte)PxEthClientLib.ClientCommandsParms.SET;        // Write
             // The count is one byte, so more than 255 objects wraps around.
             PxEthClientLib.DataClient.GetClient.DataSend[2] = (byte)Par.Length;
             PxEthClientLib.DataClient.GetClient.DataPointer = 3;
@@ -58,7 +58,7 @@ namespace PxMeasure
         {
             Par = null;
             PxEthClientLib.DataClient.GetClient.DataSend[0] = 7;       // CrossSection
-            PxEthClientLib.DataClient.GetClient.DataSend[1] = 0;        // Read
+            PxEthClientLib.DataClient.GetClient.DataSend[1] = (byte)PxEthClientLib.ClientCommandsParms.GET;        // Read
             if (!PxEthClientLib.DataClient.GetClient.SendEth(PxEthClientLib.DataClient.GetClient.DataSend, 2)) return PxEthClientLib.PxEthClient.PxEthClientResult.SendError;
             int res = PxEthClientLib.DataClient.GetClient.ReadEth();
             if (res == -1) return PxEthClientLib.PxEthClient.PxEthClientResult.ReceiveError;
@@ -122,7 +122,7 @@ namespace PxMeasure
             _Data = null;
             _ScaleFactor = 0;
             PxEthClientLib.DataClient.GetClient.DataSend[0] = 7;       // CrossSection
-            PxEthClientLib.DataClient.GetClient.DataSend[1] = 2;        // Get
+            PxEthClientLib.DataClient.GetClient.DataSend[1] = (byte)PxEthClientLib.ClientCommandsParms.ACQ;        // Get
             PxEthClientLib.DataClient.GetClient.DataSend[2] = (byte)_GetImage;
             if (!PxEthClientLib.DataClient.GetClient.SendEth(PxEthClientLib.DataClient.GetClient.DataSend, 3)) return PxEthClientLib.PxEthClient.PxEthClientResult.SendError;
             int res = PxEthClientLib.DataClient.GetClient.ReadEth();

@@ -26,7 +26,7 @@ namespace PxOcrReader
         public static PxEthClientLib.PxEthClient.PxEthClientResult SetPar(OcrReaderPar Par) //sets up the configurations
         {
             PxEthClientLib.DataClient.GetClient.DataSend[0] = 21;       //Command sequence
-            PxEthClientLib.DataClient.GetClient.DataSend[1] = 1;        //Set, not Get parameters
+            PxEthClientLib.DataClient.GetClient.DataSend[1] = (byte)PxEthClientLib.ClientCommandsParms.SET;        //Set, not Get parameters
             PxEthClientLib.DataClient.GetClient.DataPointer = 2;        //next byte to be sent
 
             PxEthClientLib.DataClient.GetClient.SetInt(Par.CameraRegionX);
@@ -66,7 +66,7 @@ namespace PxOcrReader
             Par = new OcrReaderPar();
 
             PxEthClientLib.DataClient.GetClient.DataSend[0] = 21;        //Command sequence
-            PxEthClientLib.DataClient.GetClient.DataSend[1] = 0;        //Get, not Set parameters
+            PxEthClientLib.DataClient.GetClient.DataSend[1] = (byte)PxEthClientLib.ClientCommandsParms.GET;        //Get, not Set parameters
 
             if (!PxEthClientLib.DataClient.GetClient.SendEth(PxEthClientLib.DataClient.GetClient.DataSend, 2)) return PxEthClientLib.PxEthClient.PxEthClientResult.SendError;
 
@@ -128,7 +128,7 @@ namespace PxOcrReader
             _Data = new OcrReaderDataGet();
 
             PxEthClientLib.DataClient.GetClient.DataSend[0] = 21;            //Command seq 
-            PxEthClientLib.DataClient.GetClient.DataSend[1] = 2;            //Get data
+            PxEthClientLib.DataClient.GetClient.DataSend[1] = (byte)PxEthClientLib.ClientCommandsParms.ACQ;            //Get data
             PxEthClientLib.DataClient.GetClient.DataSend[2] = (byte)_GetImage;              //Image request
 
             if (!PxEthClientLib.DataClient.GetClient.SendEth(PxEthClientLib.DataClient.GetClient.DataSend, 3)) return PxEthClientLib.PxEthClient.PxEthClientResult.SendError;

@@ -33,7 +33,7 @@ namespace PxProbe
             if (Par.Length == 0) return PxEthClientLib.PxEthClient.PxEthClientResult.NoObjectsConfigured;
             
             PxEthClientLib.DataClient.GetClient.DataSend[0] = 9;        //Command seq 
-            PxEthClientLib.DataClient.GetClient.DataSend[1] = 1;        //Set, not get, parameters
+            PxEthClientLib.DataClient.GetClient.DataSend[1] = (byte)PxEthClientLib.ClientCommandsParms.SET;        //Set, not get, parameters
             // The count goes out as one byte, so more than 255 entries wrap. 256 entries would
             // send a count of 0 but still write all their fields.
             PxEthClientLib.DataClient.GetClient.DataSend[2] = (byte)Par.Length;   //number of structures for each Object
@@ -73,7 +73,7 @@ namespace PxProbe
             Par = null;
 
             PxEthClientLib.DataClient.GetClient.DataSend[0] = 9;        //Command seq 
-            PxEthClientLib.DataClient.GetClient.DataSend[1] = 0;        //Get parameters
+            PxEthClientLib.DataClient.GetClient.DataSend[1] = (byte)PxEthClientLib.ClientCommandsParms.GET;        //Get parameters
 
             if (!PxEthClientLib.DataClient.GetClient.SendEth(PxEthClientLib.DataClient.GetClient.DataSend, 2)) return PxEthClientLib.PxEthClient.PxEthClientResult.SendError;
 
@@ -147,7 +147,7 @@ namespace PxProbe
             _ScaleFactor = 0.0;
 
             PxEthClientLib.DataClient.GetClient.DataSend[0] = 9;            //Command seq 
-            PxEthClientLib.DataClient.GetClient.DataSend[1] = 2;            //Get data
+            PxEthClientLib.DataClient.GetClient.DataSend[1] = (byte)PxEthClientLib.ClientCommandsParms.ACQ;            //Get data
             PxEthClientLib.DataClient.GetClient.DataSend[2] = (byte)_GetImage;              //Image request
 
             if (!PxEthClientLib.DataClient.GetClient.SendEth(PxEthClientLib.DataClient.GetClient.DataSend, 3)) return PxEthClientLib.PxEthClient.PxEthClientResult.SendError;
