@@ -135,7 +135,7 @@ namespace PxDetector
         private void _Get()
         {
 
-            byte Action = MyVisionDirector.MyPxEthServer.ReceiveMessage[6];
+            byte ShowImage = MyVisionDirector.MyPxEthServer.ReceiveMessage[6];
 
 
             PxCore.PxVisionError Error;
@@ -169,7 +169,7 @@ namespace PxDetector
 
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Contrast Detector Get Data");
 
-            if (Action == (byte)PxCore.TypeShowImage.ShowModified)
+            if (ShowImage == (byte)PxCore.TypeShowImage.ShowModified)
             {
                 Image<Bgr, byte> TempImage = Img.ToImage<Bgr, byte>();
                 for (int i = 0; i < ContrastOut.Length; i++)
@@ -180,7 +180,7 @@ namespace PxDetector
             }
 
 
-            if (Action > (byte)DirectionImage.WithoutVisualization)
+            if (ShowImage > (byte)DirectionImage.WithoutVisualization)
                 MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Img);
         }
 

@@ -124,7 +124,7 @@ namespace PxMeasures
 
         private void _Get()   //Misura
         {
-            byte Image = MyVisionDirector.MyPxEthServer.ReceiveMessage[6];
+            byte ShowImage = MyVisionDirector.MyPxEthServer.ReceiveMessage[6];
             PxVisionError _Error;
             PxCrossLinesSet[] CrossLines;
             Mat _Image;
@@ -153,7 +153,7 @@ namespace PxMeasures
             }
             MyVisionDirector.MyPxEthServer.MyCommandManager.Send(MyVisionDirector.MyPxEthServer.BufferPointer);
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Cross Lines Get Data");
-            if (Image == (byte)PxCore.TypeShowImage.ShowModified) //Disegna immagine
+            if (ShowImage == (byte)PxCore.TypeShowImage.ShowModified) //Disegna immagine
             {
                 Image<Bgr, byte> lm = _Image.ToImage<Bgr, byte>();
                 for (int i = 0; i < CrossLines.Length; i++)
@@ -162,7 +162,7 @@ namespace PxMeasures
                 }
                 _Image = lm.Mat;
             }
-            if(Image>(byte)DirectionImage.WithoutVisualization)
+            if(ShowImage>(byte)DirectionImage.WithoutVisualization)
                 MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(_Image);            
         }
 

@@ -126,7 +126,7 @@ namespace PxMeasures
 
         private void _Get()   //Misura
         {
-            byte Image = MyVisionDirector.MyPxEthServer.ReceiveMessage[6];
+            byte ShowImage = MyVisionDirector.MyPxEthServer.ReceiveMessage[6];
             Mat _Image;
             PxVisionError _Error = MyVisionDirector.MyCrossSection.GetCrossSection(out PxCrossSectionSet[] CrossSection, out _Image);
             if (_Error != PxVisionError.VisionNoError || CrossSection == null)
@@ -154,7 +154,7 @@ namespace PxMeasures
             }
             MyVisionDirector.MyPxEthServer.MyCommandManager.Send(MyVisionDirector.MyPxEthServer.BufferPointer);
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Cross Section Get Data");
-            if (Image == (byte)PxCore.TypeShowImage.ShowModified) //Disegna immagine
+            if (ShowImage == (byte)PxCore.TypeShowImage.ShowModified) //Disegna immagine
             {
                 Image<Bgr, byte> lm = _Image.ToImage<Bgr, byte>();
                 for (int i = 0; i < CrossSection.Length; i++)
@@ -168,7 +168,7 @@ namespace PxMeasures
                 }
                 _Image = lm.Mat;
             }
-            if (Image > (byte)DirectionImage.WithoutVisualization)
+            if (ShowImage > (byte)DirectionImage.WithoutVisualization)
                 MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(_Image);
         }
 

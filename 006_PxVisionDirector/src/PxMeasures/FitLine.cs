@@ -129,7 +129,7 @@ namespace PxMeasures
         private void _Get()
         {
 
-            byte Action = MyVisionDirector.MyPxEthServer.ReceiveMessage[6];
+            byte ShowImage = MyVisionDirector.MyPxEthServer.ReceiveMessage[6];
 
             PxCore.PxVisionError Error;
             Error = MyVisionDirector.MyFitLine.GetFitLine(out PxFitLineSet[] FitLineOut, out Mat Img);
@@ -170,7 +170,7 @@ namespace PxMeasures
 
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Fit Line Get Data");
 
-            if (Action == (byte)PxCore.TypeShowImage.ShowModified)
+            if (ShowImage == (byte)PxCore.TypeShowImage.ShowModified)
             {
                 Image<Bgr, byte> TempImage = Img.ToImage<Bgr, byte>();
 
@@ -181,7 +181,7 @@ namespace PxMeasures
 
             }
 
-            if (Action > (byte)DirectionImage.WithoutVisualization)
+            if (ShowImage > (byte)DirectionImage.WithoutVisualization)
                 MyVisionDirector.MyPxEthServer.MyCommandManager.PutImage(Img);
         }
 
