@@ -1,4 +1,4 @@
-// The camera job: PxDirector's PxCamera (001) loads the PxPlusCamera driver (003), which drives the
+// The camera job: PxDirector's PxCamera (PxCameraManager) loads the PxPlusCamera driver (PxPlusCamera), which drives the
 // network camera stand-in (stubs/PxCameraDevice) on loopback: TCP commands, JPEG frames over UDP.
 using System;
 using System.IO;

@@ -25,7 +25,7 @@ using static PxMeasure::PxEthClientLib.PxEthClient;
 namespace PxVision.Tests
 {
     /// <summary>
-    /// 002's client library (PxMeasure) against PxDirector's server, started as SyleLix starts
+    /// The client library PxMeasure against PxDirector's server, started as SyleLix starts
     /// it (new PxDirector(), InitPxVision(cfg, ...)) from a cfg whose PxEthServer node listens on
     /// loopback.
     /// </summary>

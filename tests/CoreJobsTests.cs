@@ -12,7 +12,7 @@ namespace PxVision.Tests
 {
     /// <summary>
     /// The remaining jobs of the vision core (filters, mask, match, measures, probes, detectors,
-    /// readers) on images drawn here, set as 004/006 set them.
+    /// readers) on images drawn here, set as SyleLix and PxVisionDirector set them.
     /// </summary>
     public class CoreJobsTests
     {
@@ -165,7 +165,7 @@ namespace PxVision.Tests
             Mk.ImageMask(Part);
             Assert.Equal(160, At(Part, 35, 20));
             Assert.Equal(60, At(Part, 50, 20));
-            // A reference saved where the program keeps model images, set by file name as 006 does.
+            // A reference saved where the program keeps model images, set by file name as PxVisionDirector does.
             Mk.CameraRegion = new Rectangle(0, 0, -1, 0);
             Mk.MaskImage = SaveModel("CoreJobsMask.png", Bgr(60, 40, 150, 150, 150));
             Part = Frame.Clone();

@@ -16,7 +16,7 @@ using E = NorreVo.PxCore.PxVisionError;
 namespace PxVision.Tests
 {
     /// <summary>
-    /// 006 PxVisionDirector as SyleLix creates it: new PxDirector(), InitPxVision(cfg, false)
+    /// PxVisionDirector as SyleLix creates it: new PxDirector(), InitPxVision(cfg, false)
     /// (no camera, VirtualCapture) in a temporary working directory; tools get drawn images
     /// through their GetX(Mat, ...) overloads.
     /// </summary>

@@ -7,7 +7,7 @@ using Xunit;
 namespace PxVision.Tests
 {
     /// <summary>
-    /// SyleLix's histogram tab counts (004 HistoGramCounts.cs, compiled in by link: it has no WPF
+    /// SyleLix's histogram tab counts (SyleLix HistoGramCounts.cs, compiled in by link: it has no WPF
     /// types).
     /// </summary>
     public class HistogramTests

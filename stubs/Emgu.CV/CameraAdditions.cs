@@ -1,4 +1,4 @@
-// Stand-in for Emgu.CV: members the camera driver (003 PxPlusCamera) calls, done through OpenCvSharp.
+// Stand-in for Emgu.CV: members the camera driver (PxPlusCamera) calls, done through OpenCvSharp.
 using Emgu.CV.CvEnum;
 using Cv = OpenCvSharp;
 

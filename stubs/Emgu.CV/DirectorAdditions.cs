@@ -1,4 +1,4 @@
-// Stand-in additions for 006 PxVisionDirector (Emgu.CV's image file and memory encoding calls),
+// Stand-in additions for PxVisionDirector (Emgu.CV's image file and memory encoding calls),
 // done through OpenCvSharp's Cv2.ImWrite/ImEncode.
 using System.Collections.Generic;
 using System.Linq;

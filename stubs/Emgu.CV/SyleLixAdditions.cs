@@ -1,4 +1,4 @@
-// Stand-in additions for SyleLix (004): camera calibration calls and their enums,
+// Stand-in additions for SyleLix: camera calibration calls and their enums,
 // done through OpenCvSharp's Cv2.
 using System.Drawing;
 using System.Linq;

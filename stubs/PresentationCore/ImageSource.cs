@@ -1,4 +1,4 @@
-// Stand-in for WPF's PresentationCore (test runs under Mono only): just the type the 002 tool
+// Stand-in for WPF's PresentationCore (test runs under Mono only): just the type the PxMeasure tool
 // classes need to load.
 [assembly: System.Reflection.AssemblyVersion("4.0.0.0")]
 

@@ -1,4 +1,4 @@
-// Stand-in for the network camera (a device, not part of the project) that 003 PxPlusCamera's
+// Stand-in for the network camera (a device, not part of the project) that PxPlusCamera's
 // PxVideoCapture drives: it answers the driver's TCP commands and sends each grabbed frame, read
 // from an image file, as JPEG over UDP in the driver's datagram format.
 using System;
