@@ -1,4 +1,4 @@
-// The camera job: PxDirector's PxCamera (PxCameraManager) loads the PxPlusCamera driver (PxPlusCamera), which drives the
+// The camera job: PxDirector's PxCamera loads the PxPlusCamera driver, which drives the
 // network camera stand-in (stubs/PxCameraDevice) on loopback: TCP commands, JPEG frames over UDP.
 using System;
 using System.IO;
