@@ -323,6 +323,11 @@ namespace PxVision.Tests
                 CvInvoke.Imdecode(_Read(_Stream), Emgu.CV.CvEnum.ImreadModes.Color, _Frame);
                 Assert.Equal(W, _Frame.Width);
                 AssertPixel(_Frame.ToImage<Bgr, byte>(), 40, 30, 40, 80, 200);
+
+                // A failed grab gives reply code 0 and no frame, so the next reply is its own.
+                _Device.Stop();
+                Assert.Equal(new byte[] { 0 }, _Ask(_Stream, 22, 2, 1));
+                Assert.Equal(22, _Ask(_Stream, 22, 0)[0]);
             }
         }
 

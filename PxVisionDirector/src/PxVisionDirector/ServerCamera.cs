@@ -29,8 +29,14 @@ namespace PxVisionDirector
             Emgu.CV.Mat m;
 
             e = MyVisionDirector.MyPxCamera.GetFrames(out m);
-            // Status 22 is sent whatever GetFrames returned, so a failed grab is not reported to
-            // the client.
+            // A failed grab gets reply code 0 and no frame.
+            if (e != PxCore.PxVisionError.VisionNoError)
+            {
+                MyVisionDirector.MyPxEthServer.SendMessage[4] = (byte)PxCommand.MainCommand.Error;
+                MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
+                MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke("Test Camera Error");
+                return;
+            }
             MyVisionDirector.MyPxEthServer.SendMessage[4] = 22;
             MyVisionDirector.MyPxEthServer.MyCommandManager.Send(5);
             MyVisionDirector.MyPxEthServer.CommandReceived?.Invoke($"Test Camera");
