@@ -506,7 +506,6 @@ namespace PxVision.Tests
             Li.Draw(new LineSegment2D(new Point(100, 80), new Point(160, 260)), new Gray(255), 1);
             Mat L = Li.Mat;
             PxGenericLinesDetection Gl = Core.MyPxGenericLinesDetection;
-            Gl.MaxNumbersOfLines = 100;
             PxGenericLines[] Ls = Gl.GetGenericLines(L).OrderBy(X => X.Angle).ToArray();
             Assert.Equal(2, Ls.Length);
             Assert.InRange(Ls[0].Angle, 0, 1);

@@ -173,8 +173,7 @@ namespace NorreVo {
             LinesTheta = 180;
             LinesAngleTolerance = 10;
             LinesParallelism = 10;
-            // MaxNumbersOfLines is not set here, so until a config is loaded it stays at the field
-            // default of 0.
+            MaxNumbersOfLines = 5;
             CameraRegion = new Rectangle(-1, -1, -1, -1);
             Border = new PxBorder();
             LinesThreshold = 40;
