@@ -569,7 +569,7 @@ namespace SyleLix
         {
             _DisableEvents();
 
-            MyWindow.MyVisionDirector.MyPxCore.MyCrossSection.SetDefault();
+            MyWindow.MyVisionDirector.MyPxCore.MyGapCrossSection.SetDefault();
 
             _SetCrossSectionParametersValues();
 
