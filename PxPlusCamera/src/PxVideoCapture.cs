@@ -446,10 +446,14 @@ namespace PxPlusCamera
             byte[] sendByteData = new byte[1];
             sendByteData[0] = DISCONNECT;
             if (!_Send(sendByteData, 1))
+            {
+                _ServerTcpIp?.Close();
                 return false;
+            }
             byte[] _Response = _Read(OK);
             if (_Response == null)
                 return false; _ServerTcpIp.Disconnect(false);
+            _ServerTcpIp.Close();
             return true;
         }
 
