@@ -150,8 +150,8 @@ namespace SyleLix
         // Move a Detector
         internal static void MoveDetector(PxDetectorSet DataSet, int _MouseX, int _MouseY)
         {
-            // Edits a converted copy. CopyInDetector reads DataSet back as a PxSetI, and
-            // SetNewRegion then applies that result.
+            // Edits the detector set itself through its PxSetI view (no copy is made).
+            // CopyInDetector reads DataSet back as a PxSetI, and SetNewRegion then applies that result.
             PxCore.PxSetI PxDati = ImageDraw.DetectorDraw.TrasfFromDetectorToPxSet(DataSet);
 
             // Handle 8 (rotation) has no case here, so a detector cannot be rotated by dragging.
@@ -424,12 +424,14 @@ namespace SyleLix
                     if (_TestAngle(_DataSet))
                     {
                         lineY = PxGeometry.GetYpointOfLine(l1, _MouseX);
+                        if (double.IsNaN(lineY)) return;
                         _DataSet.StartX = _MouseX;
                         _DataSet.StartY = Convert.ToInt32(lineY);
                     }
                     else
                     {
                         lineX = PxGeometry.GetXpointOfLine(l1, _MouseY);
+                        if (double.IsNaN(lineX)) return;
                         _DataSet.StartX = Convert.ToInt32(lineX);
                         _DataSet.StartY = _MouseY;
                     }
