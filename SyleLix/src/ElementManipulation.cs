@@ -150,8 +150,8 @@ namespace SyleLix
         // Move a Detector
         internal static void MoveDetector(PxDetectorSet DataSet, int _MouseX, int _MouseY)
         {
-            // Edits the detector set itself through its PxSetI view (no copy is made).
-            // CopyInDetector reads DataSet back as a PxSetI, and SetNewRegion then applies that result.
+            // Edits the detector set itself through its PxSetI view (no copy is made). CopyInDetector
+            // reads DataSet back as a PxSetI, and SetNewRegion then applies that result.
             PxCore.PxSetI PxDati = ImageDraw.DetectorDraw.TrasfFromDetectorToPxSet(DataSet);
 
             // Handle 8 (rotation) has no case here, so a detector cannot be rotated by dragging.
